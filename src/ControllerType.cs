@@ -1,0 +1,10 @@
+/// <summary>
+/// NONE is 0, and ALL at 1 is a plain value, not a bit mask.
+/// </summary>
+public enum ControllerType : int
+{
+	NONE			= 0,
+	ALL				= 1,
+	MOUSE_KEYBOARD	= 2,
+	JOYSTICK		= 3,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Numbered like ActivityState: INACTIVE is 0, ACTIVE is 1, PAUSED is 2.
+/// </summary>
+public enum MatchState : int
+{
+	INACTIVE	= 0,
+	ACTIVE		= 1,
+	PAUSED		= 2
+}

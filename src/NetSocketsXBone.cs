@@ -1,0 +1,6 @@
+public abstract class NetSocketsXBone : NetSockets
+{
+	public NetSocketsXBone()
+	{
+	}
+}

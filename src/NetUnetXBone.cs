@@ -1,0 +1,7 @@
+using UnityEngine.Networking;
+
+
+public abstract class NetUnetXBone : NetUnet
+{
+	public NetUnetXBone() {}
+}

@@ -1,0 +1,69 @@
+using UnityEngine;
+
+public class RulesStrikers : RulesTeam
+{
+	public RulesStrikers() : base()
+	{
+	}
+
+	protected override bool _CanHit(Team ballTeam, Team playerTeam)
+	{
+		// Players are never hit in this mode; points come only from goals.
+		return false;
+	}
+
+	/// <summary>
+	/// Deaths change nothing here, so neither stocks nor the server are affected.
+	/// </summary>
+	protected override void _PlayerDied(PlayerEntity victim, PlayerEntity killer, ref int playerIdToServe)
+	{
+		
+	}
+
+	protected override void _BallHitGoal(Team goalByTeam, PlayerEntity p)
+	{
+		p.playerData.points++;
+
+		Player.ForAllInTeam(goalByTeam, (PlayerEntity teamMember) => {
+			teamMember.playerData.teamPoints++;
+		});
+
+		World.instance.goalAnim[(int)goalByTeam].PlayCustom("hitGoal", WrapMode.Once);
+
+		// Reads the scorer's teamPoints after the team loop above, which assumes the scorer is in
+		// goalByTeam; an own goal is checked against the scorer's team total.
+		if (p.playerData.teamPoints >= GameSettings.current.points && !GameSettings.current.pointsInfinite)
+		{
+			// End match
+			this.GameDone();
+		}
+		else
+		{
+			// Start next burst
+			this.NextBurst();
+		}
+	}
+
+
+	public override bool ShouldSpawnPlayer(int stocks)
+	{
+		return true;
+	}
+
+	protected override int GetScore(Player player)
+	{
+		if (player.playerEntity == null)
+		{
+			return int.MinValue;
+		}
+
+		return player.playerEntity.playerData.points;
+	}
+
+	public override void GetHitsOuts(Player player, out int hits, out int outs)
+	{
+		hits = player.playerEntity.playerData.points;
+		// -1 marks outs as not used in this mode.
+		outs = -1;
+	}
+}

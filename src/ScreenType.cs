@@ -1,0 +1,42 @@
+/// <summary>
+/// Menu and in-game screens. NONE is 0, so an unset field reads as NONE. Values are implicit, so
+/// inserting a member renumbers every member after it.
+/// </summary>
+public enum ScreenType
+{
+	NONE,
+	INTRO,
+	MENU,
+	MENU_MAIN,
+	MENU_ONLINE,
+	MENU_VERSUS,
+	MENU_SINGLE,
+	MENU_OPTIONS,
+	MENU_UNLOCKS,
+	UNLOCKS_CHARACTERS,
+	UNLOCKS_SKINS,
+	UNLOCKS_MODES,
+	UNLOCKS_STAGES,
+	UNLOCKS_MUSIC,
+	PLAYERS,
+	PLAYERS_SETTINGS,
+	PLAYERS_STAGE,
+	PLAYERS_STAGE_RANKED,
+	GAME_INTRO,
+	GAME_HUD,
+	GAME_RESULTS,
+	GAME_PAUSE,
+	CHALLENGE_LADDER,
+	CHALLENGE_LOST,
+	CONSOLE,
+	DIALOG,
+	DIALOG_CONFIRMATION,
+	DIALOG_BUSY,
+	CREDITS,
+	THANKS,
+	OPTIONS,
+	UNLOCK,
+	SELECTUSER,
+	STORY_GRID,
+	STORY_COMIC
+}

@@ -1,0 +1,7 @@
+public enum ServerStatus
+{
+	NONE,
+	STOPPED,
+	INITED,
+	STARTED
+}

@@ -1,0 +1,6 @@
+public enum SessionChangedReaction
+{
+	IGNORE,
+	UPDATE_SESSION,
+	SMARTMATCHED
+}

@@ -1,0 +1,8 @@
+public enum UIControl
+{
+	NONE,
+	ALL_CONTROL,
+	PLAYER_POINTERS,
+	MAIN_POINTER,
+	INPUT_CONFIG
+}

@@ -1,0 +1,5 @@
+public enum VisualForm
+{
+	SPRITE,
+	MODEL
+}

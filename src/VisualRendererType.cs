@@ -1,0 +1,7 @@
+public enum VisualRendererType
+{
+	MAIN,
+	EFFECT,
+	PROP,
+	OUTLINE
+}

@@ -1,0 +1,5 @@
+public enum XBSessionType
+{
+	LOBBY,
+	GAME
+}
