@@ -7,33 +7,6 @@ using System;
 
 // SaveData offers Load, Save, Get and Set for parts of game-specific data. It uses Platform and PlayerPrefs.
 
-public struct ResumeStatePlayerData
-{
-	public Character character;
-	public CharacterVariant variant;
-	public Team team;
-	public string name;
-	public int aiLevel;
-}
-
-public struct ResumeState
-{
-	public int challengeNr;
-	public int challengeContinues;
-	public bool challengeResultLost;
-	public OnlineMode onlineMode;
-	public GameMode gameMode;
-	public int stocksOrPoints;
-	public bool usePoints;
-	public int time;
-	public bool ballTagging;
-	public int minSpeed;
-	public BallType ballType;
-	public int energy;
-	public TutorialType tutorialType;
-	public ResumeStatePlayerData[] playerData;
-}
-
 public class SaveData : MonoBehaviour
 {
 	public static int xp;
