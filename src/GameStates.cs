@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
 
@@ -151,6 +153,235 @@ public struct ResumeStatePlayerData {
 		}
 		else {
 			player.Reset();
+		}
+	}
+}
+
+/// <summary>
+/// The game's root object and state machine. Spawn creates it with the singletons the game
+/// expects and the handlers of the states; Set leaves the current state (CExitState of its
+/// handler) and enters the next (CNewState), one request after the other; the messages sent go
+/// to the current state's handler once no state change is running. A Set to the state that is
+/// already current is ignored unless continuous is false, which enters it again.
+/// </summary>
+public class GameStates : MonoBehaviour
+{
+	public static GameStates instance;
+
+	/// <summary>Set while the platform's overlay is open: a running match pauses.</summary>
+	public static bool pauseRequested;
+
+	public Stats Stats;
+	public Leaderboards Leaderboards;
+	public Ranking Ranking;
+	public MenuAssetLinks assetLinks;
+	public MusicAssetLinks musicAssetLinks;
+	public Story story;
+
+	private static GameState current = GameState.NONE;
+	private static GameState startState = GameState.INTRO;
+	private static bool transitioning;
+	private static bool aborted;
+
+	private Dictionary<GameState, GameStatesBase> handlers;
+	private readonly List<KeyValuePair<GameState, bool>> requests = new List<KeyValuePair<GameState, bool>>();
+	private readonly List<Message> messages = new List<Message>();
+	private readonly List<KeyValuePair<float, Message>> timedMessages = new List<KeyValuePair<float, Message>>();
+	private Coroutine coTransition;
+
+	public static void CheckSingleton<T>(T obj, ref T inst) where T : MonoBehaviour
+	{
+		if (inst != null && inst != obj) {
+			Debug.LogWarning("A second " + typeof(T).Name + " was removed");
+			Destroy(obj);
+			return;
+		}
+		inst = obj;
+	}
+
+	/// <summary>Creates the game's root object; the state machine then starts in startState.</summary>
+	public static GameStates Spawn(GameState startState)
+	{
+		GameStates.startState = startState;
+		GameObject go = new GameObject("GameStates");
+		DontDestroyOnLoad(go);
+		go.AddComponent<GameStates>();
+		go.AddComponent<DebugSettings>();
+		go.AddComponent<SaveData>();
+		go.AddComponent<TextHandler>();
+		go.AddComponent<AudioHandler>();
+		go.AddComponent<UIScreen>();
+		go.AddComponent<ControllerHandler>();
+		go.AddComponent<P2P>();
+		instance.handlers = new Dictionary<GameState, GameStatesBase>();
+		instance.AddHandler(go.AddComponent<GameStatesMenu>(), GameState.INTRO, GameState.TITLE, GameState.MENU, GameState.QUIT);
+		instance.AddHandler(go.AddComponent<GameStatesLobbyLocal>(), GameState.LOBBY_LOCAL);
+		instance.AddHandler(go.AddComponent<GameStatesLobbyOnline>(), GameState.LOBBY_ONLINE);
+		instance.AddHandler(go.AddComponent<GameStatesLobbySingle>(), GameState.LOBBY_CHALLENGE, GameState.LOBBY_STORY, GameState.LOBBY_TRAINING, GameState.LOBBY_TUTORIAL);
+		instance.AddHandler(go.AddComponent<GameStatesGame>(), GameState.GAME_INTRO, GameState.GAME, GameState.GAME_PAUSE);
+		instance.AddHandler(go.AddComponent<GameStatesGameResult>(), GameState.GAME_RESULT);
+		instance.AddHandler(go.AddComponent<GameStatesChallenge>(), GameState.CHALLENGE_LADDER, GameState.CHALLENGE_LOST);
+		instance.AddHandler(go.AddComponent<GameStatesStoryGrid>(), GameState.STORY_GRID);
+		instance.AddHandler(go.AddComponent<GameStatesStoryComic>(), GameState.STORY_COMIC);
+		instance.AddHandler(go.AddComponent<GameStatesOptions>(), GameState.OPTIONS_GAME, GameState.OPTIONS_INPUT, GameState.OPTIONS_AUDIO, GameState.OPTIONS_VIDEO);
+		instance.AddHandler(go.AddComponent<GameStatesUnlocks>(), GameState.UNLOCKS);
+		instance.AddHandler(go.AddComponent<GameStatesCredits>(), GameState.CREDITS);
+		return instance;
+	}
+
+	private void AddHandler(GameStatesBase handler, params GameState[] states)
+	{
+		foreach (GameState state in states) {
+			handlers[state] = handler;
+		}
+	}
+
+	private void Awake()
+	{
+		CheckSingleton(this, ref instance);
+	}
+
+	private IEnumerator Start()
+	{
+		string error;
+		if (!Platform.Init(gameObject, out error)) {
+			Debug.LogError("Platform init failed: " + error);
+		}
+		while (Platform.current.platformInited == BusyState.BUSY) {
+			yield return null;
+		}
+		BundleHandler.Init();
+		StageHandler.Init();
+		SaveData.Init();
+		yield return StartCoroutine(SaveData.instance.CLoad(SaveDataPart.ALL));
+		Assets.SpawnInputManager();
+		TextHandler.Init();
+		GameSettings.UpdateToConfig();
+		AudioHandler.Init();
+		AudioHandler.UpdateToConfig();
+		UIScreen.Init();
+		UIScreen.UpdateToConfig();
+		Stats = Stats.Create();
+		Leaderboards = Leaderboards.Create();
+		Ranking = new Ranking();
+		Set(startState);
+	}
+
+	public static GameState GetCurrent()
+	{
+		return current;
+	}
+
+	/// <summary>Input is not read while the state changes.</summary>
+	public static bool IgnoreInput()
+	{
+		return transitioning;
+	}
+
+	public static void Set(GameState newState, bool continuous = true)
+	{
+		instance.requests.Add(new KeyValuePair<GameState, bool>(newState, continuous));
+		if (!transitioning) {
+			instance.coTransition = instance.StartCoroutine(instance.CTransitions());
+		}
+	}
+
+	private IEnumerator CTransitions()
+	{
+		transitioning = true;
+		while (requests.Count > 0) {
+			GameState newState = requests[0].Key;
+			bool continuous = requests[0].Value;
+			requests.RemoveAt(0);
+			GameState oldState = current;
+			if (continuous && newState == oldState) {
+				continue;
+			}
+			GameStatesBase handler;
+			if (!aborted && handlers.TryGetValue(oldState, out handler)) {
+				yield return StartCoroutine(handler.CExitState(oldState, newState));
+			}
+			aborted = false;
+			current = newState;
+			Debug.Log("GameStates: " + newState);
+			if (handlers.TryGetValue(newState, out handler)) {
+				yield return StartCoroutine(handler.CNewState(oldState, newState));
+			}
+		}
+		transitioning = false;
+		coTransition = null;
+	}
+
+	/// <summary>
+	/// Breaks off the current state: a running state change stops, the requests waiting are
+	/// dropped, and the state's handler aborts; the next state change skips its exit.
+	/// </summary>
+	public IEnumerator CAbort()
+	{
+		if (coTransition != null) {
+			StopCoroutine(coTransition);
+			coTransition = null;
+		}
+		requests.Clear();
+		transitioning = false;
+		aborted = true;
+		GameStatesBase handler;
+		if (handlers.TryGetValue(current, out handler)) {
+			yield return StartCoroutine(handler.CAbortState(current));
+		}
+	}
+
+	public static void Send(Msg msg, int playerNr = -1, int index = -1)
+	{
+		Send(new Message(msg, playerNr, index));
+	}
+
+	public static void Send(Message message)
+	{
+		instance.messages.Add(message);
+	}
+
+	/// <summary>Sends the message after the given seconds.</summary>
+	public static void SendAfter(float time, Message message)
+	{
+		instance.timedMessages.Add(new KeyValuePair<float, Message>(Time.time + time, message));
+	}
+
+	/// <summary>Hands the message to the current state's handler now; returns whether it was taken.</summary>
+	public static bool DirectProcess(Message message)
+	{
+		GameStatesBase handler;
+		if (!instance.handlers.TryGetValue(current, out handler)) {
+			return false;
+		}
+		return handler.ProcessMsg(current, message);
+	}
+
+	public static void ClearMessages()
+	{
+		instance.messages.Clear();
+		instance.timedMessages.Clear();
+	}
+
+	private void Update()
+	{
+		for (int i = 0; i < timedMessages.Count; i++) {
+			if (timedMessages[i].Key <= Time.time) {
+				messages.Add(timedMessages[i].Value);
+				timedMessages.RemoveAt(i--);
+			}
+		}
+		if (transitioning || handlers == null) {
+			return;
+		}
+		while (messages.Count > 0 && !transitioning) {
+			Message message = messages[0];
+			messages.RemoveAt(0);
+			DirectProcess(message);
+		}
+		GameStatesBase handler;
+		if (!transitioning && handlers.TryGetValue(current, out handler)) {
+			handler.UpdateState(current);
 		}
 	}
 }

@@ -98,31 +98,31 @@ namespace UnityEngine
 		public static void Stop(MonoBehaviour owner, Coroutine co)
 		{
 			if (co == null || co.owner != owner) return;
-			End(co, false);
+			End(co);
 		}
 
 		public static void Stop(MonoBehaviour owner, IEnumerator routine)
 		{
 			foreach (Coroutine co in new List<Coroutine>(running)) {
-				if (co.owner == (object)owner && co.root == routine) End(co, false);
+				if (co.owner == (object)owner && co.root == routine) End(co);
 			}
 		}
 
 		public static void StopAll(MonoBehaviour owner)
 		{
 			foreach (Coroutine co in new List<Coroutine>(running)) {
-				if (co.owner == (object)owner) End(co, false);
+				if (co.owner == (object)owner) End(co);
 			}
 		}
 
-		private static void End(Coroutine co, bool finished)
+		/// <summary>Ends a coroutine, finished or stopped; those waiting on it go on at once.</summary>
+		private static void End(Coroutine co)
 		{
 			if (co.done) return;
 			co.done = true;
 			running.Remove(co);
-			if (!finished) return;
 			foreach (Coroutine w in new List<Coroutine>(co.waiters)) {
-				if (!w.done && w.waitingFor == co) {
+				if (!w.done && w.waitingFor == co && !w.owner.destroyed && w.owner.gameObject.activeInHierarchy) {
 					w.waitingFor = null;
 					Step(w);
 				}
@@ -140,13 +140,13 @@ namespace UnityEngine
 				}
 				catch (Exception e) {
 					Debug.LogException(e);
-					End(co, true);
+					End(co);
 					return;
 				}
 				if (!moved) {
 					co.stack.Pop();
 					if (co.stack.Count == 0) {
-						End(co, true);
+						End(co);
 						return;
 					}
 					continue;
@@ -198,7 +198,7 @@ namespace UnityEngine
 			foreach (Coroutine co in new List<Coroutine>(running)) {
 				if (co.done) continue;
 				if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) {
-					End(co, false);
+					End(co);
 					continue;
 				}
 				if (!Ready(co, endOfFrame)) continue;
