@@ -26,7 +26,7 @@ public class ControllerHandler : MonoBehaviour
 		if(controller.IsAll())
 			controller = InputHandler.GetLastActiveController();
 
-		if (controller.IsNone() || Platform.current.settingRumbleCapabilities == RumbleCapability.NONE || !GameSettings.mayRumble)
+		if (controller.IsNone() || Platform.current.settingRumbleCapabilities == RumbleCapabilities.NONE || !GameSettings.mayRumble)
 			return;
 
 		instance.StartRumble(controller, rumbleEffect, force);

@@ -340,7 +340,7 @@ public class LLCursor {
 				} else if( UIInput.uiControl == UIControl.INPUT_CONFIG) {
 					var ctrl	= inputConfigController.controller;
 					clicked = UIInput.HasClicked( (ctrl), false, continuous);
-					id		= ctrl.GetNr();
+					id		= ctrl.GetNr(false);
 				} else {
 					Debug.LogError( "Shouldn't happen  " + UIInput.uiControl);
 				}

@@ -1,0 +1,5 @@
+/// <summary>How a selection is pressed.</summary>
+public enum PressAction
+{
+	CLICK
+}
