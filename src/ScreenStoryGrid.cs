@@ -232,6 +232,14 @@ public class ScreenStoryGrid : ScreenBase
             BoxClicked(FindBox(eventCode));
     }
 
+    /// <summary>
+    /// True while UIScreen is sliding between screens.
+    /// </summary>
+    bool IsInTransition()
+    {
+        return UIScreen.IsInTransition();
+    }
+
     IEnumerator CZoomAfterTransition(EventCode eventCode)
     {
         while (IsInTransition())
