@@ -211,6 +211,7 @@ public class GameStates : MonoBehaviour
 		go.AddComponent<TextHandler>();
 		go.AddComponent<AudioHandler>();
 		go.AddComponent<UIScreen>();
+		go.AddComponent<UIInput>();
 		go.AddComponent<ControllerHandler>();
 		go.AddComponent<P2P>();
 		instance.handlers = new Dictionary<GameState, GameStatesBase>();
@@ -251,16 +252,20 @@ public class GameStates : MonoBehaviour
 			yield return null;
 		}
 		BundleHandler.Init();
+		assetLinks = BundleHandler.LoadFromBundle<MenuAssetLinks>(BundleType.SCRIPTABLE_OBJECTS, "MenuAssetLinks");
+		musicAssetLinks = BundleHandler.LoadFromBundle<MusicAssetLinks>(BundleType.SCRIPTABLE_OBJECTS, "MusicAssetLinks");
+		Assets.SpawnInputManager();
 		StageHandler.Init();
+		Player.Init();
 		SaveData.Init();
 		yield return StartCoroutine(SaveData.instance.CLoad(SaveDataPart.ALL));
-		Assets.SpawnInputManager();
 		TextHandler.Init();
 		GameSettings.UpdateToConfig();
 		AudioHandler.Init();
 		AudioHandler.UpdateToConfig();
 		UIScreen.Init();
 		UIScreen.UpdateToConfig();
+		UIInput.Init();
 		Stats = Stats.Create();
 		Leaderboards = Leaderboards.Create();
 		Ranking = new Ranking();
