@@ -407,7 +407,7 @@ public class AbilityEntity : MovableEntity
             if (player == PlayerEntity.player)
                 teamIndex = index;
         });
-        if (pTeam == Team.LEFT) {
+        if (pTeam == Team.RED) {
             Vector2f sCenter = world.GetStageCenter();
             return new Vector2f(sCenter.x - teamIndex * (world.stageSize.x / 8), world.stageMax.y); 
         } else {

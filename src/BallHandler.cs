@@ -87,7 +87,7 @@ public class BallHandler : Handler
 		{
 			if (GameSettings.current.gameMode == GameMode.STRIKERS | GameSettings.current.gameMode == GameMode.VOLLEYBALL)
 			{
-				if (PlayerHandler.instance.GetPlayerEntity(playerIndex).playerData.team == Team.TEAM1)
+				if (PlayerHandler.instance.GetPlayerEntity(playerIndex).playerData.team == Team.RED)
 					ballHandlerData.ballSpawnPos.x = world.GetStageCenter().x - world.stageSize.x / 5;
 				else
 					ballHandlerData.ballSpawnPos.x = world.GetStageCenter().x + world.stageSize.x / 5;

@@ -91,14 +91,14 @@ public class BoomPlayer : PlayerEntity {
 		Vector2f downAirHitbox = new Vector2f(0, 104);
 		SetFrontHitboxesAndParryBoxes(hitboxSize, hitboxOffset);
 		
-		CreateHitbox("SMASH_TOP_HITBOX", topHitbox*pixelSize, downAirHitbox*pixelSize, attackType:"SMASH_OVERHEAD_HIT");
+		CreateHitbox("SMASH_TOP_HITBOX", topHitbox*pixelSize, downAirHitbox*pixelSize, abilityHitState:"SMASH_OVERHEAD_HIT");
 		// Width is 10% wider than the overhead hitbox: 110 * 1.1 = 121 pixels.
 		CreateHitbox("DOWN_AIR_HITBOX", new Vector2f(topHitbox.x*pixelSize*1.1f, 170f*pixelSize), new Vector2f((0), (- 95)*pixelSize), "DOWN_AIR_HIT", false);
 
 		PlayerHitbox buntHitbox = CreateHitbox("BUNT_HITBOX", new Vector2f(124, 106)*pixelSize, new Vector2f(57, -17)*pixelSize, "BUNT_HIT", false, 0.08f); 
 		buntHitbox.canStealPitchBall = true;
 		buntHitbox.bunts = true;	
-		buntHitbox = CreateHitbox("BUNT_HITBOX2", new Vector2f(89, 74)*pixelSize, new Vector2f(74.5f, 73)*pixelSize, attackType:"BUNT_HIT", autoDeactivate:false, lifeSpan:0.08f); 
+		buntHitbox = CreateHitbox("BUNT_HITBOX2", new Vector2f(89, 74)*pixelSize, new Vector2f(74.5f, 73)*pixelSize, abilityHitState:"BUNT_HIT", doubleSpeed:false, stunDuration:0.08f); 
 		buntHitbox.canStealPitchBall = true;
 		buntHitbox.bunts = true;
 

@@ -89,14 +89,14 @@ public class BossPlayer : PlayerEntity {
 		CreateHitbox("SMASH_TOP_HITBOX", new Vector2f(120, 120)*pixelSize, new Vector2f((10), (145))*pixelSize, "SMASH_OVERHEAD_HIT");
 		CreateHitbox("DOWN_AIR_HITBOX", new Vector2f(120, 170)*pixelSize, new Vector2f((0), (- 95))*pixelSize, "DOWN_AIR_HIT", false);
 
-		PlayerHitbox buntHitbox = CreateHitbox("BUNT_HITBOX", new Vector2f(hitboxSize.x, (floatf)128)*pixelSize, new Vector2f((floatf)hitboxOffset.x, (floatf)(- 21))*pixelSize, attackType:"BUNT_HIT", autoDeactivate:false, lifeSpan:0.08f); 
+		PlayerHitbox buntHitbox = CreateHitbox("BUNT_HITBOX", new Vector2f(hitboxSize.x, (floatf)128)*pixelSize, new Vector2f((floatf)hitboxOffset.x, (floatf)(- 21))*pixelSize, abilityHitState:"BUNT_HIT", doubleSpeed:false, stunDuration:0.08f); 
 		buntHitbox.canStealPitchBall = true;
 		buntHitbox.bunts = true;	
-		buntHitbox = CreateHitbox("BUNT_HITBOX2", new Vector2f(122, 82)*pixelSize, new Vector2f(111, 84)*pixelSize, attackType:"BUNT_HIT", autoDeactivate:false, lifeSpan:0.08f); 
+		buntHitbox = CreateHitbox("BUNT_HITBOX2", new Vector2f(122, 82)*pixelSize, new Vector2f(111, 84)*pixelSize, abilityHitState:"BUNT_HIT", doubleSpeed:false, stunDuration:0.08f); 
 		buntHitbox.canStealPitchBall = true;
 		buntHitbox.bunts = true;
 
-		PlayerHitbox soundBlastHitbox = CreateHitbox("SOUNDBLAST_HITBOX", new Vector2f(300, 110)*pixelSize, new Vector2f(120, -40)*pixelSize, attackType:"SOUNDBLAST_HIT", autoDeactivate:false, lifeSpan:framesDuration60fps(23)); 
+		PlayerHitbox soundBlastHitbox = CreateHitbox("SOUNDBLAST_HITBOX", new Vector2f(300, 110)*pixelSize, new Vector2f(120, -40)*pixelSize, abilityHitState:"SOUNDBLAST_HIT", doubleSpeed:false, stunDuration:framesDuration60fps(23)); 
 		soundBlastHitbox.stunState = HitstunState.HIT_BY_SOUNDBLAST_STUN;
 		
 		CreateHurtbox("LIE_HURTBOX", new Vector2f(hitboxSize.y, (floatf)45)*pixelSize, Vector2f.down*(floatf)40*pixelSize);

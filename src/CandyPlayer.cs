@@ -33,11 +33,11 @@ public class CandyPlayer : PlayerEntity {
 		// changing it rescales the charge time.
 		floatf oneFrame60fps = floatf.one/(60M/100); // 0.6
 
-		this.smashWindUpDuration = framesDuration60fps<int>(5);
-		this.smashReadyDuration = framesDuration60fps<int>(9);
-		this.smashOverheadSwingDuration = framesDuration60fps<int>(7);
-		this.smashFrontSwingDuration = framesDuration60fps<int>(3);
-		this.smashOutDuration = framesDuration60fps<int>(11);
+		this.smashWindUpDuration = framesDuration60fps(5);
+		this.smashReadyDuration = framesDuration60fps(9);
+		this.smashOverheadSwingDuration = framesDuration60fps(7);
+		this.smashFrontSwingDuration = framesDuration60fps(3);
+		this.smashOutDuration = framesDuration60fps(11);
 		this.hitAngleDown = 55;
 		this.hitAngleUp = 335;
 		this.hitAngleUpForward = 335;
@@ -123,7 +123,7 @@ public class CandyPlayer : PlayerEntity {
 	public override void UpdateHitPause(){
 		// A special is taken only from a normal hit pause, so a candy hit pause cannot start
 		// another candy.
-		if(playerData.hitPauseState == HitPauseState.NORMAL && CanActivateSpecialFromHitstun()){
+		if(playerData.hitPauseState == HitPauseState.SWING_PAUSE && CanActivateSpecialFromHitstun()){
 			if(NewSpecialInput() || playerData.bufferedSpecial){
 				for (int i = 0; i < playerData.trackedHitEntityID.Count; i++){
 					// Zero entries are empty slots in the tracked list.
@@ -156,7 +156,7 @@ public class CandyPlayer : PlayerEntity {
 		base.UpdateHitPause();
 	}
 	/// <summary>
-	/// alreadyWasCandy is true only from ReCandy; then hit pause stays NORMAL and SpecialActivated
+	/// alreadyWasCandy is true only from ReCandy; then hit pause stays SWING_PAUSE and SpecialActivated
 	/// gets false flags in place of the full activation.
 	/// </summary>
 	private void ActivateCandy(BallEntity ball, string candyState, bool alreadyWasCandy = false){
@@ -177,7 +177,7 @@ public class CandyPlayer : PlayerEntity {
 			ball.PlayAnim("transformLeft","candyBallVisual");
 		}
 
-		SetPlayerState(PlayerState.HITPAUSE, candyState, alreadyWasCandy ? HitPauseState.NORMAL : HitPauseState.CANDY_TREASURE,HitstunState.NONE);
+		SetPlayerState(PlayerState.HITPAUSE, candyState, alreadyWasCandy ? HitPauseState.SWING_PAUSE : HitPauseState.SPECIAL_PAUSE,HitstunState.NONE);
 		SpecialActivated(ball, !alreadyWasCandy, !alreadyWasCandy, !alreadyWasCandy);
         ball.ballData.fromSpecial = true;
 	}

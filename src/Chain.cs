@@ -36,13 +36,13 @@ public class Chain : MonoBehaviour
 		}
 		if (this.chainLink == null)
 		{
-			this.chainLink = BundleHandler.LoadFromBundle<GameObject>(Bundle.MODELS, "chain", false);
+			this.chainLink = BundleHandler.LoadFromBundle<GameObject>(BundleType.MODELS, "chain", false);
 			// Assumes the chain prefab has at least two MeshRenderers: index 0 is the link mesh,
 			// index 1 is its outline.
 			MeshRenderer[] componentsInChildren = this.chainLink.GetComponentsInChildren<MeshRenderer>();
 			componentsInChildren[0].gameObject.layer = 8;
 			componentsInChildren[1].gameObject.layer = 13;
-			componentsInChildren[0].material = BundleHandler.LoadFromBundle<Material>(Bundle.MODELS, "ChainLinkMat", false);
+			componentsInChildren[0].material = BundleHandler.LoadFromBundle<Material>(BundleType.MODELS, "ChainLinkMat", false);
 			componentsInChildren[1].material = Resources.Load<Material>("Materials/Characters/outlineMat");
 		}
 		// Stays disabled until ActivateChain gives it an end point.

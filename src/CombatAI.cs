@@ -292,13 +292,13 @@ public class CombatAI : MovementAI
 			{
 				if (decidedHostileParryResponse == AIhostileParryBehavior.COUNTER_WITH_GRAB)
 				{
-					SetAIState(AIState.AIM_COUNTER, new Vector2f());
+					SetAIState(AIState.COUNTER_GRAB_BALL, new Vector2f());
 					// Returns false even though the state changed, so the caller treats the grab
 					// counter as no swing taken this think.
 					return false;
 				} else if (decidedHostileParryResponse == AIhostileParryBehavior.HIT_IT)
 				{
-					SetAIState(AIState.AIM_HOSTILE, new Vector2f());
+					SetAIState(AIState.HIT_HOSTILE_PARRY, new Vector2f());
 					return true;
 				} else if (decidedHostileParryResponse == AIhostileParryBehavior.SWING_EARLY)
 				{
@@ -583,7 +583,7 @@ public class CombatAI : MovementAI
 
 	public void OnHitBall(BallEntity ball)
 	{
-		if (this.parryBehavior == AIParryBehavior.NO_PARRIES)
+		if (this.parryBehavior == AIParryBehavior.DONT)
 		{
 			return;
 		}
@@ -645,7 +645,7 @@ public class CombatAI : MovementAI
 				{
 					this.SetAIState(AIState.GET_ENERGY, new Vector2f());
 				}else{
-					this.SetAIState(AIState.AIM_WITH_ENERGY, default(Vector2f));
+					this.SetAIState(AIState.HUG, default(Vector2f));
 				}
 			}
 			return;

@@ -37,21 +37,21 @@ public class CopPlayer : PlayerEntity {
 		// A true sixtieth of a second; chargeMaxDuration = 20/60, about 0.333.
 		floatf oneFrame60fps = 1M/60; // 0.0166666666666666666666666666666
 
-		this.windUpDuration = framesDuration60fps<int>(7);
-		this.preWindUpDuration = framesDuration60fps<int>(6);
-		this.swing1Duration = framesDuration60fps<int>(4);
-		this.swing2Duration = framesDuration60fps<int>(3);
-		this.followThroughDuration = framesDuration60fps<int>(8);
-		this.swingReturnDuration = framesDuration60fps<int>(3);
-		this.preBuntDuration = framesDuration60fps<int>(4);
-		this.buntInDuration = framesDuration60fps<int>(10);
-		this.buntWooshDuration = framesDuration60fps<int>(3);
-		this.buntOutDuration = framesDuration60fps<int>(8);
-		this.smashWindUpDuration = framesDuration60fps<int>(5);
-		this.smashReadyDuration = framesDuration60fps<int>(9);
-		this.smashOverheadSwingDuration = framesDuration60fps<int>(4);
-		this.smashFrontSwingDuration = framesDuration60fps<int>(3);
-		this.smashOutDuration = framesDuration60fps<int>(11);
+		this.windUpDuration = framesDuration60fps(7);
+		this.preWindUpDuration = framesDuration60fps(6);
+		this.swing1Duration = framesDuration60fps(4);
+		this.swing2Duration = framesDuration60fps(3);
+		this.followThroughDuration = framesDuration60fps(8);
+		this.swingReturnDuration = framesDuration60fps(3);
+		this.preBuntDuration = framesDuration60fps(4);
+		this.buntInDuration = framesDuration60fps(10);
+		this.buntWooshDuration = framesDuration60fps(3);
+		this.buntOutDuration = framesDuration60fps(8);
+		this.smashWindUpDuration = framesDuration60fps(5);
+		this.smashReadyDuration = framesDuration60fps(9);
+		this.smashOverheadSwingDuration = framesDuration60fps(4);
+		this.smashFrontSwingDuration = framesDuration60fps(3);
+		this.smashOutDuration = framesDuration60fps(11);
 		this.hitAngleDown = 62;
 		this.hitAngleUp = 340;
 		this.hitAngleNeutralDownAir = 62;
@@ -175,7 +175,7 @@ public class CopPlayer : PlayerEntity {
 	}
 	public override void UpdateHitPause(){
 		// As with the candy character, a special is taken only from a normal hit pause.
-		if(playerData.hitPauseState == HitPauseState.NORMAL && CanActivateSpecialFromHitstun()){
+		if(playerData.hitPauseState == HitPauseState.SWING_PAUSE && CanActivateSpecialFromHitstun()){
 			if(NewSpecialInput() || playerData.bufferedSpecial){
 				BallEntity ball = null;
 				for (int i = 0; i < playerData.trackedHitEntityID.Count; i++){

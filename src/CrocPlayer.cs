@@ -381,7 +381,7 @@ public class CrocPlayer : PlayerEntity {
 		// A 0.25 reuse delay stops the same wall from being grabbed again at once.
 		this.playerData.reUseWallTimer = (floatf)0.25m;
 
-		this.SetPlayerState(PlayerState.NORMAL, priorityLevel : HitPauseState.NONE, hitstunState : HitstunState.NONE);
+		this.SetPlayerState(PlayerState.NORMAL, hitPauseState : HitPauseState.NONE, hitstunState : HitstunState.NONE);
 		if(!OnGround()) {
 			PlayAnim("fallHold");
 			// Extra jumps are restored only when leaving the wall in the air. They were cleared

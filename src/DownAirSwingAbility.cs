@@ -65,7 +65,7 @@ public class DownAirSwingAbility : Ability
 
 		AddState(new AbilityState("DOWN_AIR_OUT", "", framesDuration60fps(returnTime), "", AbilityGroundType.AIR));
 
-		AddSingleState(new AbilityState(PlayerState.HIT, "DOWN_AIR_HIT", "DOWN_AIR_FOLLOW_THROUGH", "downSwingHit", new List<string>{"DOWN_AIR_HITBOX"}, AbilityGroundType.AIR));
+		AddSingleState(new AbilityState(PlayerState.ACTION, "DOWN_AIR_HIT", "DOWN_AIR_FOLLOW_THROUGH", "downSwingHit", new List<string>{"DOWN_AIR_HITBOX"}, AbilityGroundType.AIR));
 
 		// Landing state cannot be moved out of.
 		AddSingleState(new AbilityState(PlayerState.ACTION, "DOWN_AIR_LAND", AbilityState.NO_ABILITYSTATE, "abilityLand", entity.framesDuration60fps(12), null, AbilityGroundType.AIR)).moveableOn = AbilityGroundType.NONE;

@@ -293,7 +293,7 @@ public class EatAbility : SpecialAbility
 			// left team checks the max edge, the right team the min edge.
 			if (GameSettings.current.gameMode == GameMode.STRIKERS)
 			{
-				if (this.data.team == Team.LEFT)
+				if (this.data.team == Team.RED)
 				{
 					Vector2f vector2f = this.entity.GetPosition();
 					if (vector2f.x > World.instance.stageMax.x - 3.5f)

@@ -171,9 +171,9 @@ public class ElectroPlayer : PlayerEntity
 	}
 
 	public override void UpdateHitPause() {
-        // A new or buffered special during a STOP hit pause starts a teleport. It is skipped if a
+        // A new or buffered special during a swing hit pause starts a teleport. It is skipped if a
         // teleport is already running. This is checked before the base hit pause update.
-        if(this.playerData.hitPauseState == HitPauseState.STOP) {
+        if(this.playerData.hitPauseState == HitPauseState.SWING_PAUSE) {
             if(this.NewSpecialInput() || this.playerData.bufferedSpecial) {
                 if(!this.abilityData.abilityState.Contains("ELECTRO_TELEPORT") && this.CanActivateSpecialFromHitstun() && this.CanActivateSpecialOnThing()) {
                     this.StartAbility("teleport");

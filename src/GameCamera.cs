@@ -334,6 +334,32 @@ public partial class GameCamera : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// Zoomed in: eases toward the centre of focusBounds, at the depth where the bounds just fill
+	/// the view (their height or, on a narrow screen, their width), but never nearer the stage than
+	/// minPosZ nor farther than the zoomed-out maxPosZ. The view is kept within the horizontal
+	/// overshoot limit, and the shake offset is added to p as when zoomed out.
+	/// </summary>
+	void CameraMoveZoomed(ref Vector3 p, Boundsf focusBounds, float minPosZ) {
+		Vector2 center = (Vector2)focusBounds.center;
+		Vector2 size = (Vector2)focusBounds.size;
+		float tanHalfFov = Mathf.Tan(gameplayCam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+		float dist = Mathf.Max(size.y * 0.5f / tanHalfFov, size.x * 0.5f / (tanHalfFov * gameplayCam.aspect));
+		// Depths are compared as distances from the stage plane, whatever their sign.
+		float far = Mathf.Abs(BG.instance.maxPosZ);
+		float near = Mathf.Min(Mathf.Abs(minPosZ), far);
+		dist = Mathf.Clamp(dist, near, far);
+
+		targetPosition = new Vector3(center.x, center.y, BG.instance.maxPosZ < 0 ? -dist : dist);
+		LimitOvershootHori();
+
+		MoveFloatATowardsBWithSpeed(ref position.x, targetPosition.x, 5 * World.PIXEL_SIZE);
+		MoveFloatATowardsBWithSpeed(ref position.y, targetPosition.y, 5 * World.PIXEL_SIZE);
+		position.z = Mathf.Lerp(position.z, targetPosition.z, 0.1f);
+
+		p = new Vector3(position.x + (float)cameraData.shakeOffset.x, position.y + (float)cameraData.shakeOffset.y, position.z);
+	}
+
+	/// <summary>
 	/// Eases a toward b by 10% of the gap per call until that step drops to speed or less, then
 	/// moves at a constant speed and snaps onto b. Without the constant phase, a lerp alone would
 	/// never reach b. For example, with a=0, b=10 and speed=0.05, a becomes 1; with a=9.99 the lerp

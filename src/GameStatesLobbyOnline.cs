@@ -239,7 +239,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                             screenBusy.SetText(TextHandler.Get("MSG_CREATINGLOBBY"));
                             StartKoroutine(Platform.current.KNewHostedSession(GameSettings.onlineMode, delegate(bool suc)
                             {
-                                busyMatch = ((!suc) ? BusyState.FAILED : BusyState.SUCCESS);
+                                busyMatch = ((!suc) ? BusyState.FAILED : BusyState.DONE);
                             }), out kMatch);
                         }
                         else if (startingReason == StartReason.JOIN_INVITE)
@@ -249,7 +249,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                             StartKoroutine(Platform.current.KJoinInvitedSession(GameSettings.onlineMode, delegate(JoinResult res)
                             {
                                 joinResult = res;
-                                busyMatch = ((res != 0) ? BusyState.FAILED : BusyState.SUCCESS);
+                                busyMatch = ((res != 0) ? BusyState.FAILED : BusyState.DONE);
                             }), out kMatch);
                         }
                         else
@@ -267,7 +267,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                         P2P.dontSendMpDisconnected = true;
                         StartKoroutine(KQuickmatch(delegate(bool suc)
                         {
-                            busyMatch = ((!suc) ? BusyState.FAILED : BusyState.SUCCESS);
+                            busyMatch = ((!suc) ? BusyState.FAILED : BusyState.DONE);
                         }), out kMatch);
                         break;
                     default:

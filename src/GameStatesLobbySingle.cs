@@ -273,7 +273,7 @@ public class GameStatesLobbySingle : GameStatesLobby {
             gridSelection = "btTraining";
             break;
           case GameState.LOBBY_TUTORIAL:
-            gridSelection = Tutorial.tutorialType == TutorialType.NORMAL ? "btHowToPlay" : "btHowToPlayAdvanced";
+            gridSelection = Tutorial.tutorialType == TutorialType.BASIC ? "btHowToPlay" : "btHowToPlayAdvanced";
             break;
           case GameState.LOBBY_CHALLENGE:
             gridSelection = "btChallenge";

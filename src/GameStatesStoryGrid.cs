@@ -69,8 +69,8 @@ public class GameStatesStoryGrid : GameStatesBase {
 
         UIScreen.SetLoadingScreen(true);
 
-        yield return StartCoroutine(BundleHandler.CLoadBundle(Bundle.STORY));
-        yield return StartCoroutine(BundleHandler.CLoadBundle(Bundle.MODELS));
+        yield return StartCoroutine(BundleHandler.CLoadBundle(BundleType.STORY));
+        yield return StartCoroutine(BundleHandler.CLoadBundle(BundleType.MODELS));
 
         if (oldState == GameState.NONE) yield return StartCoroutine(StageHandler.CQuickInit());
 
@@ -448,7 +448,7 @@ public class GameStatesStoryGrid : GameStatesBase {
             int bit = 0;
             int indexByte = 0;
             // Stops early on a short string; chapters beyond it keep their default status.
-            for (EventCode i = EventCode.INTRO; i < EventCode.NUM_EVENTS && indexByte < completed.Length; ++i) {
+            for (EventCode i = EventCode.INTRO; i < EventCode._MAX && indexByte < completed.Length; ++i) {
                 StoryEvent story = GetEvent(i);
                 if (story != null) {
                     //Event Completd.
@@ -532,7 +532,7 @@ public class GameStatesStoryGrid : GameStatesBase {
     /// </summary>
     static void UnlockEventsIfNeeded() {
         ForAllEvents((StoryEvent storyEvent) => {
-            if (storyEvent.status == EventStatus.INITITAL || storyEvent.status == EventStatus.LOCKED_EXTRA) {
+            if (storyEvent.status == EventStatus.LOCKED || storyEvent.status == EventStatus.LOCKED_EXTRA) {
                 bool isUnlocked = storyEvent.allNeeds;
                 for (int i = 0; i < storyEvent.needs.Length; ++i) {
                     // Throws if a need names a chapter that is not in the table.
@@ -582,7 +582,7 @@ public class GameStatesStoryGrid : GameStatesBase {
         StringBuilder builder = new StringBuilder(60);
         int bit = 0;
         int save = 0;
-        for (EventCode i = EventCode.INTRO; i < EventCode.NUM_EVENTS; ++i) {
+        for (EventCode i = EventCode.INTRO; i < EventCode._MAX; ++i) {
             StoryEvent story = GetEvent(i);
             if (story != null) {
                 //Event Completd.

@@ -60,7 +60,7 @@ public class GetHitPlayerEntity : HittingEntity
             GetKilled(ball.HitKillDuration(), ball.ballData.flyDirection);
             ball.StartHitstun(ball.HitKillDuration(), HitstunState.KILL_PLAYER_STUN);
             ball.TellAIAboutPlayerKill();
-            if (world.worldData.koCamState == KoCamState.NONE && PlayerHandler.SingleTeamLeftAlive())
+            if (world.worldData.koCamState == KOCamState.STANDBY && PlayerHandler.SingleTeamLeftAlive())
             {
                 world.ReadyKOCam();
             }
@@ -374,7 +374,7 @@ public class GetHitPlayerEntity : HittingEntity
             case HitstunState.DIE_STUN:
                 // The KO camera is requested once 80% of the death stun has passed, and only if no
                 // KO camera is running yet and a single team is left.
-                if (hitableData.hitstunTimer > hitableData.hitstunDuration * 0.8m && world.worldData.koCamState == KoCamState.NONE && PlayerHandler.SingleTeamLeftAlive())
+                if (hitableData.hitstunTimer > hitableData.hitstunDuration * 0.8m && world.worldData.koCamState == KOCamState.STANDBY && PlayerHandler.SingleTeamLeftAlive())
                 {
                     GameStates.Send(Msg.GAME_ACTIVATE_KO_CAMERA, playerIndex);
                 }

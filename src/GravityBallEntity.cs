@@ -6,12 +6,12 @@ public class GravityBallEntity : BallEntity {
 	}
 
 	/// <summary>
-	/// Gravity is applied at 1.5 × gravityForce per step. NORMAL balls keep the resulting speed and
+	/// Gravity is applied at 1.5 × gravityForce per step. ACTIVE balls keep the resulting speed and
 	/// store it in gravityBallSpeed. PITCHED balls keep only the new direction, and their speed is
 	/// held at least at pitchedBallMinSpeed.
 	/// </summary>
 	public override void UpdateState() {
-		if (ballData.ballState == BallState.NORMAL) {
+		if (ballData.ballState == BallState.ACTIVE) {
 			ballData.timeSinceHit += World.FDELTA_TIME;
 			Vector2f force = ballData.velocity;
 			force.y -= gravityForce * 1.5f * World.FDELTA_TIME;
@@ -41,7 +41,7 @@ public class GravityBallEntity : BallEntity {
 		HitstunState oldState = ballData.hitstunState;
 		// Leaving a wall stun rebuilds velocity from the stored gravity speed, because flySpeed is
 		// not what drives this variant.
-		if (ballState == BallState.NORMAL && oldState == HitstunState.WALL_STUN) {
+		if (ballState == BallState.ACTIVE && oldState == HitstunState.WALL_STUN) {
 			ballData.hitstunState = hitstunState;
 			ballData.ballState = ballState;
 			ballData.hasStageCollision = true;

@@ -119,11 +119,11 @@ public class KidPlayer : PlayerEntity
         #endregion
         CreateHitbox("DOWN_AIR_HITBOX", new Vector2f(121, 170) * unit, new Vector2f(0, -95) * unit, "DOWN_AIR_HIT");
 
-        PlayerHitbox buntHitbox = CreateHitbox("BUNT_HITBOX", new Vector2f(124, 94) * unit, new Vector2f(57f, -16) * unit, "BUNT_HIT", damage: .08f);
+        PlayerHitbox buntHitbox = CreateHitbox("BUNT_HITBOX", new Vector2f(124, 94) * unit, new Vector2f(57f, -16) * unit, "BUNT_HIT", stunDuration: .08f);
         buntHitbox.canStealPitchBall = true;
         buntHitbox.bunts = true;
 
-        buntHitbox = CreateHitbox("BUNT_HITBOX2", new Vector2f(89, 72f) * unit, new Vector2f(74.5f, 67) * unit, "BUNT_HIT", damage: .08f);
+        buntHitbox = CreateHitbox("BUNT_HITBOX2", new Vector2f(89, 72f) * unit, new Vector2f(74.5f, 67) * unit, "BUNT_HIT", stunDuration: .08f);
         buntHitbox.canStealPitchBall = true;
         buntHitbox.bunts = true;
         #region LIE

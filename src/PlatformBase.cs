@@ -28,7 +28,7 @@ public class PlatformBase : KoroutineBehaviour {
 
     protected OnlineAvailability onlineAvailable = OnlineAvailability.None;
     protected OnlineAvailability prevOnlineAvailable = OnlineAvailability.None;
-    public BusyState platformInited = BusyState.UNKNOWN;
+    public BusyState platformInited = BusyState.NONE;
     public string platformInitError = string.Empty;
 
     private int[] achievementCache;

@@ -26,7 +26,7 @@ public class PlayerAI : VolleyballAI
         teamMode = (GameSettings.current.gameMode == GameMode.TEAM && PlayerHandler.TeamMemberCount(team) > 1);
         if (volleyball)
             frontVolleyPlayer = PlayerHandler.instance.HasMostCenterSpawnPointOfTeam(body);
-        myGoal = team == Team.RED ? AgainstBoxType.LOSE_RED : AgainstBoxType.LOSE_BLUE;
+        myGoal = team == Team.RED ? AgainstBoxType.GOAL_0 : AgainstBoxType.GOAL_1;
 
         SetAIState(AIState.STANDBY);
         jumpRange = 3f;
@@ -524,7 +524,7 @@ public class PlayerAI : VolleyballAI
         else if (body.IsInHitpause() && opponent != null)
         {
             // still look where opp is
-            if (doParry && hitpauseWasActive == HitPauseState.NOT)
+            if (doParry && hitpauseWasActive == HitPauseState.SWING_PAUSE)
             {
                 if (!activateSpecial || !body.HasFullEnergy())
                 {

@@ -690,9 +690,9 @@ public class PlayerEntity : GetHitPlayerEntity {
 
         AbilityState currentAbilityState = GetCurrentAbilityState();
         // Movement needs the heading match when the state restricts it, and the state's ground
-        // type to match: NEUTRAL anywhere, AIR only airborne, GROUND only grounded.
+        // type to match: BOTH anywhere, AIR only airborne, GROUND only grounded.
         return (!currentAbilityState.canOnlyMoveInHeading || side == abilityData.heading) &&
-               (currentAbilityState.moveableOn == AbilityGroundType.NEUTRAL || (currentAbilityState.moveableOn == AbilityGroundType.AIR && !OnGround()) ||
+               (currentAbilityState.moveableOn == AbilityGroundType.BOTH || (currentAbilityState.moveableOn == AbilityGroundType.AIR && !OnGround()) ||
             (currentAbilityState.moveableOn == AbilityGroundType.GROUND && OnGround()));
 
     }

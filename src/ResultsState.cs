@@ -152,7 +152,7 @@ public class GameStatesGameResult : GameStatesBase
 
 		// buttons
 		bool showOnline = false;
-		if(GameSettings.isChallenge) screenResults.ShowButtons(aborted ? ResultButtons.ABORTED : ResultButtons.CONTINUE);
+		if(GameSettings.isChallenge) screenResults.ShowButtons(aborted ? ResultButtons.QUIT : ResultButtons.CONTINUE);
 		else if(GameSettings.isStory) screenResults.ShowButtons(ResultButtons.CONTINUE);
 		else
 		{
@@ -183,7 +183,7 @@ public class GameStatesGameResult : GameStatesBase
 					else screenResults.ShowButtons(ResultButtons.QUIT);
 				}
 			}
-			else screenResults.ShowButtons(aborted ? ResultButtons.ABORTED : ResultButtons.REMATCH_QUIT_LOBBY);
+			else screenResults.ShowButtons(aborted ? ResultButtons.QUIT : ResultButtons.REMATCH_QUIT);
 		}
 		UIInput.SetControl(UIControl.NONE);
 

@@ -76,8 +76,8 @@ public class RobotPlayer : PlayerEntity {
         CreateHurtbox("HALF_CROUCH_HURTBOX", new Vector2f(60, 104) * px, Vector2f.down * 21 * px);
         CreateHurtbox("CROUCH_HURTBOX", new Vector2f(80, 70) * px, Vector2f.down * 38 * px);
         // Kickflip:
-        CreateHitbox("KICKFLIP", new Vector2f(150, 130) * px, new Vector2f(0, -47) * px, "ROBOT_KICKFLIP_HIT", lowDamage: false);
-        CreateHitbox("KICKFLIP_CEILING", new Vector2f(150, 130) * px, new Vector2f(0, 100) * px, "ROBOT_KICKFLIP_CEILING_HIT", lowDamage: false);
+        CreateHitbox("KICKFLIP", new Vector2f(150, 130) * px, new Vector2f(0, -47) * px, "ROBOT_KICKFLIP_HIT", doubleSpeed: false);
+        CreateHitbox("KICKFLIP_CEILING", new Vector2f(150, 130) * px, new Vector2f(0, 100) * px, "ROBOT_KICKFLIP_CEILING_HIT", doubleSpeed: false);
         // Front smash and parry hitboxes:
         Vector2f size = new Vector2f(124, pxHeight);
         Vector2f front = new Vector2f(57, 0);
@@ -87,7 +87,7 @@ public class RobotPlayer : PlayerEntity {
         Vector2f dPos = new Vector2f(0, 104);
         CreateHitbox("SMASH_TOP_HITBOX", dSize * px, dPos * px, "SMASH_OVERHEAD_HIT");
         // Down air hitbox:
-        CreateHitbox("DOWN_AIR_HITBOX", new Vector2f(dSize.x * px * 1.1f, 170 * px), new Vector2f(0, -95) * px, "DOWN_AIR_HIT", lowDamage: false);
+        CreateHitbox("DOWN_AIR_HITBOX", new Vector2f(dSize.x * px * 1.1f, 170 * px), new Vector2f(0, -95) * px, "DOWN_AIR_HIT", doubleSpeed: false);
         // Bunt hitboxes:
         PlayerHitbox b1 = CreateHitbox("BUNT_HITBOX", new Vector2f(size.x * px, size.y * px * 0.75f), new Vector2f(57 * px, front.y - size.y * 0.125f * px), "BUNT_HIT", false, 0.08f);
         b1.canStealPitchBall = true;
@@ -153,7 +153,7 @@ public class RobotPlayer : PlayerEntity {
                     // With Shock active or a bubble ball, the ball is deflected and stunned unless
                     // this fighter hit it last. No special hit or energy-free state follows.
                     if (hitEntity.GetLastPlayerHitter() != this) {
-                        b.StartHitstun(parryHitstunDuration, b.ballData.ballState == BallState.BUBBLEBALL ? HitstunState.BUBBLE_PARRY_STUN : HitstunState.PARRY_STUN);
+                        b.StartHitstun(parryHitstunDuration, b.ballData.ballState == BallState.BUBBLEBALL ? HitstunState.BUBBLE_STUN : HitstunState.PARRY_STUN);
                         b.DeflectClashPlayer(this, boxName);
                         return;
                     }
@@ -182,7 +182,7 @@ public class RobotPlayer : PlayerEntity {
             // This state name depends on boxName. "KICKFLIP" gives "ROBOT_KICKFLIP_HIT" and
             // "KICKFLIP_CEILING" gives "ROBOT_KICKFLIP_CEILING_HIT".
             SetPlayerState(PlayerState.SPECIAL, "ROBOT_" + boxName + "_HIT");
-            Hit(hitEntity, true, kickflipHitDuration, HitstunState.KICKFLIP_STUN, fromAction: true);
+            Hit(hitEntity, true, kickflipHitDuration, HitstunState.KICKFLIP_STUN, actAsIfHitSomething: true);
             // Update ball state for ball specific hit behaviour:
             if (ball) {
                 // b is non-null here only when ball is true.

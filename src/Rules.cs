@@ -172,8 +172,8 @@ public abstract class Rules
 			this.ShowPointGained(playerIndex);
 		}
 
-		// Any team other than ONE maps to ONE, so this assumes exactly two teams.
-		Team otherTeam = goalByTeam == Team.ONE ? Team.TWO : Team.ONE;
+		// Any team other than RED maps to RED, so this assumes exactly two teams.
+		Team otherTeam = goalByTeam == Team.RED ? Team.BLUE : Team.RED;
 
 		// Only the first loss of a burst picks the server; later goals in the same burst keep it.
 		if (PlayerHandler.instance.playerHandlerData.firstLosingPlayerOfBurst == World.NO_PLAYER_INDEX)

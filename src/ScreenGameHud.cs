@@ -465,7 +465,7 @@ public class ScreenGameHud : ScreenBase {
         try {
             // The burst is dropped when the rules are inactive. The finalizer still destroys the
             // panel.
-            if (Rules.isActive == Activity.INACTIVE) yield break;
+            if (Rules.isActive == ActivityState.INACTIVE) yield break;
 
             tfBurst.SetParent(transform);
 
@@ -496,7 +496,7 @@ public class ScreenGameHud : ScreenBase {
                 while (World.state == ActivityState.PAUSED) yield return null;
                 if(World.state == ActivityState.INACTIVE) f = 1;
                 yield return null;
-                if (Rules.isActive == Activity.INACTIVE) yield break;
+                if (Rules.isActive == ActivityState.INACTIVE) yield break;
 
             }
 
@@ -506,7 +506,7 @@ public class ScreenGameHud : ScreenBase {
                 while (World.state == ActivityState.PAUSED) yield return null;
                 if(World.state == ActivityState.INACTIVE) f = 1;
                 yield return null;
-                if (Rules.isActive == Activity.INACTIVE) yield break;
+                if (Rules.isActive == ActivityState.INACTIVE) yield break;
 
             }
             for (float f = 0; f < 1f; f += Time.deltaTime / durMoveFast) {
@@ -515,7 +515,7 @@ public class ScreenGameHud : ScreenBase {
                 while (World.state == ActivityState.PAUSED) yield return null;
                 if(World.state == ActivityState.INACTIVE) f = 1;
                 yield return null;
-                if (Rules.isActive == Activity.INACTIVE) yield break;
+                if (Rules.isActive == ActivityState.INACTIVE) yield break;
             }
 
         } finally {

@@ -79,9 +79,9 @@ public class ScreenPlayersSettings : ScreenBase
             btUseHp.onClick = (int playerNr) => BtUseHpClick();
         }
 
-        // Challenges enable the bar here, but BtHavePowerupClick only toggles for STOCKS, _1v1 and
+        // Challenges enable the bar here, but BtHavePowerupClick only toggles for FREE_FOR_ALL, _1v1 and
         // TEAM, so in other challenge modes the click does nothing.
-        if (curGameSettings.gameMode == GameMode.STOCKS || curGameSettings.gameMode == GameMode._1v1 || curGameSettings.gameMode == GameMode.TEAM || GameSettings.isChallenge)
+        if (curGameSettings.gameMode == GameMode.FREE_FOR_ALL || curGameSettings.gameMode == GameMode._1v1 || curGameSettings.gameMode == GameMode.TEAM || GameSettings.isChallenge)
         {
             btHavePowerups.SetEnabled(true);
             btHavePowerups.onClick = (int playerNr) => BtHavePowerupClick();
@@ -313,7 +313,7 @@ public class ScreenPlayersSettings : ScreenBase
 
     private void BtHavePowerupClick()
     {
-        if (curGameSettings.gameMode == GameMode.STOCKS || curGameSettings.gameMode == GameMode._1v1 || curGameSettings.gameMode == GameMode.TEAM)
+        if (curGameSettings.gameMode == GameMode.FREE_FOR_ALL || curGameSettings.gameMode == GameMode._1v1 || curGameSettings.gameMode == GameMode.TEAM)
             ChangeSetting(GameSetting.HAVE_POWERUPS, !curGameSettings.havePowerups);
     }
 

@@ -30,10 +30,10 @@ public class TeleportAbility : SpecialAbility {
 
 		AddState(new AbilityState("ELECTRO_TELEPORT_START", "", framesDuration60fps(9), "", AbilityGroundType.NONE));
 		AddState(new AbilityState("ELECTRO_TELEPORT_GO", "off", teleportGoDuration, "", AbilityGroundType.NONE));
-		AddSingleState(new AbilityState(PlayerState.HIT, "ELECTRO_TELEPORT_STAY_SMASH_TOP", 			"SMASH_FRONT_SWING", 		"smashOverheadHit", 	AbilityState.NO_DURATION, new List<string>(){"SMASH_TOP_HITBOX"}, AbilityGroundType.NONE));
-		AddSingleState(new AbilityState(PlayerState.HIT, "ELECTRO_TELEPORT_STAY_SMASH", 				"SMASH_FOLLOW_THROUGH", 	"smashFrontHit", 		AbilityState.NO_DURATION, new List<string>(){"SMASH_HITBOX"}, AbilityGroundType.NONE));
-		AddSingleState(new AbilityState(PlayerState.HIT, "ELECTRO_TELEPORT_STAY_DOWN", 					"DOWN_AIR_FOLLOW_THROUGH", 	"downSwingHit", 		AbilityState.NO_DURATION, new List<string>(){"DOWN_AIR_HITBOX"}, AbilityGroundType.NONE));
-		AddSingleState(new AbilityState(PlayerState.HIT, "ELECTRO_TELEPORT_STAY_NEUTRAL", 				"SWING_WOOSH2", 			"swingHit", 			AbilityState.NO_DURATION, new List<string>(){"NEUTRAL_HITBOX"}, AbilityGroundType.NONE));
+		AddSingleState(new AbilityState(PlayerState.ACTION, "ELECTRO_TELEPORT_STAY_SMASH_TOP", 			"SMASH_FRONT_SWING", 		"smashOverheadHit", 	AbilityState.NO_DURATION, new List<string>(){"SMASH_TOP_HITBOX"}, AbilityGroundType.NONE));
+		AddSingleState(new AbilityState(PlayerState.ACTION, "ELECTRO_TELEPORT_STAY_SMASH", 				"SMASH_FOLLOW_THROUGH", 	"smashFrontHit", 		AbilityState.NO_DURATION, new List<string>(){"SMASH_HITBOX"}, AbilityGroundType.NONE));
+		AddSingleState(new AbilityState(PlayerState.ACTION, "ELECTRO_TELEPORT_STAY_DOWN", 					"DOWN_AIR_FOLLOW_THROUGH", 	"downSwingHit", 		AbilityState.NO_DURATION, new List<string>(){"DOWN_AIR_HITBOX"}, AbilityGroundType.NONE));
+		AddSingleState(new AbilityState(PlayerState.ACTION, "ELECTRO_TELEPORT_STAY_NEUTRAL", 				"SWING_WOOSH2", 			"swingHit", 			AbilityState.NO_DURATION, new List<string>(){"NEUTRAL_HITBOX"}, AbilityGroundType.NONE));
 	}
 
 	public override bool CheckActivation(bool newPress = true)

@@ -42,10 +42,10 @@ public class VolleyballAI : PowerupAI
         // The net is assumed to be at x = 0. A ball within 0.25 above the net top counts as low.
         bool ballLow = ballPos.y < world.volleybalNetBox.max.y + 0.25f;
         bool amLow = body.GetPosition().y < world.volleybalNetBox.max.y + 0.15f;
-        // For team A, the home side is LEFT and facing RIGHT points at the net; for team B it is
+        // For the red team, the home side is LEFT and facing RIGHT points at the net; for blue it is
         // the reverse.
-        Side rightSide = team == Team.A ? Side.LEFT : Side.RIGHT;
-        Side leftSide = team == Team.A ? Side.RIGHT : Side.LEFT;
+        Side rightSide = team == Team.RED ? Side.LEFT : Side.RIGHT;
+        Side leftSide = team == Team.RED ? Side.RIGHT : Side.LEFT;
 
         bool ballOnMyHalf = (rightSide == Side.LEFT) ? ballPos.x < stageCenterX : ballPos.x > stageCenterX;
         // Too close means the ball is within the last stretch near the outer wall of this half.
@@ -114,7 +114,7 @@ public class VolleyballAI : PowerupAI
         {
             // A parry is a Bunt timed near the end of hitpause. It only happens on a high ball
             // near the net, facing the net, outside a special hitpause state.
-            if (ballNearNet && !ballLow && body.playerData.heading == leftSide && doParry && body.playerData.hitPauseState == HitPauseState.NORMAL)
+            if (ballNearNet && !ballLow && body.playerData.heading == leftSide && doParry && body.playerData.hitPauseState == HitPauseState.SWING_PAUSE)
             {
                 if (!activateSpecial || !body.HasFullEnergy())
                 {
@@ -288,7 +288,7 @@ public class VolleyballAI : PowerupAI
         bool ballHigh = ballPos.y > world.volleybalNetBox.max.y + (ball.hitbox.bounds.size.y * 2) && ballLowish;
         bool ballOnMyHalf = ballPos.x > stageCenterX + (world.stageSize.x / 3.5f);
         bool ballLow = ballPos.y < world.volleybalNetBox.max.y + 0.5f;
-        Side rightSide = team == Team.A ? Side.LEFT : Side.RIGHT;
+        Side rightSide = team == Team.RED ? Side.LEFT : Side.RIGHT;
         if (rightSide == Side.LEFT)
         {
             ballOnMyHalf = ballPos.x < stageCenterX - (world.stageSize.x / 3.5f);

@@ -41,7 +41,7 @@ public class WallSwingAbility : Ability
 		AddState(new AbilityState("CROC_CLIMB_SWING_FOLLOW_THROUGH", "", entity.followThroughDuration+entity.swingReturnDuration/2, "", AbilityGroundType.NONE)).useUniqueGravity = true;
 
 		// Hit variant entered from WOOSH2 when the WALL_SWING hitbox connects.
-		AddSingleState(new AbilityState(PlayerState.HIT, "CROC_CLIMB_SWING_HIT", "CROC_CLIMB_SWING_WOOSH2", "climbSwingHit", new List<string>{"WALL_SWING"}, AbilityGroundType.NONE)).useUniqueGravity = true;
+		AddSingleState(new AbilityState(PlayerState.ACTION, "CROC_CLIMB_SWING_HIT", "CROC_CLIMB_SWING_WOOSH2", "climbSwingHit", new List<string>{"WALL_SWING"}, AbilityGroundType.NONE)).useUniqueGravity = true;
 	}
 
 	public override bool CheckActivation(bool newPress = true)

@@ -101,14 +101,14 @@ public class SkatePlayer:PlayerEntity {
 			// box drops by 148*0.125 = 18.5 pixels, which recentres the 75%-height box on the
 			// lower part of the body.
 			var hitboxPos = new Vector2f(blockOffset.x*fpixel, blockOffset.y-frontHitboxSize.y*0.125m*fpixel);
-			var hitbox = CreateHitbox("BUNT_HITBOX", hitboxSize, hitboxPos, "BUNT_HIT", false, duration:0.08m);
+			var hitbox = CreateHitbox("BUNT_HITBOX", hitboxSize, hitboxPos, "BUNT_HIT", false, stunDuration:0.08m);
 			hitbox.canStealPitchBall = true;
 			hitbox.bunts = true;
 		}
 		{
 			var hitboxSize = new Vector2f(89,77);
 			var hitboxPos = new Vector2f(74.5m, 75.5m);
-			var hitbox = CreateHitbox("BUNT_HITBOX2", hitboxSize*fpixel, hitboxPos*fpixel, "BUNT_HIT", false, duration:0.08m);
+			var hitbox = CreateHitbox("BUNT_HITBOX2", hitboxSize*fpixel, hitboxPos*fpixel, "BUNT_HIT", false, stunDuration:0.08m);
 			hitbox.canStealPitchBall = true;
 			hitbox.bunts = true;
 		}
@@ -133,9 +133,9 @@ public class SkatePlayer:PlayerEntity {
 		base.DoTauntEffects();
 	}
 	public override void Movement() {
-		// Any non-NONE player state drains fuel to zero, so the hover cannot start or continue
+		// Any non-NORMAL player state drains fuel to zero, so the hover cannot start or continue
 		// during attacks, hitpause or other states.
-		if(playerData.playerState != PlayerState.NONE) {
+		if(playerData.playerState != PlayerState.NORMAL) {
 			playerData.specialFAmount = 0;
 		}
 		// Hover only while the vertical speed is inside the apex window, jump is held and fuel
