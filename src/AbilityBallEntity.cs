@@ -344,7 +344,7 @@ public class AbilityBallEntity : BouncableEntity {
 		}
 	}
 
-	public override floatf GetFlySpeed(bool ignoreSpecialSpeed) {
+	public override floatf GetFlySpeed(bool ignoreSpecialSpeed = false) {
 		if (!ignoreSpecialSpeed) {
 			if (bouncingData.ballState == BallState.SOUNDBALL) {
 				return soundBallSpeed;

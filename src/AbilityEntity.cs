@@ -810,7 +810,7 @@ public class AbilityEntity : MovableEntity
         if (dist < getUpBlazeRadius && !ball.IsStickingToPlayer() && ball.ballData.ballState != BallState.HITSTUN && PowerupHandler.instance.PowerupIs(Powerup.NONE, PowerupPhase.ANY))
         {
             ball.SetFlySpeed(floatf.Round(ball.ballData.flySpeed * (floatf)0.5m), true);
-            ((GetHitPlayerEntity)this).GiveBall(BallState.STICK_TO_PLAYER, ball, false);
+            ((GetHitPlayerEntity)this).GiveBall(BallState.STICK_TO_PLAYER, (BallEntity)ball, false);
             SetAbilityState("GET_UP_GRAB_OUT_WITH_BALL");
             
             return true;

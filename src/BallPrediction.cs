@@ -179,10 +179,10 @@ public class BallPrediction
 			return;
 		}
 		float z = 0;
-		Vector3 a = new Vector3(va.x, va.y, z);
-		Vector3 b = new Vector3(va.x, vb.y, z);
-		Vector3 c = new Vector3(vb.x, vb.y, z);
-		Vector3 d = new Vector3(vb.x, va.y, z);
+		Vector3 a = new Vector3((float)va.x, (float)va.y, z);
+		Vector3 b = new Vector3((float)va.x, (float)vb.y, z);
+		Vector3 c = new Vector3((float)vb.x, (float)vb.y, z);
+		Vector3 d = new Vector3((float)vb.x, (float)va.y, z);
 		Debug.DrawLine(a, b, col, 0, false);
 		Debug.DrawLine(b, c, col, 0, false);
 		Debug.DrawLine(c, d, col, 0, false);

@@ -32,7 +32,7 @@ public class BundleHandler : MonoBehaviour
 		}
 	}
 
-	public static IEnumerator CLoadBundle(Bundle bundle, bool loadAllAssets, System.Action funcFail = null)
+	public static IEnumerator CLoadBundle(Bundle bundle, bool loadAllAssets = false, System.Action funcFail = null)
 	{
 		if (FakeBundles())
 			yield break;

@@ -182,7 +182,7 @@ public class CrocPlayer : PlayerEntity {
 		}
 
 		// Only reached when no ability started, so jump and fast fall are checked last.
-		this.moveableData.checkedActionsThisFrame = true;
+		this.playerData.checkedActionsThisFrame = true;
 
 		return this.CheckJumpAndFastFall();
 	}

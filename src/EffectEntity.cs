@@ -74,7 +74,7 @@ public class EffectEntity : AnimatableEntity
         AddSpriteAnim("mainAnim", indList, effectData.animSpeed, true, effectData.loopAnim);
         // Only the first entry of animData is used as the start state; afterLoad is passed so a
         // restored effect can resume rather than restart.
-        PlayAnim("mainAnim", effectData.animData[0], afterLoad);
+        PlayAnim("mainAnim", effectData.animData[0], afterLoad, "main");
 
         gameObject.name = effectData.graphicName;
 

@@ -238,8 +238,8 @@ public class EffectHandler : Handler
     {
 		yield return new WaitForSeconds( 1f );
 
-		Vector2 min = World.instance.stageMin;
-		Vector2 max = World.instance.stageMax;
+		Vector2 min = (Vector2)World.instance.stageMin;
+		Vector2 max = (Vector2)World.instance.stageMax;
 
         while( true )
         {
@@ -715,7 +715,7 @@ public class EffectHandler : Handler
     }
 
 
-    public void CreateThrowEffect( Vector2f pos, Vector2f hitDirection, bool big )
+    public void CreateThrowEffect( Vector2f pos, Vector2f hitDirection, bool big = false )
     {
         if (noEffects)
             return;
@@ -1295,7 +1295,7 @@ public class EffectHandler : Handler
     }
 
 
-    public void CreateCandySplash( Vector2f pos, Side side, bool warpPowerup )
+    public void CreateCandySplash( Vector2f pos, Side side, bool warpPowerup = false )
     {
         if (noEffects)
             return;
@@ -1597,7 +1597,7 @@ public class EffectHandler : Handler
     }
 
 
-    public void CreateWallHitEffect( Vector2f pos, bool smallEffect )
+    public void CreateWallHitEffect( Vector2f pos, bool smallEffect = false )
     {
         if (noEffects)
             return;

@@ -543,7 +543,7 @@ public class HitableEntity : CollidableEntity
         return speed;
     }
 
-    public virtual floatf GetFlySpeed(bool ignoreSpecialSpeed)
+    public virtual floatf GetFlySpeed(bool ignoreSpecialSpeed = false)
     {
     return hitableData.flySpeed;
     }

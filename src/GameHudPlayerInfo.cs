@@ -207,8 +207,8 @@ public class GameHudPlayerInfo : LLControl {
             }
         }
 
-        hp = floatf.Clamp01(hp);
-        potentialDmg = floatf.Clamp01(potentialDmg);
+        hp = floatf.Clamp(hp, 0, 1);
+        potentialDmg = floatf.Clamp(potentialDmg, 0, 1);
 
         if (hp != hpPrev || dmgPotPrev != potentialDmg) {
             ShowHp(hp, potentialDmg);

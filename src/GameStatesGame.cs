@@ -102,7 +102,7 @@ public class GameStatesGame : GameStatesBase
 				nPlayers = 4;
 			}
 			curGameSettings.ballType = BallType.REGULAR;
-			if (curGameSettings.gameMode == GameMode.STRIKERS) curGameSettings.ballType = UnityEngine.Random.value < 0.5f ? BallType.VOLLEYBALL : BallType.SOCCERBALL;
+			if (curGameSettings.gameMode == GameMode.STRIKERS) curGameSettings.ballType = UnityEngine.Random.value < 0.5f ? BallType.BEACH : BallType.GRAVITY;
 			curGameSettings.useHP = UnityEngine.Random.value < 0.7f;
 			
 			Player.ResetAll();
@@ -747,7 +747,7 @@ public class GameStatesGame : GameStatesBase
 			// The wait is converted to frames. It is two fixed steps scaled by World.FPS, then
 			// rounded to a whole frame.
 			var framesWait = Time.fixedDeltaTime * 2 * World.FPS;
-			SendMessageOnFrame(curFrame + framesWait.ToIntRounded(), Msg.GAME_SPAWN_BALL, true);
+			SendMessageOnFrame(curFrame + Mathf.RoundToInt(framesWait), Msg.GAME_SPAWN_BALL, true);
 			
 			GameCamera.instance.ActivateMovement(true);
 		}

@@ -293,8 +293,8 @@ public class GetHitBallEntity : AbilityBallEntity {
 	/// 200 upward. For example, speed 100 gives 6 + 20 × 0.5 = 16 frames.
 	/// </summary>
 	public floatf HitKillDuration() {
-		floatf minHitstunDuration = framesDuration60fps(6f);
-		floatf maxHitstunDuration = framesDuration60fps(26f);
+		floatf minHitstunDuration = framesDuration60fps(6);
+		floatf maxHitstunDuration = framesDuration60fps(26);
 		floatf velocity = GetPixelFlySpeed(true);
 		velocity /= 200;
 		velocity = floatf.Max(velocity, 0);

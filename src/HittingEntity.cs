@@ -371,7 +371,7 @@ public class HittingEntity : AttackingEntity
         if (smash || attackingData.chargePower >= chargeMaxDuration)
             ControllerHandler.Rumble(player, RumbleEffect.SMASH, hitEntity.GetPixelFlySpeed());
         else if (buntStun)
-            ControllerHandler.Rumble(player, RumbleEffect.BUNT);
+            ControllerHandler.Rumble(player, RumbleEffect.BUNT, hitEntity.GetPixelFlySpeed());
         else
             ControllerHandler.Rumble(player, RumbleEffect.HIT, hitEntity.GetPixelFlySpeed());
 

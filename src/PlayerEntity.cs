@@ -65,7 +65,7 @@ public class PlayerEntity : GetHitPlayerEntity {
     public override void SetEntityValues() {
         floatf PIXEL60_SIZE = World.FPIXEL60_SIZE;
         // Durations are in seconds at 60 frames per second; for example FRAME * 15 is 0.25 s.
-        floatf FRAME = (new floatf(1) / (floatf)60);
+        floatf FRAME = ((floatf)1 / (floatf)60);
         chargeMaxDuration = FRAME * 21;
         getHitKillDuration = framesDuration60fps(26);
         deathRattle = (floatf)0.12m;
@@ -390,7 +390,7 @@ public class PlayerEntity : GetHitPlayerEntity {
                 default:
                     SetPlayerState(PlayerState.DISABLED);
                     player.LeaveMatch();
-                    Rules.current.PlayerLeft();
+                    Rules.current.PlayerLeft(true);
                     break;
             }
         }
@@ -480,7 +480,7 @@ public class PlayerEntity : GetHitPlayerEntity {
                 if (playerData.lastHitterIndex != World.NO_PLAYER_INDEX) {
                     Rules.current.PlayerDied(this, GetLastPlayerHitter());
                 } else {
-                    Rules.current.PlayerDied(this);
+                    Rules.current.PlayerDied(this, null);
                 }
 
                 GameCamera.instance.StartShake((floatf)0.075m, (floatf)0.11m);
@@ -832,20 +832,20 @@ public class PlayerEntity : GetHitPlayerEntity {
             if (showOriginalBoxes) {
                 foreach (Box boi in originalBoxes) {
                     Gizmos.color = Color.magenta;
-                    Gizmos.DrawWireCube(boi.bounds.center, boi.bounds.size);
+                    Gizmos.DrawWireCube((Vector3)boi.bounds.center, (Vector3)boi.bounds.size);
                 }
             }
         }
 
         if (moveBox != null && hurtboxes != null && hitboxes != null) {
             Gizmos.color = Color.white;
-            Gizmos.DrawWireCube(moveBox.bounds.center, moveBox.bounds.size);
+            Gizmos.DrawWireCube((Vector3)moveBox.bounds.center, (Vector3)moveBox.bounds.size);
             foreach (KeyValuePair<string, PlayerBox> pair in hurtboxes) {
                 PlayerBox hurtbox = pair.Value;
                 if (hurtbox != null) {
                     if (hurtbox.active) {
                         Gizmos.color = Color.blue;
-                        Gizmos.DrawWireCube(hurtbox.bounds.center, hurtbox.bounds.size);
+                        Gizmos.DrawWireCube((Vector3)hurtbox.bounds.center, (Vector3)hurtbox.bounds.size);
                     }
                 }
             }
@@ -854,7 +854,7 @@ public class PlayerEntity : GetHitPlayerEntity {
                 if (hitbox != null) {
                     if (hitbox.active || activeBox == pair.Key) {
                         Gizmos.color = Color.red;
-                        Gizmos.DrawWireCube(hitbox.bounds.center, hitbox.bounds.size);
+                        Gizmos.DrawWireCube((Vector3)hitbox.bounds.center, (Vector3)hitbox.bounds.size);
                     }
                 }
             }
@@ -862,12 +862,12 @@ public class PlayerEntity : GetHitPlayerEntity {
 
         Gizmos.color = Color.yellow;
         if (parryBox != null) {
-            Gizmos.DrawWireCube(parryBox.bounds.center, parryBox.bounds.size);
+            Gizmos.DrawWireCube((Vector3)parryBox.bounds.center, (Vector3)parryBox.bounds.size);
         }
 
         Gizmos.color = Color.yellow;
         if (counterParryBox != null && playerData.counterParryActive) {
-            Gizmos.DrawWireCube(counterParryBox.bounds.center, counterParryBox.bounds.size);
+            Gizmos.DrawWireCube((Vector3)counterParryBox.bounds.center, (Vector3)counterParryBox.bounds.size);
         }
     }
 }

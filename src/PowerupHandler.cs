@@ -815,7 +815,7 @@ public class PowerupHandler : Handler {
         if (slotMachineEntity != null && powerupData.slotBoxActive) {
             
             Gizmos.color = Color.white;
-            Gizmos.DrawWireCube(slotBox.bounds.center.ToVector2(), slotBox.bounds.size.ToVector2());
+            Gizmos.DrawWireCube((Vector2)slotBox.bounds.center, (Vector2)slotBox.bounds.size);
         }
     }
 

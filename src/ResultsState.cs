@@ -517,7 +517,7 @@ public class GameStatesGameResult : GameStatesBase
 					Stage oldStage = curGameSettings.stage;
 					while(curGameSettings.stage == oldStage) curGameSettings.stage = StageHandler.GetRandomStage(true);
 				}
-				Player.ForAll(p => { if(p.characterSelectedRandom) p.DetermineCharacter(p.character); });
+				Player.ForAll(p => { if(p.characterSelectedRandom) p.DetermineCharacter(new Character[] { p.character }); });
 				GameStates.Set(GameState.GAME_INTRO);
 			}
 			else

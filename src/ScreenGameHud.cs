@@ -191,7 +191,7 @@ public class ScreenGameHud : ScreenBase {
         coroutineSpeedChange = instance.StartCoroutine(instance.CShowSpeedChange(oldN, dur));
     }
 
-    public static void StartHitStun(HitableEntity entity, bool reduced) {
+    public static void StartHitStun(HitableEntity entity, bool reduced = false) {
         hitStunEntity = entity;
         // The full duration is kept so that DoUpdate can show the remaining hitstunTimer as a
         // fraction of it.

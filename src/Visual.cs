@@ -72,6 +72,11 @@ public class Visual
 		tf.localPosition = offset;
 	}
 
+	public void SetVisualOffset(Vector2f offset)
+	{
+		SetVisualOffset((Vector3)offset);
+	}
+
 	/// <summary>
 	/// A sprite's scale multiplies its frame size; a model's is its own.
 	/// </summary>

@@ -20,7 +20,7 @@ public class VolleyballAI : PowerupAI
     /// <summary>
     /// How often, in seconds, the lay-back and unresponsive mood is re-rolled.
     /// </summary>
-    private floatf volleyMoodChangeTime = new floatf(1.8);
+    private floatf volleyMoodChangeTime = (floatf)1.8m;
     private bool unresponsive;
 
 

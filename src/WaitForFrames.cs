@@ -20,6 +20,11 @@ public class WaitForFrames : CustomYieldInstruction
 		frameTarget = GameStatesGame.curFrame + (int)(secs * World.FPS);
 	}
 
+	public WaitForFrames(floatf secs)
+	{
+		frameTarget = GameStatesGame.curFrame + floatf.FloorToInt(secs * World.FPS);
+	}
+
 	public override bool keepWaiting
 	{
         get
