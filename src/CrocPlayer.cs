@@ -182,7 +182,7 @@ public class CrocPlayer : PlayerEntity {
 		}
 
 		// Only reached when no ability started, so jump and fast fall are checked last.
-		this.moveableData.checkedActionsThisFrame = true;
+		this.playerData.checkedActionsThisFrame = true;
 
 		return this.CheckJumpAndFastFall();
 	}
@@ -381,7 +381,7 @@ public class CrocPlayer : PlayerEntity {
 		// A 0.25 reuse delay stops the same wall from being grabbed again at once.
 		this.playerData.reUseWallTimer = (floatf)0.25m;
 
-		this.SetPlayerState(PlayerState.NORMAL, priorityLevel : HitPauseState.NONE, hitstunState : HitstunState.NONE);
+		this.SetPlayerState(PlayerState.NORMAL, hitPauseState : HitPauseState.NONE, hitstunState : HitstunState.NONE);
 		if(!OnGround()) {
 			PlayAnim("fallHold");
 			// Extra jumps are restored only when leaving the wall in the air. They were cleared

@@ -152,7 +152,7 @@ public class GameStatesGameResult : GameStatesBase
 
 		// buttons
 		bool showOnline = false;
-		if(GameSettings.isChallenge) screenResults.ShowButtons(aborted ? ResultButtons.ABORTED : ResultButtons.CONTINUE);
+		if(GameSettings.isChallenge) screenResults.ShowButtons(aborted ? ResultButtons.QUIT : ResultButtons.CONTINUE);
 		else if(GameSettings.isStory) screenResults.ShowButtons(ResultButtons.CONTINUE);
 		else
 		{
@@ -183,7 +183,7 @@ public class GameStatesGameResult : GameStatesBase
 					else screenResults.ShowButtons(ResultButtons.QUIT);
 				}
 			}
-			else screenResults.ShowButtons(aborted ? ResultButtons.ABORTED : ResultButtons.REMATCH_QUIT_LOBBY);
+			else screenResults.ShowButtons(aborted ? ResultButtons.QUIT : ResultButtons.REMATCH_QUIT);
 		}
 		UIInput.SetControl(UIControl.NONE);
 
@@ -517,7 +517,7 @@ public class GameStatesGameResult : GameStatesBase
 					Stage oldStage = curGameSettings.stage;
 					while(curGameSettings.stage == oldStage) curGameSettings.stage = StageHandler.GetRandomStage(true);
 				}
-				Player.ForAll(p => { if(p.characterSelectedRandom) p.DetermineCharacter(p.character); });
+				Player.ForAll(p => { if(p.characterSelectedRandom) p.DetermineCharacter(new Character[] { p.character }); });
 				GameStates.Set(GameState.GAME_INTRO);
 			}
 			else
