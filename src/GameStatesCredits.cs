@@ -18,8 +18,8 @@ public class GameStatesCredits : GameStatesBase {
 		
 		UIScreen.SetLoadingScreen(true, false);
 		
-		// Only a menu entry returns to the single-player menu; other entries return to the pause
-		// screen.
+		// A menu entry (Credits in the options) returns to the options menu; the others, at the end
+		// of the ladder or the story, return to the single-player menu.
 		fromMenu = oldState == GameState.MENU;
 		
 		UIInput.SetControl(UIControl.NONE);
@@ -74,12 +74,12 @@ public class GameStatesCredits : GameStatesBase {
 				UIScreen.Open(ScreenType.THANKS);
 			}
 			else {
-				GameStatesMenu.JumpTo(fromMenu ? ScreenType.MENU_SINGLE:ScreenType.PAUSE, ScreenTransition.NONE, false);
+				GameStatesMenu.JumpTo(fromMenu ? ScreenType.MENU_OPTIONS:ScreenType.MENU_SINGLE, ScreenTransition.NONE, false);
 			}
 			break;
 		
 		case Msg.QUIT:
-			GameStatesMenu.JumpTo(fromMenu ? ScreenType.MENU_SINGLE:ScreenType.PAUSE, ScreenTransition.NONE, false);
+			GameStatesMenu.JumpTo(fromMenu ? ScreenType.MENU_OPTIONS:ScreenType.MENU_SINGLE, ScreenTransition.NONE, false);
 			break;
 		}
 		

@@ -65,7 +65,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 
 	protected override void SetLooks(GameState oldState, GameState newState)
 	{
-		this.screenPlayers.SetPlayerLayout((!(GameSettings.current.gameMode != GameMode._1v1)) ? LobbyPlayerLayout.X1V1 : LobbyPlayerLayout.X4);
+		this.screenPlayers.SetPlayerLayout((!(GameSettings.current.gameMode != GameMode._1v1)) ? LobbyPlayerLayout.TWO : LobbyPlayerLayout.FOUR);
 		this.screenPlayers.ShowOptionsButton(active: true);
 		this.screenPlayers.ShowInviteFriends(active: false);
 		this.screenPlayers.ShowSettings(active: true);

@@ -391,7 +391,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
 
     protected override void SetLooks(GameState oldState, GameState newState)
     {
-        screenPlayers.SetPlayerLayout((GameSettings.onlineMode != OnlineMode.RANKED) ? LobbyPlayerLayout.ONLINE : LobbyPlayerLayout.ONLINE_RANKED);
+        screenPlayers.SetPlayerLayout((GameSettings.onlineMode != OnlineMode.RANKED) ? LobbyPlayerLayout.FOUR : LobbyPlayerLayout.TWO_RANKED);
         bool hosting = GameSettings.onlineMode == OnlineMode.HOSTED && P2P.isHost;
         screenPlayers.ShowBackButton(true);
         screenPlayers.ShowBackButton(true);
@@ -802,7 +802,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                                             P2P.SetHostOpen(open: false);
                                         }
                                         AudioHandler.PlaySfx(Sfx.LOBBY_START_GAME);
-                                        OpenStageSelect(force_open: false, (GameSettings.onlineMode != OnlineMode.RANKED) ? ScreenType.PLAYERS_HOSTED : ScreenType.PLAYERS_RANKED);
+                                        OpenStageSelect(force_open: false, (GameSettings.onlineMode != OnlineMode.RANKED) ? ScreenType.PLAYERS_STAGE : ScreenType.PLAYERS_STAGE_RANKED);
                                         screenPlayers.StopCountDown();
                                         if (GameSettings.onlineMode == OnlineMode.RANKED)
                                         {

@@ -81,7 +81,7 @@ public class GameStatesMenu : GameStatesBase
 			// a submenu state keeps the existing screen.
 			if (screenMenu == null || screenMenu != UIScreen.GetScreen(0))
 			{
-				screenMenu = (UIScreen.Open(ScreenType.MENU, 0, useJumpData ? jumpData.transition : ScreenTransition.NONE, focusFirst: true) as ScreenMenu);
+				screenMenu = (UIScreen.Open(ScreenType.MENU, 0, useJumpData ? jumpData.transition : ScreenTransition.NONE, withSound: true) as ScreenMenu);
 			}
 			if (stageMenu == Stage.NONE)
 			{
@@ -140,7 +140,7 @@ public class GameStatesMenu : GameStatesBase
 		UIScreen.GetScreen(1).SetActive(active: false);
 		// Saved so BACK can put focus and hover back on the control that opened the dialog.
 		prevFocus = UIInput.mainCursor.focusedControl;
-		screenDialog = UIScreen.Open(ScreenType.DIALOG_CONFIRMATION, 2, ScreenTransition.NONE, focusFirst: true);
+		screenDialog = UIScreen.Open(ScreenType.DIALOG_CONFIRMATION, 2, ScreenTransition.NONE, withSound: true);
 		ScreenDialogConfirmation screenDialogConfirmation = screenDialog as ScreenDialogConfirmation;
 		screenDialogConfirmation.SetText(title, text);
 		screenDialogConfirmation.btOk.onClick += delegate
@@ -203,7 +203,7 @@ public class GameStatesMenu : GameStatesBase
 		UIScreen.GetScreen(0).SetActive(active: false);
 		UIScreen.GetScreen(1).SetActive(active: false);
 		prevFocus = UIInput.mainCursor.focusedControl;
-		screenDialog = UIScreen.Open(ScreenType.DIALOG_CONFIRMATION, 2, ScreenTransition.NONE, focusFirst: true);
+		screenDialog = UIScreen.Open(ScreenType.DIALOG_CONFIRMATION, 2, ScreenTransition.NONE, withSound: true);
 		ScreenDialogConfirmation screenDialogConfirmation = screenDialog as ScreenDialogConfirmation;
 		screenDialogConfirmation.SetText(title, text);
 		screenDialogConfirmation.btOk.onClick += delegate
@@ -509,7 +509,7 @@ public class GameStatesMenu : GameStatesBase
 		{
 			AudioHandler.PlaySfx(Sfx.MENU_BACK);
 		}
-		UIScreen.Open(screenType, 1, transition, focusFirst: true);
+		UIScreen.Open(screenType, 1, transition, withSound: true);
 		// Screen types not listed below get "???" as their title code.
 		string titleCode = "???";
 		switch (screenType)

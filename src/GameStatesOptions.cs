@@ -451,7 +451,7 @@ public class GameStatesOptions : GameStatesBase
 		for (int i = 0; i < screenOptions.optionBars.Count; i++)
 		{
 			OptionsBarInputConfig optionsBarInputConfig = screenOptions.optionBars[i] as OptionsBarInputConfig;
-			if (optionsBarInputConfig == null || optionsBarInputConfig.inputConfigBarType != InputConfigBarType.NORMAL)
+			if (optionsBarInputConfig == null || optionsBarInputConfig.inputConfigBarType != InputConfigBarType.ACTION)
 			{
 				continue;
 			}
@@ -463,7 +463,7 @@ public class GameStatesOptions : GameStatesBase
 				for (int j = 0; j < screenOptions.optionBars.Count; j++)
 				{
 					OptionsBarInputConfig optionsBarInputConfig2 = screenOptions.optionBars[j] as OptionsBarInputConfig;
-					if (i != j && !(optionsBarInputConfig2 == null) && optionsBarInputConfig2.inputConfigBarType == InputConfigBarType.NORMAL)
+					if (i != j && !(optionsBarInputConfig2 == null) && optionsBarInputConfig2.inputConfigBarType == InputConfigBarType.ACTION)
 					{
 						string curControlText2 = optionsBarInputConfig2.GetCurControlText(inputConfigController);
 						if (curControlText2 == curControlText)

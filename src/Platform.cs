@@ -5,7 +5,7 @@ public class Platform {
     public static OperatingSystem operatingSystem;
 
     public static bool Init(GameObject obBase, out string error) {
-        operatingSystem = (System.IntPtr.Size == 8) ? OperatingSystem.WINDOWS64 : OperatingSystem.WINDOWS32;
+        operatingSystem = (System.IntPtr.Size == 8) ? OperatingSystem.Win64 : OperatingSystem.Win32;
 
 #if UNITY_PS4
 		current = obBase.AddComponent<PlatformPS4>();

@@ -26,8 +26,8 @@ public class PlatformBase : KoroutineBehaviour {
     /// </summary>
     public float retryConnectEach = float.MaxValue;
 
-    protected OnlineAvailability onlineAvailable = OnlineAvailability.None;
-    protected OnlineAvailability prevOnlineAvailable = OnlineAvailability.None;
+    protected OnlineAvailability onlineAvailable = OnlineAvailability.NO_CONNECTION;
+    protected OnlineAvailability prevOnlineAvailable = OnlineAvailability.NO_CONNECTION;
     public BusyState platformInited = BusyState.NONE;
     public string platformInitError = string.Empty;
 

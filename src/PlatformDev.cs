@@ -254,7 +254,7 @@ public class PlatformDev : PlatformBase {
             {
                 // A reply of false means the lobby refused as full; no reply within the timeout
                 // counts as denied.
-                joinResult = MatchMakerClient.lobbyJoined.HasValue ? JoinResult.FULL : JoinResult.DENIED;
+                joinResult = MatchMakerClient.lobbyJoined.HasValue ? JoinResult.FAILED_GAME_FULL : JoinResult.FAILED;
                 Debug.LogError("MatchMakerClient.JoinLobby failed (" + joinResult + ")");
                 yield break;
             }
@@ -470,7 +470,7 @@ public class PlatformDev : PlatformBase {
         if (platformInited != BusyState.DONE) return;
         // Availability follows the matchmaker connection each frame once initialisation has
         // finished.
-        onlineAvailable = MatchMakerClient.isConnected ? OnlineAvailability.AVAILABLE : OnlineAvailability.NOT_AVAILABLE;
+        onlineAvailable = MatchMakerClient.isConnected ? OnlineAvailability.AVAILABLE : OnlineAvailability.NO_CONNECTION;
     }
 	
 	#endregion

@@ -74,7 +74,7 @@ public abstract class ScreenBase : KoroutineBehaviour
 
 					// Players without a cursor, or with an inactive one, are skipped so they
 					// cannot trigger menu or back.
-					if (UIInput.uiControl == UIControl.PLAYER_POINTERS && (player.cursor == null || player.cursor.state == CursorState.INACTIVE))
+					if (UIInput.uiControl == UIControl.PLAYER_POINTERS && (player.cursor == null || player.cursor.state == CursorState.HIDDEN))
 						continue;
 
 					if (player.controller.GetButtonDown (InputAction.MENU))

@@ -131,7 +131,7 @@ public class ScreenChallengeLadder : ScreenBase
 	{
 		if(voice != Voice.NONE)
 			AudioHandler.PlayVoice(voiceCharacter != Character.NONE? voiceCharacter: voiceCharacterAlt, voice);
-		msgEsc = msgMenu = msgCancel = Msg.ANY;
+		msgEsc = msgMenu = msgCancel = Msg.START;
 		// Any button sends START, possibly more than once over the four seconds; after that START
 		// is sent only if the state has not already changed.
 		for(float t = 0; t < 4; t += Time.deltaTime)

@@ -245,9 +245,9 @@ public class ScreenGameResults : ScreenBase {
 			}
 			comp.SetPlayer(resultPlayer.nr, showPlayerNames ? name : string.Empty, canOpenPlayerProfile);
 			comp.SetHitsOuts(resultPlayer.hits, resultPlayer.outs);
-			// Disconnected players are drawn with the UI icon variant instead of their chosen
+			// Disconnected players are drawn with the static-noise variant instead of their chosen
 			// skin.
-			comp.SetCharacter(resultPlayer.character, !resultPlayer.disconnected ? resultPlayer.variant : CharacterVariant.UI_ICON);
+			comp.SetCharacter(resultPlayer.character, !resultPlayer.disconnected ? resultPlayer.variant : CharacterVariant.STATIC_ALT);
 			playerBars.Add(bar);
 			// Indexed by player number, which must be 0 to 3. Slots for absent players stay null,
 			// and the online-choice methods skip them.

@@ -283,9 +283,9 @@ public class ScreenPlayers : ScreenBase {
 
   public void ShowStartButton(bool enabled) {
 	btStart.visible = enabled;
-	// Whether the start button is shown decides which message msgMenu sends: a return to the menu
-	// when it is visible, a return to the lobby when it is hidden.
-	msgMenu = enabled ? Msg.RETURNED_TO_MENU : Msg.RETURNED_TO_LOBBY;
+	// Whether the start button is shown decides which message msgMenu sends: the start button's
+	// when it is visible, the options button's when it is hidden.
+	msgMenu = enabled ? Msg.SEL_STAGES : Msg.SEL_OPTIONS;
   }
   public void DontQuitWithB() {
     msgCancel = Msg.NONE;

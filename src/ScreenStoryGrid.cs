@@ -50,7 +50,7 @@ public class ScreenStoryGrid : ScreenBase
         base.OnOpen(screenTypePrev);
 
         btBack.onClick = BackClicked;
-        msgCancel = msgEsc = msgMenu = Msg.CANCEL;
+        msgCancel = msgEsc = msgMenu = Msg.NONE;
         boxes = new List<StoryEventBox>();
 
         // The 3d parent is made only once and kept across later openings.

@@ -21,7 +21,6 @@ public class ScreenUnlock : ScreenBase {
             GameStates.Send(Msg.BACK, -1);
         };
 
-        // These send BACK until Done() switches them to OK.
         msgEsc = msgMenu = msgCancel = Msg.BACK;
     }
     
@@ -57,7 +56,7 @@ public class ScreenUnlock : ScreenBase {
     void Done()
     {
         btOk.visible = true;
-        // Once text is set, Esc, Menu and Cancel send OK the same way the button does.
-        msgCancel = msgEsc = msgMenu = Msg.OK;
+        // Once text is set, Esc, Menu and Cancel send BACK the same way the button does.
+        msgCancel = msgEsc = msgMenu = Msg.BACK;
     }
 }
