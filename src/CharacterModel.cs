@@ -511,7 +511,7 @@ public class CharacterModel : KoroutineBehaviour
     /// itself.
     /// </summary>
     public void SetAnimTime(floatf t) {
-        anim[currentAnim].normalizedTime = t;
+        anim[currentAnim].normalizedTime = (float)t;
         anim.Play();        // otherwise sampling wouldn't work
         anim.Sample();
         anim.Stop();

@@ -7,7 +7,7 @@ using Rewired;
 /// Value type that wraps one Rewired player, or follows whichever device was used last when the
 /// type is ALL.
 /// </summary>
-public struct Controller {
+public partial struct Controller {
 
   private ControllerType controllerType;
   private Rewired.Player rePlayer;

@@ -1,10 +1,17 @@
 /// <summary>
-/// NONE is 0, and ALL at 1 is a plain value, not a bit mask.
+/// The kind of a Controller, nested in it so that files importing Rewired see Rewired's own
+/// ControllerType under that name.
 /// </summary>
-public enum ControllerType : int
+public partial struct Controller
 {
-	NONE			= 0,
-	ALL				= 1,
-	MOUSE_KEYBOARD	= 2,
-	JOYSTICK		= 3,
+	/// <summary>
+	/// NONE is 0, and ALL at 1 is a plain value, not a bit mask.
+	/// </summary>
+	public enum ControllerType : int
+	{
+		NONE			= 0,
+		ALL				= 1,
+		MOUSE_KEYBOARD	= 2,
+		JOYSTICK		= 3,
+	}
 }

@@ -22,6 +22,23 @@ public class GameStatesChallenge : GameStatesBase {
 	
 	public int debugStartChallenge = 0;
 	public const int CONTINUES_START = 2;
+
+	/// <summary>A step of the ladder as a challenge: its number and whether it is above the highest step reached.</summary>
+	public struct ChallengeStep {
+		public int id;
+		public bool isLocked;
+	}
+
+	/// <summary>The highest step of the ladder reached in this run.</summary>
+	public static int highestUnlockedId;
+
+	public static ChallengeStep Challenge {
+		get { return new ChallengeStep { id = challengeNr, isLocked = challengeNr > highestUnlockedId }; }
+	}
+
+	public static void UnlockNext(ChallengeStep challenge) {
+		highestUnlockedId = Mathf.Max(highestUnlockedId, challenge.id + 1);
+	}
 	
 	public GameStatesChallenge() {}
 	
@@ -42,6 +59,7 @@ public class GameStatesChallenge : GameStatesBase {
 			else if (oldState == GameState.LOBBY_CHALLENGE) {
 				// Init values.
 				challengeNr = 0;
+				highestUnlockedId = 0;
 				nContinues = CONTINUES_START;
 				mainPlayer = Player.Get(0);
 				if (challengeMatches == null) {

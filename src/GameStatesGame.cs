@@ -54,6 +54,8 @@ public class GameStatesGame : GameStatesBase
 	public bool pauseAllowed;
 	bool pauseRequested;
 	bool gotAllReady;
+	// The host numbers its matches; MP_ALL_READY hands the number to every peer.
+	static int matchNr;
 	
 	KoroutineBehaviour.KoroutineId kUpdatePlayerInfos;
 	KoroutineBehaviour.KoroutineId kGameStart;
@@ -437,6 +439,13 @@ public class GameStatesGame : GameStatesBase
 	
 	bool ProcessMsgGame(GameState state, Message message) {
 		switch (message.msg) {
+		case Msg.MP_START_GAME: {
+			Player player = Player.Get(message.playerNr);
+			if (player != null && player.peer != null) {
+				player.peer.inMatch = player.peer.ready = true;
+			}
+			break;
+		}
 		case Msg.MP_ALL_READY:
 			gotAllReady = true;
 			Debug.Log("MP_ALL_READY   matchnr "+message.index+"   ishost "+P2P.isHost);
@@ -704,9 +713,9 @@ public class GameStatesGame : GameStatesBase
 			localPeer.inMatch = true;
 			localPeer.ready = true;
 			// Keeps resending MP_START_GAME every frame until every player counted by
-			// Player.CountPlayers is ready in the match.
-			while (!localPeer.ReadyInMatch(Player.CountPlayers())) {
-				localPeer.SendAllTimed(Msg.MP_START_GAME, localPeer.playerNr);
+			// Player.nPlayersInMatch is ready in the match.
+			while (!localPeer.ReadyInMatch(Player.nPlayersInMatch)) {
+				localPeer.SendAllTimed(Msg.MP_START_GAME, localPeer.playerNr, -1);
 				yield return null;
 			}
 			
@@ -717,7 +726,7 @@ public class GameStatesGame : GameStatesBase
 				// gotAllReady is cleared first so that a flag left over from an earlier match
 				// cannot skip the wait.
 				gotAllReady = false;
-				localPeer.SendAllTimed(Msg.MP_ALL_READY, P2P.localPeer.playerNr, 0.01f);
+				localPeer.SendAllTimed(Msg.MP_ALL_READY, P2P.localPeer.playerNr, ++matchNr);
 				while (!gotAllReady) yield return null;
 			}
 			else {

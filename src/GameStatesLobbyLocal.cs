@@ -42,7 +42,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 				Player.ResetAll();
 				Player.ForAll(delegate(Player player)
 				{
-					player.ResetTeam(curGameSettings.gameMode, randomize: false);
+					player.ResetTeam(curGameSettings.gameMode, changeAnyway: false);
 				});
 				Player player2 = Player.Get(0);
 				Controller controller = Platform.current.GetPrimaryController();
@@ -66,13 +66,13 @@ public class GameStatesLobbyLocal : GameStatesLobby
 	protected override void SetLooks(GameState oldState, GameState newState)
 	{
 		this.screenPlayers.SetPlayerLayout((!(GameSettings.current.gameMode != GameMode._1v1)) ? LobbyPlayerLayout.TWO : LobbyPlayerLayout.FOUR);
-		this.screenPlayers.ShowOptionsButton(active: true);
-		this.screenPlayers.ShowInviteFriends(active: false);
-		this.screenPlayers.ShowSettings(active: true);
+		this.screenPlayers.ShowOptionsButton(enabled: true);
+		this.screenPlayers.ShowInviteFriends(visible: false);
+		this.screenPlayers.ShowSettings(visible: true);
 		this.screenPlayers.SetGameModeButtonActive(active: false);
-		this.screenPlayers.ShowBackButton(active: true);
-		this.screenPlayers.ShowEjectButtons(show: true);
-		this.screenPlayers.ShowCpuButtons(show: true);
+		this.screenPlayers.ShowBackButton(visible: true);
+		this.screenPlayers.ShowEjectButtons(visible: true);
+		this.screenPlayers.ShowCpuButtons(visible: true);
 		this.screenPlayers.SetTextUnselected(TextHandler.Get("PLAYER_UNSEL_LOCAL"));
 	}
 
@@ -175,7 +175,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 				targetPlayer.aiLevel = this.lastSelectedCpuLevel;
 				targetPlayer.selected = false;
 				this.AddPlayer(targetPlayer);
-				this.UpdatePlayer(targetPlayer, randomize: false);
+				this.UpdatePlayer(targetPlayer, play_selection_anim: false);
 			}
 			break;
 		case Msg.SEL_CPU_LEVEL:
@@ -256,7 +256,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			// Teams depend on the mode, so every player is reset and redrawn after a mode change.
 			Player.ForAll(delegate(Player p)
 			{
-				p.ResetTeam(curGameSettings.gameMode, randomize: false);
+				p.ResetTeam(curGameSettings.gameMode, changeAnyway: false);
 				this.screenPlayers.SetTeam(p.nr, p.team);
 			});
 			this.UpdateAllPlayers();
@@ -264,7 +264,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			break;
 		case Msg.SEL_STAGES:
 			AudioHandler.PlaySfx(Sfx.LOBBY_START_GAME);
-			this.OpenStageSelect(editMultiState: true);
+			this.OpenStageSelect(canGoBack: true);
 			break;
 		case Msg.BACK:
 			GameStatesMenu.JumpTo(ScreenType.MENU_VERSUS, ScreenTransition.MOVE_RIGHT);
@@ -277,7 +277,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 				Player player3 = ((player.cpuSelecting <= -1) ? player : Player.Get(player.cpuSelecting));
 				player3.characterSelected = (Character)num2;
 				player3.variant = CharacterVariant.DEFAULT;
-				this.UpdatePlayer(player3, randomize: false);
+				this.UpdatePlayer(player3, play_selection_anim: false);
 			}
 			break;
 		case Msg.QUIT:

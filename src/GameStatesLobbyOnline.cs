@@ -339,7 +339,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                     player.peer.ResetPing();
                 }
             });
-            P2P.SetPinging(value: true);
+            P2P.SetPinging(mp: true);
             success = true;
         }
         finally
@@ -448,7 +448,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
         {
             StopKoroutine(kMatch);
         }
-        P2P.SetPinging(value: false, 0f);
+        P2P.SetPinging(mp: false, 0f);
         Platform.current.Notify(PlatformNotification.LOBBY_LEFT, -1f);
         if (newState == GameState.MENU)
         {
@@ -802,13 +802,13 @@ public class GameStatesLobbyOnline : GameStatesLobby
                                             P2P.SetHostOpen(open: false);
                                         }
                                         AudioHandler.PlaySfx(Sfx.LOBBY_START_GAME);
-                                        OpenStageSelect(force_open: false, (GameSettings.onlineMode != OnlineMode.RANKED) ? ScreenType.PLAYERS_STAGE : ScreenType.PLAYERS_STAGE_RANKED);
+                                        OpenStageSelect(canGoBack: false, (GameSettings.onlineMode != OnlineMode.RANKED) ? ScreenType.PLAYERS_STAGE : ScreenType.PLAYERS_STAGE_RANKED);
                                         screenPlayers.StopCountDown();
                                         if (GameSettings.onlineMode == OnlineMode.RANKED)
                                         {
                                             (screenStage as ScreenPlayersStageRanked).StopPoolingStats();
                                             GameStates.instance.Stats.SetStatValue(StatID.lastMatchCompleted, 0L);
-                                            GameStates.instance.Stats.UploadCachedStatsToServer();
+                                            GameStates.instance.Stats.UploadCachedStatsToServer(false, false);
                                         }
                                     }
                                     else if (msg == Msg.PEER_SEL_STAGE)
@@ -1097,7 +1097,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
             decisions[pos++] = (int)p.character;
             if (p.characterSelectedRandom)
             {
-                p.variant = p.GetVariantRandom(fixedOnly: false);
+                p.variant = p.GetVariantRandom(any: false);
             }
             else
             {
@@ -1179,7 +1179,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
             localOrderNr = 0;
         }
         orderNr[p.nr] = 0;
-        p.JoinMatch(setCharacterSelected: true, "playerjoin");
+        p.JoinMatch(join: true, "playerjoin");
     }
 
     private void SetReady(int playerNr, bool ready)

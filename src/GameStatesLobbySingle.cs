@@ -111,7 +111,7 @@ public class GameStatesLobbySingle : GameStatesLobby {
         if (newState == GameState.LOBBY_TUTORIAL) {
           var ai = Player.Get(1);
           ai.isAI = true;
-          ai.JoinMatch();
+          ai.JoinMatch(true);
           Debug.Log("ai player controller: " + ai.controller);
           ai.ResetTeam(GameMode.TUTORIAL, true);
           ai.character = Character.KID;
@@ -255,7 +255,7 @@ public class GameStatesLobbySingle : GameStatesLobby {
           GameStatesChallenge.variantSelected = mainPlayer.variant;
           GameStates.Set(GameState.CHALLENGE_LADDER);
         } else {
-          OpenStageSelect(forward: true, fromLobby: ScreenType.PLAYERS_STAGE);
+          OpenStageSelect(canGoBack: true, screenType: ScreenType.PLAYERS_STAGE);
         }
         break;
       }

@@ -59,7 +59,7 @@ public class GameStatesMenu : GameStatesBase
 			// whatever scene is already loaded.
 			if (!DebugSettings.instance.skipStartSceneLoad && !DebugSettings.instance.quickStartOnline)
 			{
-				yield return StartCoroutine(StageHandler.CLoadStage(Stage.TITLE, createNewContext: true));
+				yield return StartCoroutine(StageHandler.CLoadStage(Stage.TITLE, addNewCamera: true));
 			}
 			screenIntroTitle = UIScreen.Open(ScreenType.INTRO, ScreenTransition.NONE) as ScreenIntroTitle;
 			// Stored so MENU keeps the same background as the intro instead of picking a new one.
@@ -71,7 +71,7 @@ public class GameStatesMenu : GameStatesBase
 			// stage has to be loaded here.
 			if (stageMenu == Stage.NONE && !DebugSettings.instance.skipMenuSceneLoad)
 			{
-				yield return StartCoroutine(StageHandler.CLoadStage(Stage.TITLE, createNewContext: true));
+				yield return StartCoroutine(StageHandler.CLoadStage(Stage.TITLE, addNewCamera: true));
 			}
 			Player.ResetAll();
 			UIScreen.StopShake();

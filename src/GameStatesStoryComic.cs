@@ -93,7 +93,7 @@ public class GameStatesStoryComic: GameStatesBase {
 			if (defaultComicType == ComicType.POSTMATCH) {
 				SetEventResult(EventResult.WON);
 			}
-			storyEvent.ApplyToPlayersAndSettings();
+			storyEvent.ApplyToPlayersAndSettings(0);
 		}
 
 		// A lost or aborted match shows no comic; START routes straight to the story grid with the

@@ -10,7 +10,7 @@ public class InputConfig
     /// Returns the first map the player has for this controller type, or null when the player has
     /// none, so callers must handle a missing map.
     /// </summary>
-    public static ControllerMap GetMap(Player rePlayer, ControllerType controllerType)
+    public static ControllerMap GetMap(Rewired.Player rePlayer, ControllerType controllerType)
     {
         foreach (ControllerMap map in rePlayer.controllers.maps.GetAllMaps(controllerType)) {
             return map; // use the first that works

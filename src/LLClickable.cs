@@ -3,10 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// A control that a cursor can hover and click; the events carry the player's number (-1 for the
-/// shared cursor). SetActive(false) greys it out and stops it taking hover and clicks; visible
-/// hides it. InitNeeded runs once, at Awake or at the first Init, whichever comes first.
+/// shared cursor). SetActive(false) greys it out and stops it taking hover and clicks. InitNeeded runs once, at Awake or at the first Init, whichever comes first.
 /// </summary>
-public class LLClickable : MonoBehaviour
+public class LLClickable : LLControl
 {
 	public delegate void ControlDelegate(int playerNr);
 
@@ -32,12 +31,6 @@ public class LLClickable : MonoBehaviour
 
 	protected bool hovered;
 	private bool initDone;
-
-	public bool visible
-	{
-		get { return gameObject.activeSelf; }
-		set { gameObject.SetActive(value); }
-	}
 
 	protected virtual void Awake()
 	{
@@ -85,7 +78,7 @@ public class LLClickable : MonoBehaviour
 		}
 	}
 
-	public virtual void OnHoverOut(int playerNr)
+	public virtual void OnHoverOut(int playerNr = -1)
 	{
 		hovered = false;
 		UpdateLooks();

@@ -2,11 +2,17 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Base of the composite controls (rows, bars, player infos), with helpers that make UI pieces in
-/// code: an image from a sprite, or an empty panel, placed under a parent at x, y.
+/// Base of the UI controls (buttons, rows, bars, player infos): visible shows or hides one; and
+/// helpers that make UI pieces in code: an image from a sprite, or an empty panel, at x, y.
 /// </summary>
 public class LLControl : MonoBehaviour
 {
+	public bool visible
+	{
+		get { return gameObject.activeSelf; }
+		set { gameObject.SetActive(value); }
+	}
+
 	public static Image CreateImage(Transform parent, Sprite sprite, float x = 0f, float y = 0f)
 	{
 		RectTransform rt = CreatePanel(parent, sprite != null ? sprite.name : "Image", x, y);

@@ -15,12 +15,6 @@ public class LLImageText : LLControl
 	private string text = string.Empty;
 	private readonly List<Image> images = new List<Image>();
 
-	public bool visible
-	{
-		get { return gameObject.activeSelf; }
-		set { gameObject.SetActive(value); }
-	}
-
 	public void Init()
 	{
 		SetText(text);

@@ -195,6 +195,20 @@ public class LocalPeer : Peer
 		Debug.LogError("OnPlayerReady: this peer (" + peerId + ") is not a host");
 	}
 
+	/// <summary>Whether this peer and the others, nPlayers of them in all, are in the match and ready.</summary>
+	public bool ReadyInMatch(int nPlayers)
+	{
+		int n = (inMatch && ready) ? 1 : 0;
+		ForAllOthers(delegate(Peer other)
+		{
+			if (other.inMatch && other.ready)
+			{
+				n++;
+			}
+		});
+		return n >= nPlayers;
+	}
+
 	public PeerStatus GetPeerStatus()
 	{
 		return this.peerStatus;

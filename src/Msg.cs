@@ -89,6 +89,7 @@ public enum Msg : int
 	MP_PLATFORM_DISCONNECTED		= 125,
 	MP_SYNC_CONTINUE				= 126,
 	MP_ALL_READY					= 127,
+	MP_START_GAME					= 128,
 
 	/// <summary>
 	/// Peer values start at 152, and 150, 151 and 157 have no member.

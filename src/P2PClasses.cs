@@ -246,6 +246,12 @@ public class Peer
 	[NonSerialized]
 	public bool readyToSync = false;
 
+	/// <summary>Set when the peer tells (MP_START_GAME) that its match is set up and it is ready to start.</summary>
+	[NonSerialized]
+	public bool inMatch;
+	[NonSerialized]
+	public bool ready;
+
 	[NonSerialized]
 	List<PingBusy> pingsBusy;
 	[NonSerialized]

@@ -329,7 +329,7 @@ public class Player
 	}
 
 	// reset team
-	public void ResetTeam( GameMode gameMode, bool changeAnyway )
+	public void ResetTeam( GameMode gameMode, bool changeAnyway = false )
 	{
 		switch ( gameMode ) {
 		case GameMode.STRIKERS:

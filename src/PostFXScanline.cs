@@ -68,7 +68,7 @@ public class PostFXScanline : MonoBehaviour
         enabled = true;
         // Restarts the scan from distance 0 at the new position.
         _scanlineDist = 0;
-        scanPosition = pScanPos;
+        scanPosition = (Vector3)pScanPos;
         _material.SetVector("_WorldSpaceScannerPos", scanPosition);
     }
 

@@ -357,7 +357,7 @@ public class GameStatesGameResult : GameStatesBase
 	public override bool ProcessMsg(GameState state, Message message)
 	{
 		if(state != GameState.GAME_RESULT) return true;
-		if(GameStatesLobbyOnline.instance != null) GameStatesLobbyOnline.instance.ProcessMsgAlsoResults(state, message);
+		if(GameStatesLobbyOnline.instance != null) GameStatesLobbyOnline.instance.ProcessMsgAlsoResults(state, message, true);
 
 
 		// While the error dialog is open every message is consumed here, apart from what the

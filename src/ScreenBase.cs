@@ -25,10 +25,10 @@ public abstract class ScreenBase : KoroutineBehaviour
 	/// Disabling the component also stops Unity calling its Update-style messages while the screen
 	/// is inactive.
 	/// </summary>
-	public virtual void SetActive(bool _active)
+	public virtual void SetActive(bool active)
 	{
-		isActive = _active;
-		enabled = _active;
+		isActive = active;
+		enabled = active;
 	}
 
 	public bool GetActive ()

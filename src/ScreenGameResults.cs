@@ -192,7 +192,7 @@ public class ScreenGameResults : ScreenBase {
 		shownButtons = true;
 	}
 	
-	public void SetResult(List<CachedPlayer> resultPlayers, int nWinners, bool tied, bool showPlayerNames) {
+	public void SetResult(List<CachedPlayer> resultPlayers, int nWinners, bool tied, bool showPlayerNames = true) {
 		if (nWinners == 0) {
 			TextHandler.SetTextCode(lbWinner, "RESULT_TXT_ABORT");
 		}

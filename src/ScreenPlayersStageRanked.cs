@@ -14,6 +14,8 @@ public class ScreenPlayersStageRanked : ScreenPlayersStage
 
     public Transform userInfo;
     public Transform opponentInfo;
+    public float renderOffsetX = 380f;
+    public float renderScale = 0.5f;
 
     private bool stopPoolingStats = false;
     private Coroutine playersInfoWatchdog;
@@ -197,5 +199,15 @@ public class ScreenPlayersStageRanked : ScreenPlayersStage
                 yield break;
             }
         }
+    }
+
+    /// <summary>
+    /// Where a player's character render goes beside its info: on its side of the screen, half
+    /// size, the right one mirrored to face the left one.
+    /// </summary>
+    private Vector2 GetCharacterRenderCustomPosition(Character character, out Vector3 scale, Side side)
+    {
+        scale = new Vector3(side == Side.RIGHT ? -renderScale : renderScale, renderScale, 1f);
+        return new Vector2(side == Side.RIGHT ? renderOffsetX : -renderOffsetX, 0f);
     }
 }

@@ -208,7 +208,7 @@ public class ScreenStoryGrid : ScreenBase
             if (boxZoomed == null)
             {
                 boxSelected = null;
-                box.SetSelected(false, animated: false);
+                box.SetSelected(false, _details: false);
             }
         };
 
@@ -266,7 +266,7 @@ public class ScreenStoryGrid : ScreenBase
         {
             AudioHandler.PlaySfx(Sfx.LOBBY_CHAR_SELECT);
             boxZoomed = box;
-            box.SetSelected(true, animated: true);
+            box.SetSelected(true, _details: true);
             ForAllBoxes(_box => _box.SetActive(false));
             if (co != null)
                 StopCoroutine(co);

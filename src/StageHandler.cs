@@ -167,7 +167,7 @@ public class StageHandler : MonoBehaviour {
         }
     }
 
-    public static Stage GetRandomStage(bool only_unlocked) {
+    public static Stage GetRandomStage(bool only_unlocked = false) {
 
         List<Stage> stages = StageHandler.stages3d;
 
@@ -196,4 +196,18 @@ public class StageHandler : MonoBehaviour {
         }
     }
 
+
+    /// <summary>
+    /// The posterize colours of a stage's comic panels: each source colour is mapped to its
+    /// destination with its weight. Every stage uses the neutral mapping, which keeps each colour.
+    /// </summary>
+    public static void SetPosterizeFx(Stage stage,
+            ref Color colorSrc0, ref Color colorSrc1, ref Color colorSrc2,
+            ref float weight0, ref float weight1, ref float weight2,
+            ref Color colorDest0, ref Color colorDest1, ref Color colorDest2) {
+        colorDest0 = colorSrc0 = Color.black;
+        colorDest1 = colorSrc1 = Color.gray;
+        colorDest2 = colorSrc2 = Color.white;
+        weight0 = weight1 = weight2 = 1f;
+    }
 }

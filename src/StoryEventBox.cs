@@ -110,8 +110,8 @@ public class StoryEventBox : LLClickable
 			{
 				// This count is never reset here, so it only stays correct if SetEvent runs once.
 				numPlayableCharacters++;
-				// A playable slot with no fixed character shows the MUG portrait.
-				Character c = (pi.character != Character.NONE? pi.character: Character.MUG);
+				// A playable slot with no fixed character shows the random portrait.
+				Character c = (pi.character != Character.NONE? pi.character: Character.RANDOM);
 				btPlayers[pi.buttonIndex].btCharacter.SetSprite(GameStates.instance.assetLinks.GetCharacterSelectionPortrait(c, false));
 				// The first playable player becomes the default selection; selectedPlayer stays -1
 				// when none are playable.
@@ -171,7 +171,7 @@ public class StoryEventBox : LLClickable
 		// Layer 5 is Unity's built-in UI layer.
 		goEffect.layer = 5;
 		RawImage imEffect = goEffect.AddComponent<RawImage>();
-		imEffect.texture = BundleHandler.LoadFromBundle<Texture>(Bundle.MENU, "hitEffect2StoryUnlock");
+		imEffect.texture = BundleHandler.LoadFromBundle<Texture>(BundleType.MENU, "hitEffect2StoryUnlock");
 		Rect rect = new Rect(0, 1.0f/2, 0.33f, 1.0f/2);
 		for(int i = 0; i < 20; i ++)
 		{
@@ -256,7 +256,7 @@ public class StoryEventBox : LLClickable
 		btStart.SetActive(false);
 	}
 
-	public void SetSelected(bool _selected, bool _details)
+	public void SetSelected(bool _selected, bool _details = false)
 	{
 		if(_selected)
 		{

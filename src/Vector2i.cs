@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Two-dimensional vector of ints: grid cells and pixel offsets.
@@ -21,6 +22,8 @@ public struct Vector2i : IEquatable<Vector2i>
 	public static Vector2i operator -(Vector2i a, Vector2i b) { return new Vector2i(a.x - b.x, a.y - b.y); }
 	public static bool operator ==(Vector2i a, Vector2i b) { return a.x == b.x && a.y == b.y; }
 	public static bool operator !=(Vector2i a, Vector2i b) { return !(a == b); }
+
+	public static implicit operator Vector2(Vector2i v) { return new Vector2(v.x, v.y); }
 
 	public bool Equals(Vector2i other) { return this == other; }
 	public override bool Equals(object obj) { return obj is Vector2i && this == (Vector2i)obj; }

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Three-dimensional vector of ints.
@@ -21,6 +22,8 @@ public struct Vector3i : IEquatable<Vector3i>
 
 	public static bool operator ==(Vector3i a, Vector3i b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
 	public static bool operator !=(Vector3i a, Vector3i b) { return !(a == b); }
+
+	public static implicit operator Vector3(Vector3i v) { return new Vector3(v.x, v.y, v.z); }
 
 	public bool Equals(Vector3i other) { return this == other; }
 	public override bool Equals(object obj) { return obj is Vector3i && this == (Vector3i)obj; }

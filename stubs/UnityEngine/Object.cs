@@ -132,6 +132,7 @@ namespace UnityEngine
 			sceneHandle = inScene ? SceneManager.activeHandle : -1;
 			tf = new Transform();
 			Attach(tf);
+			if (inScene) EngineLoop.Register(tf);
 		}
 
 		internal void Attach(Component c)
@@ -147,8 +148,15 @@ namespace UnityEngine
 			int i = components.IndexOf(old);
 			components[i] = newTf;
 			newTf.go = this;
+			newTf.parentTf = old.parentTf;
+			if (old.parentTf != null) old.parentTf.children[old.parentTf.children.IndexOf(old)] = newTf;
+			foreach (Transform child in old.children) {
+				child.parentTf = newTf;
+				newTf.children.Add(child);
+			}
 			tf = newTf;
 			old.destroyed = true;
+			if (inScene) EngineLoop.Register(newTf);
 		}
 
 		public Transform transform { get { return tf; } }
@@ -186,6 +194,7 @@ namespace UnityEngine
 				if (type != tf.GetType()) ReplaceTransform((Transform)Activator.CreateInstance(type, true));
 				return tf;
 			}
+			if ((typeof(EventSystems.UIBehaviour).IsAssignableFrom(type) || type == typeof(Canvas)) && !(tf is RectTransform)) ReplaceTransform(new RectTransform());
 			Component c = EngineLoop.Construct(type);
 			Attach(c);
 			EngineLoop.Added(c);
@@ -269,6 +278,8 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value = null) { EngineLoop.Message(this, methodName, value, false); }
 		public void BroadcastMessage(string methodName, object value = null) { EngineLoop.Message(this, methodName, value, true); }
+
+		public static GameObject CreatePrimitive(PrimitiveType type) { return Primitives.Create(type); }
 
 		public static GameObject Find(string name)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Resolution and Cursor: a 1280x720 window that takes the
+// Stand-in for UnityEngine.Screen and Resolution: a 1280x720 window that takes the
 // resolution it is given; nothing is shown.
 namespace UnityEngine
 {

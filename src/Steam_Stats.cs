@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The player's stats kept by Steam, one stat per StatID under its name. Init asks Steam for the
+/// current values and caches them; changes go to the cache and a queue, and the upload writes the
+/// queue to Steam and stores it. Global stats are uploaded only when asked for.
+/// </summary>
+public class Steam_Stats : Stats
+{
+	private Steamworks.Callback<Steamworks.UserStatsReceived_t> userStatsReceived;
+
+	public override void Init(string currentUserID)
+	{
+		currentState = State.initializing;
+		if (Platform.current.platformInited == BusyState.FAILED)
+		{
+			currentState = State.notInitialized;
+			OnStatsInitializedWrapper(false);
+			return;
+		}
+		if (userStatsReceived == null)
+		{
+			userStatsReceived = Steamworks.Callback<Steamworks.UserStatsReceived_t>.Create(OnUserStatsReceived);
+		}
+		if (!Steamworks.SteamUserStats.RequestCurrentStats())
+		{
+			currentState = State.notInitialized;
+			OnStatsInitializedWrapper(false);
+		}
+	}
+
+	private void OnUserStatsReceived(Steamworks.UserStatsReceived_t pCallback)
+	{
+		if (currentState != State.initializing)
+		{
+			return;
+		}
+		bool success = pCallback.m_eResult == Steamworks.EResult.k_EResultOK;
+		if (success)
+		{
+			statsCache.Clear();
+			foreach (StatID statID in Enum.GetValues(typeof(StatID)))
+			{
+				int value;
+				if (statID != StatID.none && Steamworks.SteamUserStats.GetStat(statID.ToString(), out value))
+				{
+					statsCache[statID] = new Stat(statID, value);
+				}
+			}
+		}
+		currentState = success ? State.ready : State.notInitialized;
+		OnStatsInitializedWrapper(success);
+	}
+
+	public override long GetStatValue(StatID stat)
+	{
+		Stat cached;
+		if (!IsInitialized)
+		{
+			return -1L;
+		}
+		return statsCache.TryGetValue(stat, out cached) ? cached.value : 0L;
+	}
+
+	public override long GetStatValueForUser(string userID, StatID stat)
+	{
+		Dictionary<StatID, Stat> cache;
+		Stat cached;
+		if (opponentsStatsCache.TryGetValue(userID, out cache) && cache.TryGetValue(stat, out cached))
+		{
+			return cached.value;
+		}
+		return -1L;
+	}
+
+	public override void SetStatValue(StatID stat, long newValue)
+	{
+		if (!IsInitialized)
+		{
+			return;
+		}
+		Stat cached;
+		if (!statsCache.TryGetValue(stat, out cached))
+		{
+			cached = new Stat(stat, newValue);
+			statsCache[stat] = cached;
+		}
+		cached.value = newValue;
+		statsQueue.RemoveAll(s => s.statID == stat);
+		statsQueue.Add(cached);
+	}
+
+	public override void IncrementStatValue(StatID stat)
+	{
+		SetStatValue(stat, GetStatValue(stat) + 1);
+	}
+
+	public override void UploadCachedStatsToServer(bool refreshLocalCacheAfterUpload, bool uploadGlobalStats)
+	{
+		if (!IsInitialized)
+		{
+			return;
+		}
+		currentState = State.pushingStat;
+		foreach (Stat stat in statsQueue)
+		{
+			if (uploadGlobalStats || !IsStatGlobal(stat.statID))
+			{
+				Steamworks.SteamUserStats.SetStat(stat.statID.ToString(), (int)stat.value);
+			}
+		}
+		statsQueue.Clear();
+		Steamworks.SteamUserStats.StoreStats();
+		// The cache already holds what was stored, so it needs no refresh afterwards.
+		currentState = State.ready;
+	}
+}
