@@ -4,9 +4,9 @@ using UnityEngine.Events;
 
 /// <summary>
 /// The stage's background: its size and the camera's limits, its music, its stage blocks, its
-/// light (normal or eclipse) and the goals or net of the modes that need them. StartUp makes it
-/// for the loaded stage from the BG view; the state (normal, eclipse, heaven, black), the stage
-/// time and its time scale are shared.
+/// light (normal or eclipse) and the goals or net of the modes that need them. A stage scene holds
+/// one, made from the BG view; the state (normal, eclipse, heaven, black), the stage time and its
+/// time scale are shared.
 /// </summary>
 public class BG : MonoBehaviour
 {
@@ -26,7 +26,7 @@ public class BG : MonoBehaviour
 	[Serializable]
 	public class EclipseEvent : UnityEvent<bool> { }
 
-	public static BG instance;
+	private static BG current;
 	public static float timeScale = 1f;
 	public static float time;
 
@@ -52,21 +52,28 @@ public class BG : MonoBehaviour
 	public GameObject pfVolleyballNet;
 	public GameObject tfVisuals;
 
-	private void Awake()
+	/// <summary>The background of the loaded stage scene, made from the BG view when first asked for.</summary>
+	public static BG instance
 	{
-		GameStates.CheckSingleton(this, ref instance);
+		get {
+			if (current == null) {
+				GameObject ob = Instantiate(BundleHandler.LoadFromBundle<GameObject>(BundleType.GAME, "BG"));
+				ob.name = "BG " + StageHandler.curStage;
+				current = ob.GetComponent<BG>();
+				current.is2D = StageHandler.curStage.ToString().EndsWith("_2D");
+			}
+			return current;
+		}
 	}
 
-	/// <summary>Makes the background of the loaded stage, once per stage scene.</summary>
+	private void Awake()
+	{
+		GameStates.CheckSingleton(this, ref current);
+	}
+
+	/// <summary>Starts the background of the loaded stage.</summary>
 	public static void StartUp()
 	{
-		if (instance == null) {
-			GameObject pf = BundleHandler.LoadFromBundle<GameObject>(BundleType.GAME, "BG");
-			GameObject ob = Instantiate(pf);
-			ob.name = "BG " + StageHandler.curStage;
-			instance = ob.GetComponent<BG>();
-			instance.is2D = StageHandler.curStage.ToString().EndsWith("_2D");
-		}
 		time = 0f;
 		state = BGState.NOT_SET;
 		SetState(BGState.NORMAL);
@@ -84,9 +91,7 @@ public class BG : MonoBehaviour
 			return;
 		}
 		state = newState;
-		if (instance != null) {
-			instance.eclipseEvents.Invoke(state == BGState.ECLIPSE);
-		}
+		instance.eclipseEvents.Invoke(state == BGState.ECLIPSE);
 	}
 
 	public static void FlipBGState()
@@ -96,7 +101,7 @@ public class BG : MonoBehaviour
 
 	public static void SetVisible(bool visible)
 	{
-		if (instance != null && instance.tfVisuals != null) {
+		if (instance.tfVisuals != null) {
 			instance.tfVisuals.SetActive(visible);
 		}
 	}

@@ -587,9 +587,9 @@ public class CharacterModel : KoroutineBehaviour
         KoroutineId kId = caller.SetFinalizer(null);
         try {
             float tt = Time.realtimeSinceStartup;
-            // Walks every Character value from KID up to, not including, NONE, so the enum must be
-            // contiguous there and each value needs model values.
-            for(Character character=Character.KID; character<Character.NONE; character++) {
+            // Walks the normal characters, KID up to, not including, _MAX_NORMAL; each needs model
+            // values.
+            for(Character character=Character.KID; character<Character._MAX_NORMAL; character++) {
                 ModelValues mv = Assets.GetCharacterModelValues(character, CharacterVariant.DEFAULT);
                 yield return caller.StartKoroutine(KGetPrefab(caller, mv, null));
             }
@@ -607,7 +607,7 @@ public class CharacterModel : KoroutineBehaviour
         KoroutineId kId = caller.SetFinalizer(null);
         try {
             float tt = Time.realtimeSinceStartup;
-            for(Character character=Character.KID; character<Character.NONE; character++) {
+            for(Character character=Character.KID; character<Character._MAX_NORMAL; character++) {
                 ModelValues mv = Assets.GetCharacterModelValues(character, CharacterVariant.MODEL_ALT);
                 yield return caller.StartKoroutine(KGetPrefab(caller, mv, null));
             }

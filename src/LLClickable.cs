@@ -25,7 +25,7 @@ public class LLClickable : LLControl
 	/// <summary>The system mouse does not hover it.</summary>
 	public bool ignoreMouseHover;
 
-	/// <summary>When set, the control is only clickable while this screen is active.</summary>
+	/// <summary>When set, the control is clickable while this screen is active, instead of the one it is on.</summary>
 	[NonSerialized]
 	public ScreenBase screen;
 
@@ -64,9 +64,14 @@ public class LLClickable : LLControl
 		return catchHover;
 	}
 
+	/// <summary>Active, shown, and on an active screen (its own, unless screen names another).</summary>
 	public bool CanClick()
 	{
-		return this != null && catchHover && gameObject.activeInHierarchy && (screen == null || screen.GetActive());
+		if (this == null || !catchHover || !gameObject.activeInHierarchy) {
+			return false;
+		}
+		ScreenBase onScreen = screen != null ? screen : GetComponentInParent<ScreenBase>();
+		return onScreen == null || onScreen.GetActive();
 	}
 
 	public virtual void OnHover(int playerNr)

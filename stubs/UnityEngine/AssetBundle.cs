@@ -1,7 +1,7 @@
 // Stand-in for the engine's asset bundles and Resources: a bundle is a folder of views (see
 // ViewLoader) beside the program (Bundles/<name>), Resources is the folder Resources/ beside the
 // program; an asset with no view is, for art, a blank placeholder made by name, and for a sprite
-// sheet a set of blank sprites.
+// sheet a set of blank sprites; a bundle with no views needs no folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,9 +22,10 @@ namespace UnityEngine
 			name = Path.GetFileName(folder);
 		}
 
+		/// <summary>A bundle without a folder has no views, only placeholders.</summary>
 		public static AssetBundle LoadFromFile(string path)
 		{
-			return Directory.Exists(path) ? new AssetBundle(path) : null;
+			return new AssetBundle(path);
 		}
 
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path)

@@ -12,11 +12,13 @@ namespace UnityEngine.EventSystems
 	{
 		private GameObject selected;
 
-		/// <summary>The last event system enabled, as in the engine.</summary>
-		public static EventSystem current { get; set; }
+		private static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
 
-		private void OnEnable() { current = this; }
-		private void OnDisable() { if (current == this) current = null; }
+		/// <summary>The last event system enabled that still is, as in the engine.</summary>
+		public static EventSystem current { get { return enabledSystems.Count > 0 ? enabledSystems[enabledSystems.Count - 1] : null; } }
+
+		private void OnEnable() { enabledSystems.Add(this); }
+		private void OnDisable() { enabledSystems.Remove(this); }
 
 		public GameObject currentSelectedGameObject { get { return selected; } }
 		public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }

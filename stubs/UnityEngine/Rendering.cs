@@ -228,6 +228,8 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>A placeholder material, made by name.</summary>
+		internal Material() { }
 		public Material(Shader shader)
 		{
 			this.shader = shader;
@@ -273,6 +275,8 @@ namespace UnityEngine
 		private readonly Color32[] pixels;
 		public TextureFormat format { get; private set; }
 
+		/// <summary>A placeholder texture, made by name: it has no pixels.</summary>
+		internal Texture2D() : this(0, 0) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
@@ -310,6 +314,8 @@ namespace UnityEngine
 	{
 		public static RenderTexture active;
 
+		/// <summary>A placeholder render texture, made by name.</summary>
+		internal RenderTexture() { }
 		public RenderTexture(RenderTextureDescriptor desc)
 		{
 			width = desc.width;
