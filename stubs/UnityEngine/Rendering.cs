@@ -59,7 +59,7 @@ namespace UnityEngine
 		public float aspect { get { return PixelHeight > 0f ? PixelWidth / PixelHeight : 1f; } }
 
 		// Half the view's height in world units at that distance in front of the camera.
-		private float HalfHeight(float distance)
+		internal float HalfHeight(float distance)
 		{
 			if (orthographic) return orthographicSize;
 			return Mathf.Max(distance, 1e-5f) * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);

@@ -5,11 +5,24 @@ namespace UnityEngine
 {
 	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
+	/// <summary>A canvas drawn by a camera lies planeDistance in front of it, scaled so that its height fills the camera's view, as in the engine.</summary>
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
-		public Camera worldCamera;
-		public float planeDistance = 100f;
+		private RenderMode mode = RenderMode.ScreenSpaceOverlay;
+		private Camera cam;
+		private float distance = 100f;
+
+		public RenderMode renderMode { get { return mode; } set { mode = value; Place(); } }
+		public Camera worldCamera { get { return cam; } set { cam = value; Place(); } }
+		public float planeDistance { get { return distance; } set { distance = value; Place(); } }
+
+		internal void Place()
+		{
+			RectTransform rt = transform as RectTransform;
+			if (mode != RenderMode.ScreenSpaceCamera || cam == null || rt == null || rt.rect.height <= 0f) return;
+			transform.position = cam.transform.position + new Vector3(0f, 0f, distance);
+			transform.localScale = Vector3.one * (2f * cam.HalfHeight(distance) / rt.rect.height);
+		}
 	}
 }
 
