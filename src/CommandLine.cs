@@ -4,7 +4,8 @@ using System.Globalization;
 /// <summary>
 /// Settings from the program's arguments: -playerId N and -playerName NAME (the local user, so two
 /// instances can run side by side), -quickMatchDelay SECONDS, and the engine's -screen-width W,
-/// -screen-height H and -screen-fullscreen 0/1 (any of which overrides the resolution).
+/// -screen-height H and -screen-fullscreen 0/1 (any of which overrides the resolution), and the
+/// platform's +connect_lobby LOBBY, with which a game launched from an invite joins that lobby.
 /// </summary>
 public static class CommandLine
 {
@@ -38,6 +39,9 @@ public static class CommandLine
 			case "-screen-height":
 				screenHeight = int.Parse(value, CultureInfo.InvariantCulture);
 				overrideResolution = true;
+				break;
+			case "+connect_lobby":
+				PlatformSteam.InvitedOnStart(value);
 				break;
 			case "-screen-fullscreen":
 				fullScreen = value != "0";

@@ -352,9 +352,16 @@ public class GameStates : MonoBehaviour
 		instance.timedMessages.Add(new KeyValuePair<float, Message>(Time.time + time, message));
 	}
 
-	/// <summary>Hands the message to the current state's handler now; returns whether it was taken.</summary>
+	/// <summary>
+	/// Hands the message to the current state's handler now; returns whether it was taken. An
+	/// invite accepted through the platform leaves whatever state is current for the online lobby.
+	/// </summary>
 	public static bool DirectProcess(Message message)
 	{
+		if (message.msg == Msg.IR_JOIN_INVITE) {
+			GameStatesLobbyOnline.instance.JoinInvite();
+			return true;
+		}
 		GameStatesBase handler;
 		if (!instance.handlers.TryGetValue(current, out handler)) {
 			return false;

@@ -223,7 +223,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
         {
             if (startOnline)
             {
-                screenBusy = UIScreen.Open(ScreenType.DIALOG_BUSY) as ScreenDialogBusy;
+                screenBusy = UIScreen.Open(ScreenType.DIALOG_BUSY, 2) as ScreenDialogBusy;
                 UIInput.SetControl(UIControl.ALL_CONTROL);
                 screenPlayers.SetActive(false);
                 bool hostingGame = false;
