@@ -73,6 +73,9 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The clips the object is made with (its view lists them), each under its own name.</summary>
+		public AnimationClip[] clips { set { foreach (AnimationClip c in value) AddClip(c, c.name); } }
+
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(states).GetEnumerator(); }
 		public int GetClipCount() { return states.Count; }
 		public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s != null ? s.clip : null; }

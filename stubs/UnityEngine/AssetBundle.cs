@@ -1,7 +1,8 @@
 // Stand-in for the engine's asset bundles and Resources: a bundle is a folder of views (see
 // ViewLoader) beside the program (Bundles/<name>), Resources is the folder Resources/ beside the
-// program; an asset with no view is, for art, a blank placeholder made by name, and for a sprite
-// sheet a set of blank sprites; a bundle with no views needs no folder.
+// program; an asset with no view is, for art, a blank placeholder made by name (of lettered
+// variants the first only), and for a sprite sheet a set of blank sprites; a bundle with no views
+// needs no folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,11 +48,18 @@ namespace UnityEngine
 				o = ViewLoader.Load(view, (n, t) => Load(folder, cache, n, t));
 				if (!(o is GameObject) && !type.IsInstanceOfType(o)) o = null;
 			}
-			else if (ViewLoader.IsArt(type)) {
+			else if (ViewLoader.IsArt(type) && !LaterVariant(assetName)) {
 				o = ViewLoader.Placeholder(type, assetName);
 			}
 			if (o != null) cache[key] = o;
 			return o;
+		}
+
+		/// <summary>Of art in lettered variants (name_a, name_b, ...) with no views, a bundle has the first only.</summary>
+		private static bool LaterVariant(string name)
+		{
+			int n = name.Length;
+			return n > 2 && name[n - 2] == '_' && name[n - 1] > 'a' && name[n - 1] <= 'z';
 		}
 
 		public T LoadAsset<T>(string assetName) where T : Object

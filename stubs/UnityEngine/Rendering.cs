@@ -228,8 +228,8 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>A placeholder material, made by name.</summary>
-		internal Material() { }
+		/// <summary>A placeholder material, made by name; like every material it has a shader.</summary>
+		internal Material() { shader = Shader.Find("Standard"); }
 		public Material(Shader shader)
 		{
 			this.shader = shader;

@@ -13,7 +13,8 @@ namespace UnityEngine
 		public static float deltaTime { get { return FRAME * scale; } }
 		public static float unscaledDeltaTime { get { return FRAME; } }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		/// <summary>The project's fixed step: one frame.</summary>
+		public static float fixedDeltaTime { get; set; } = FRAME;
 		public static float timeScale { get { return scale; } set { scale = value < 0f ? 0f : value; } }
 
 		internal static void Advance()
