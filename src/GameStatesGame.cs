@@ -46,7 +46,7 @@ public class GameStatesGame : GameStatesBase
 	public static int timesTaunted;
 	
 	static GameSettings curGameSettings;
-	static List<FrameMessage> frameMessages;
+	static List<FrameMessage> frameMessages = new List<FrameMessage>();
 	ScreenGameHud screenHud;
 	ScreenGamePause screenPause;
 	ScreenPlayersSettings screenSettings;
@@ -754,9 +754,11 @@ public class GameStatesGame : GameStatesBase
 		else {
 			
 			// The wait is converted to frames. It is two fixed steps scaled by World.FPS, then
-			// rounded to a whole frame.
+			// rounded to a whole frame. The players in STANDBY spawn on the same frame as the ball,
+			// as after every burst.
 			var framesWait = Time.fixedDeltaTime * 2 * World.FPS;
 			SendMessageOnFrame(curFrame + Mathf.RoundToInt(framesWait), Msg.GAME_SPAWN_BALL, true);
+			SendMessageOnFrame(curFrame + Mathf.RoundToInt(framesWait), Msg.GAME_RESPAWN_DEAD_PLAYERS, true);
 			
 			GameCamera.instance.ActivateMovement(true);
 		}
@@ -789,6 +791,8 @@ public class GameStatesGame : GameStatesBase
 		}
 
 		World.instance.Init2();
+		World.instance.enabled = true;
+		World.state = ActivityState.ACTIVE;
 
 		screenHud = UIScreen.Open(ScreenType.GAME_HUD, ScreenTransition.NONE) as ScreenGameHud;
 		
@@ -911,8 +915,8 @@ public class GameStatesGame : GameStatesBase
 	}
 	
 	/// <summary>
-	/// Throws if frameMessages was never created, because this only appends to the list. Entries
-	/// for the same frame fire in reverse order of adding, since FrameUpdate iterates from the end.
+	/// Entries for the same frame fire in reverse order of adding, since FrameUpdate iterates from
+	/// the end.
 	/// </summary>
 	public static void SendMessageOnFrame(int frame, Message message, bool repeatable) {
 		frameMessages.Add(new FrameMessage(frame, message, repeatable));

@@ -269,8 +269,8 @@ public class GetHitPlayerEntity : HittingEntity
                 attackingData.canBeHitByPlayer = false;
                 if (hitstunState == HitstunState.DIE_STUN)
                 {
-                    // A last hitter index of -1 means no player is credited for the kill.
-                    if (attackingData.lastHitterIndex != -1)
+                    // A last hitter index of NO_PLAYER_INDEX means no player is credited for the kill.
+                    if (attackingData.lastHitterIndex != World.NO_PLAYER_INDEX)
                     {
                         PlayerEntity hitByP = GetLastPlayerHitter();
                         Achievements.BallHitPlayer(player.nr, hitByP.player.nr);

@@ -235,7 +235,7 @@ public class HittingEntity : AttackingEntity
         bool victimIsItem = hitEntity.entityType == EntityType.ITEM;
 
         //is it an out of bunt
-        bool hitOutOfBunt = victimIsBall && ((victimBall.ballData.ballState == BallState.BUNTED) && (hitstunGiven == HitstunState.NONE || hitstunGiven == HitstunState.HIT_BY_SOUNDBLAST_STUN));
+        bool hitOutOfBunt = victimIsBall && ((victimBall.ballData.ballState == BallState.BUNTED) && (hitstunGiven == HitstunState.SWING_STUN || hitstunGiven == HitstunState.HIT_BY_SOUNDBLAST_STUN));
 
         //kickflip
         if (hitstunGiven == HitstunState.KICKFLIP_STUN)
@@ -263,7 +263,7 @@ public class HittingEntity : AttackingEntity
         }
 
         //energy
-        if ((hitstunGiven == HitstunState.NONE && 
+        if ((hitstunGiven == HitstunState.SWING_STUN && 
             (attackingData.abilityState == "SMASH_OVERHEAD_HIT" ||
             attackingData.abilityState == "SMASH_FRONT_HIT")) ||
             attackingData.abilityState == "KID_DOUBLESTRIKE_SMASH_HIT")
@@ -319,7 +319,7 @@ public class HittingEntity : AttackingEntity
         {
             // Derived stun grows with pixel speed and is capped at world.maxHitstunDuration before
             // the full-charge quartering.
-            hitstunDuration = hitEntity.GetPixelFlySpeed() / world.hitstunDurationFactor;
+            hitstunDuration = hitEntity.GetPixelFlySpeed() * world.hitstunDurationFactor;
 
             if (hitstunDuration > world.maxHitstunDuration)
                 hitstunDuration = world.maxHitstunDuration;
@@ -402,7 +402,7 @@ public class HittingEntity : AttackingEntity
             hitEntity.SetHitScale(smash);
 
         //attacker hitstop
-        if (hitstunGiven == HitstunState.NONE || hitstunGiven == HitstunState.DOUBLESTRIKE_STUN)
+        if (hitstunGiven == HitstunState.SWING_STUN || hitstunGiven == HitstunState.DOUBLESTRIKE_STUN)
             StartHitPause(hitstunDuration, HitPauseState.SWING_PAUSE, attackingData.abilityState);
         else if (buntStun)
             StartHitPause(hitstunDuration, HitPauseState.BUNT_PAUSE, attackingData.abilityState);
@@ -505,7 +505,7 @@ public class HittingEntity : AttackingEntity
                 )
                 ScreenGameHud.StartHitStun(hitEntity, shortend);
 
-            if (hitstunGiven == HitstunState.NONE)
+            if (hitstunGiven == HitstunState.SWING_STUN)
             {
                 Tutorial.PlayerHitBall();
                 Achievements.PlayerHitBall(playerIndex);

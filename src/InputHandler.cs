@@ -54,8 +54,11 @@ public static class InputHandler
 		if (newDown) {
 			pressed[player.nr, i] = value;
 		} else {
+			// As for the local players, a hold that was not down the frame before is a new press.
+			if (value > 0 && !heldBefore[player.nr, i]) pressed[player.nr, i] = value;
 			held[player.nr, i] = value;
 		}
+		heldBefore[player.nr, i] = value > 0;
 	}
 
 	/// <summary>Reads the game actions of the local human players in the match from their controllers.</summary>

@@ -699,7 +699,7 @@ public class PowerupHandler : Handler {
 
         if (InStartPhase()) {
             switch (activePowerup) {
-                case Powerup.NONE:
+                case Powerup.ULTRA_SHOT:
                 case Powerup.INVISIBLE:
                 case Powerup.WARP:
                 case Powerup.SUPER_WARP:

@@ -25,7 +25,7 @@ public class SlotMachineEntity : AnimatableEntity {
     public override void SetEntityVisuals() {
         
         entityLayer = Layer.GAMEPLAY;
-        SetVisualModel("main", ModelValues.GameModel("PowerupSlotMachine", new string[] {"PowerupSlotMat", "PowerupSlotRollingMat"}, 1f, 0, "noShadow"));
+        SetVisualModel("main", ModelValues.GameModel("PowerupSlotMachine", new string[] {"PowerupSlotMat", "PowerupSlotRollingMat"}, 1f, 0, "noShadow"), true, false);
     }
 
     public override void UpdateEntity() {
