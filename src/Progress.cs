@@ -1157,9 +1157,8 @@ public class Progress
     {
         List<Character> res = new List<Character>(10);
 
-        // Walks enum values from KID up to, but not including, NONE, so the enum order must keep
-        // NONE last.
-        for (Character i = Character.KID; i < Character.NONE; i++)
+        // Walks the normal characters, KID up to, but not including, _MAX_NORMAL.
+        for (Character i = Character.KID; i < Character._MAX_NORMAL; i++)
         {
             if (IsUnlocked(i, peerPlayerNr))
             {
