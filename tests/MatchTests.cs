@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Local versus and the attract demo, run as the program runs them.</summary>
+public class VersusJobTests
+{
+	// From the title into Royale; P0 picks KID, adds a CPU on the second panel that picks RANDOM,
+	// starts on a random stage; rematch after the match, and back to the lobby after the second.
+	const string Versus =
+		"wait 300\nReturn\nwait 100\nEscape\nwait 60\nDownArrow\nwait 20\nReturn\nwait 60\nReturn\nwait 200\n";
+
+	static string Hold(string key, int frames)
+	{
+		return string.Concat(Enumerable.Repeat(key + "\n", frames));
+	}
+
+	[Fact]
+	public void AMatchIsPlayedToItsResultsThenRematchedAndLeftForTheLobby()
+	{
+		string keys = Versus + Hold("UpArrow", 30) + "wait 5\n" + Hold("RightArrow", 12) + "wait 10\nReturn\nwait 30\n"
+			+ Hold("DownArrow", 40) + "wait 5\n" + Hold("LeftArrow", 24) + "wait 10\nReturn\nwait 30\n"
+			+ Hold("UpArrow", 40) + "wait 5\n" + Hold("RightArrow", 16) + "wait 10\nReturn\nwait 30\n"
+			+ "Tab\nwait 100\nTab\nwait 18300\nReturn\nwait 19000\nDownArrow\nwait 20\nReturn\nwait 300\n";
+		string output = GameRun.Run(keys, 40000);
+		GameRun.NoException(output);
+		List<string> states = GameRun.States(output);
+		Assert.Equal(new[] { "LOBBY_LOCAL", "GAME_INTRO", "GAME", "GAME_RESULT", "GAME_INTRO", "GAME", "GAME_RESULT", "LOBBY_LOCAL" },
+			states.Skip(states.IndexOf("LOBBY_LOCAL")));
+	}
+
+	[Fact]
+	public void IdlingOnTheTitlePlaysACpuMatchAndReturnsToTheTitle()
+	{
+		string output = GameRun.Run("wait 4500\n", 4500);
+		GameRun.NoException(output);
+		Assert.Equal(new[] { "INTRO", "GAME", "INTRO" }, GameRun.States(output).Where(s => s != "NONE"));
+	}
+}
+
+/// <summary>CPU matches set up in the lobby and started as its stage choice starts them.</summary>
+[Collection("game in process")]
+public class MatchRuleTests
+{
+	/// <summary>Opens the lobby of the mode, puts CPUs of the given teams in (KID, CANDY, ...), and starts.</summary>
+	public static void StartCpuMatch(GameMode mode, Team[] teams, System.Action<GameSettings> settings = null, uint seed = 7)
+	{
+		// A match left running is quit from pause, and the results left for the lobby and the menu.
+		if (GameStates.GetCurrent() == GameState.GAME) {
+			GameStates.Send(Msg.GAME_PAUSE);
+			BootedGame.Frames(30);
+			GameStates.Send(Msg.QUIT);
+		}
+		Frames(s => s != GameState.GAME_PAUSE, 600);
+		if (GameStates.GetCurrent() == GameState.GAME_RESULT) {
+			BootedGame.Frames(600);
+			GameStates.Send(new Message(Msg.SEL_REMATCH, -1, 0));
+			Frames(s => s == GameState.LOBBY_LOCAL && !GameStates.IgnoreInput(), 2000);
+		}
+		GameStates.Set(GameState.MENU);
+		Frames(s => s == GameState.MENU && !GameStates.IgnoreInput(), 600);
+		GameStatesLobbyLocal.startGameMode = mode;
+		GameStates.Set(GameState.LOBBY_LOCAL);
+		Frames(s => s == GameState.LOBBY_LOCAL && !GameStates.IgnoreInput(), 600);
+		Player.ForAll(p => {
+			p.JoinMatch(p.nr < teams.Length, "test");
+			if (p.nr < teams.Length) {
+				p.isAI = true;
+				p.aiLevel = 7;
+				p.characterSelected = p.nr % 2 == 0 ? Character.KID : Character.CANDY;
+				p.team = teams[p.nr];
+			}
+		});
+		GameSettings.current.stage = Stage.STREETS;
+		if (settings != null) settings(GameSettings.current);
+		GameStates.Send(Msg.SEL_STAGES, 0);
+		BootedGame.Frames(60);
+		// The CPUs' choices come from the engine's random numbers, the match's own from ControlledRandom.
+		UnityEngine.Random.InitState((int)seed);
+		ControlledRandom.SetSeed(seed);
+		GameStates.Send(new Message(Msg.SEL_STAGE, 0, (int)Stage.STREETS));
+		Frames(s => s == GameState.GAME, 2000);
+		// The first burst spawns the players and serves the ball.
+		BootedGame.Frames(300);
+	}
+
+	/// <summary>Runs frames until the state matches, at most max.</summary>
+	public static void Frames(System.Func<GameState, bool> until, int max)
+	{
+		for (int i = 0; i < max && !until(GameStates.GetCurrent()); i++) {
+			EngineLoop.Frame();
+		}
+	}
+
+	static PlayerData Data(int nr)
+	{
+		return Player.Get(nr).playerEntity.playerData;
+	}
+
+	static List<int> Winners()
+	{
+		List<Player> winners, losers;
+		bool tied;
+		Rules.current.GetWinners(out winners, out losers, out tied);
+		return winners.Select(p => p.nr).ToList();
+	}
+
+	static void PlayToResults()
+	{
+		Frames(s => s == GameState.GAME_RESULT, 60000);
+		Assert.Equal(GameState.GAME_RESULT, GameStates.GetCurrent());
+	}
+
+	[Fact]
+	public void StocksAreLostAndTheLastOneWithStocksWins()
+	{
+		StartCpuMatch(GameMode.FREE_FOR_ALL, new[] { Team.RED, Team.BLUE, Team.YELLOW }, gs => gs.stocks = 1);
+		PlayToResults();
+		int winner = Assert.Single(Winners());
+		Assert.Equal(1, Data(winner).stocks);
+		Assert.All(new[] { 0, 1, 2 }.Where(n => n != winner), n => Assert.Equal(0, Data(n).stocks));
+	}
+
+	[Fact]
+	public void WithPointsTheTimeOutEndsTheMatchAndTheMostPointsWin()
+	{
+		StartCpuMatch(GameMode.FREE_FOR_ALL, new[] { Team.RED, Team.BLUE }, gs => { gs.usePoints = true; gs.points = 99; gs.time = 60; });
+		PlayToResults();
+		Assert.True(World.instance.worldData.timeLeft <= 0, "ended by the time-out");
+		int winner = Assert.Single(Winners());
+		Assert.True(Data(winner).points > Data(1 - winner).points);
+	}
+
+	[Fact]
+	public void ATeamIsOutWhenAllItsPlayersAreAndBothOfTheOtherWin()
+	{
+		StartCpuMatch(GameMode.TEAM, new[] { Team.RED, Team.RED, Team.BLUE, Team.BLUE }, gs => gs.stocks = 1);
+		PlayToResults();
+		List<int> winners = Winners();
+		Assert.Equal(2, winners.Count);
+		Assert.Equal(Player.Get(winners[0]).team, Player.Get(winners[1]).team);
+		Assert.Contains(winners, n => Data(n).stocks == 1);
+		Assert.All(new[] { 0, 1, 2, 3 }.Except(winners), n => Assert.Equal(0, Data(n).stocks));
+	}
+
+	[Fact]
+	public void GoalsScoreForTheSideTheBallWasShotTo()
+	{
+		StartCpuMatch(GameMode.STRIKERS, new[] { Team.RED, Team.BLUE });
+		BallEntity ball = BallHandler.instance.GetBall(0);
+		int red = Data(0).teamPoints, blue = Data(1).teamPoints;
+		ball.hitableData.lastHitterIndex = 1;
+		ball.ballData.team = Team.BLUE;
+		ball.SetPosition(World.instance.GetGoalCenter(Team.RED));
+		ball.HitWall(Side.RIGHT);
+		Assert.Equal(blue, Data(1).teamPoints);
+		ball.HitWall(Side.LEFT);
+		Assert.Equal(blue + 1, Data(1).teamPoints);
+		Assert.Equal(red, Data(0).teamPoints);
+
+		StartCpuMatch(GameMode.VOLLEYBALL, new[] { Team.RED, Team.BLUE });
+		ball = BallHandler.instance.GetBall(0);
+		red = Data(0).teamPoints;
+		blue = Data(1).teamPoints;
+		ball.hitableData.lastHitterIndex = 0;
+		ball.SetPosition(World.instance.GetStageCenter() + new Vector2f(1, -20));
+		ball.HitWall(Side.DOWN);
+		Assert.Equal(red + 1, Data(0).teamPoints);
+		Assert.Equal(blue, Data(1).teamPoints);
+	}
+
+	[Fact]
+	public void AHitSpeedsTheBallUpAndMakesTheHitterItsOwner()
+	{
+		StartCpuMatch(GameMode._1v1, new[] { Team.RED, Team.BLUE });
+		BallEntity ball = BallHandler.instance.GetBall(0);
+		PlayerEntity hitter = Player.Get(1).playerEntity;
+		floatf before = ball.GetFlySpeed();
+		hitter.HandleHitboxHit("NEUTRAL_HITBOX", ball);
+		Assert.True(ball.GetFlySpeed() > before);
+		Assert.Same(hitter, ball.GetLastPlayerHitter());
+	}
+
+	[Fact]
+	public void TheSameSeedPlaysTheSameMatch()
+	{
+		string Play()
+		{
+			StartCpuMatch(GameMode._1v1, new[] { Team.RED, Team.BLUE }, gs => gs.stocks = 1, 1234);
+			PlayToResults();
+			return World.instance.worldData.timeLeft + " " + Winners()[0] + " " + Data(0).kills + " " + Data(1).kills;
+		}
+		Assert.Equal(Play(), Play());
+	}
+}
