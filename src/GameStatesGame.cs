@@ -217,6 +217,7 @@ public class GameStatesGame : GameStatesBase
 				else {
 					highestBallSpeed = 0;
 					timesTaunted = 0;
+					timePlaying = 0;
 					if (!attractSequence) {
 						Platform.current.Notify(PlatformNotification.MATCH_STARTED);
 						if (GameSettings.isOnline)
