@@ -161,8 +161,8 @@ public struct ResumeStatePlayerData {
 /// The game's root object and state machine. Spawn creates it with the singletons the game
 /// expects and the handlers of the states; Set leaves the current state (CExitState of its
 /// handler) and enters the next (CNewState), one request after the other; the messages sent go
-/// to the current state's handler once no state change is running. A Set to the state that is
-/// already current is ignored unless continuous is false, which enters it again.
+/// to the current state's handler, one a frame, once no state change is running. A Set to the
+/// state that is already current is ignored unless continuous is false, which enters it again.
 /// </summary>
 public class GameStates : MonoBehaviour
 {
@@ -386,7 +386,7 @@ public class GameStates : MonoBehaviour
 		if (transitioning || handlers == null) {
 			return;
 		}
-		while (messages.Count > 0 && !transitioning) {
+		if (messages.Count > 0) {
 			Message message = messages[0];
 			messages.RemoveAt(0);
 			DirectProcess(message);

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using TMPro;
 
 /// <summary>
-/// A question with OK and Cancel: the caller adds what OK does to btOk.onClick; Cancel, Back and
-/// Esc send BACK, which closes it.
+/// A question with OK and Cancel: each sends BACK, which closes it, and the caller adds what OK
+/// does to btOk.onClick; Back and Esc send BACK too.
 /// </summary>
 public class ScreenDialogConfirmation : ScreenBase
 {
@@ -18,7 +18,7 @@ public class ScreenDialogConfirmation : ScreenBase
 	{
 		titleSizeDefault = (int)lbTitle.fontSize;
 		msgEsc = msgCancel = Msg.BACK;
-		btCancel.onClick = delegate(int playerNr) {
+		btOk.onClick = btCancel.onClick = delegate(int playerNr) {
 			GameStates.Send(Msg.BACK, playerNr);
 		};
 		base.OnOpen(screenTypePrev);
