@@ -238,7 +238,7 @@ public class GameStatesGame : GameStatesBase
 				screenHud.SetActive(false);
 				screenHud.enabled = true;
 				
-				screenPause = UIScreen.Open(ScreenType.GAME_PAUSE) as ScreenGamePause;
+				screenPause = UIScreen.Open(ScreenType.GAME_PAUSE, 1) as ScreenGamePause;
 	
 				UIInput.SetControl(UIControl.ALL_CONTROL);
 	

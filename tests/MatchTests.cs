@@ -16,18 +16,29 @@ public class VersusJobTests
 		return string.Concat(Enumerable.Repeat(key + "\n", frames));
 	}
 
+	static readonly string Start = Versus + Hold("UpArrow", 30) + "wait 5\n" + Hold("RightArrow", 12) + "wait 10\nReturn\nwait 30\n"
+		+ Hold("DownArrow", 40) + "wait 5\n" + Hold("LeftArrow", 24) + "wait 10\nReturn\nwait 30\n"
+		+ Hold("UpArrow", 40) + "wait 5\n" + Hold("RightArrow", 16) + "wait 10\nReturn\nwait 30\nTab\nwait 100\nTab\n";
+
 	[Fact]
 	public void AMatchIsPlayedToItsResultsThenRematchedAndLeftForTheLobby()
 	{
-		string keys = Versus + Hold("UpArrow", 30) + "wait 5\n" + Hold("RightArrow", 12) + "wait 10\nReturn\nwait 30\n"
-			+ Hold("DownArrow", 40) + "wait 5\n" + Hold("LeftArrow", 24) + "wait 10\nReturn\nwait 30\n"
-			+ Hold("UpArrow", 40) + "wait 5\n" + Hold("RightArrow", 16) + "wait 10\nReturn\nwait 30\n"
-			+ "Tab\nwait 100\nTab\nwait 18300\nReturn\nwait 19000\nDownArrow\nwait 20\nReturn\nwait 300\n";
+		string keys = Start + "wait 18300\nReturn\nwait 19000\nDownArrow\nwait 20\nReturn\nwait 300\n";
 		string output = GameRun.Run(keys, 40000);
 		GameRun.NoException(output);
 		List<string> states = GameRun.States(output);
 		Assert.Equal(new[] { "LOBBY_LOCAL", "GAME_INTRO", "GAME", "GAME_RESULT", "GAME_INTRO", "GAME", "GAME_RESULT", "LOBBY_LOCAL" },
 			states.Skip(states.IndexOf("LOBBY_LOCAL")));
+	}
+
+	[Fact]
+	public void AMatchPausedAndResumedPausesAgainAndItsQuitEndsIt()
+	{
+		string keys = Start + "wait 600\nEscape\nwait 60\nReturn\nwait 120\nEscape\nwait 60\nDownArrow\nwait 15\nDownArrow\nwait 15\nReturn\nwait 300\n";
+		string output = GameRun.Run(keys, 2600);
+		GameRun.NoException(output);
+		List<string> states = GameRun.States(output);
+		Assert.Equal(new[] { "GAME", "GAME_PAUSE", "GAME", "GAME_PAUSE", "GAME_RESULT" }, states.Skip(states.IndexOf("GAME")));
 	}
 
 	[Fact]
