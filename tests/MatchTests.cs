@@ -57,17 +57,17 @@ public class MatchRuleTests
 	/// <summary>Opens the lobby of the mode, puts CPUs of the given teams in (KID, CANDY, ...), and starts.</summary>
 	public static void StartCpuMatch(GameMode mode, Team[] teams, System.Action<GameSettings> settings = null, uint seed = 7)
 	{
-		// A match left running is quit from pause, and the results left for the lobby and the menu.
-		if (GameStates.GetCurrent() == GameState.GAME) {
-			GameStates.Send(Msg.GAME_PAUSE);
-			BootedGame.Frames(30);
-			GameStates.Send(Msg.QUIT);
-		}
-		Frames(s => s != GameState.GAME_PAUSE, 600);
+		// Results are quit for the lobby; anything else is broken off, as the title breaks off its
+		// demo; then the menu opens.
 		if (GameStates.GetCurrent() == GameState.GAME_RESULT) {
 			BootedGame.Frames(600);
 			GameStates.Send(new Message(Msg.SEL_REMATCH, -1, 0));
-			Frames(s => s == GameState.LOBBY_LOCAL && !GameStates.IgnoreInput(), 2000);
+			Frames(s => s != GameState.GAME_RESULT && !GameStates.IgnoreInput(), 2000);
+		}
+		else {
+			GameStates.instance.StartCoroutine(GameStates.instance.CAbort());
+			BootedGame.Frames(30);
+			GameStates.ClearMessages();
 		}
 		GameStates.Set(GameState.MENU);
 		Frames(s => s == GameState.MENU && !GameStates.IgnoreInput(), 600);
