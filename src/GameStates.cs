@@ -269,7 +269,36 @@ public class GameStates : MonoBehaviour
 		Stats = Stats.Create();
 		Leaderboards = Leaderboards.Create();
 		Ranking = new Ranking();
+		// A platform that answers RESUME starts the game again in the state saved last, with the
+		// progress saved there applied.
+		ResumeResult resume = ResumeResult.DONT_RESUME;
+		yield return StartCoroutine(Platform.current.CLoadResumeState((result) => resume = result));
+		if (resume == ResumeResult.RESUME) {
+			yield return StartCoroutine(SaveData.instance.CLoad(SaveDataPart.RESUMESTATE_USERID));
+			yield return StartCoroutine(SaveData.instance.CLoad(SaveDataPart.RESUMESTATE));
+			startState = SaveData.resumeStateGameState;
+			GetComponent<GameStatesChallenge>().ApplyResumeState(startState, SaveData.resumeState);
+			GetComponent<GameStatesLobbySingle>().ApplyResumeState(startState, SaveData.resumeState);
+		}
 		Set(startState);
+		if (resume == ResumeResult.RESUME && startState == GameState.LOBBY_LOCAL) {
+			// The local lobby applies the saved settings and players to its open screen.
+			while (transitioning) {
+				yield return null;
+			}
+			GetComponent<GameStatesLobbyLocal>().ApplyResumeState(SaveData.resumeState);
+		}
+	}
+
+	/// <summary>Saves where the game is and the progress, players and settings a resume needs.</summary>
+	private static void SaveResumeState()
+	{
+		SaveData.resumeState.challengeNr = GameStatesChallenge.challengeNr;
+		SaveData.resumeState.challengeContinues = GameStatesChallenge.nContinues;
+		SaveData.resumeState.FillFromGameSettings();
+		SaveData.resumeState.FillFromPlayers();
+		SaveData.Save(SaveDataPart.RESUMESTATE);
+		SaveData.Save(SaveDataPart.RESUMESTATE_USERID);
 	}
 
 	public static GameState GetCurrent()
@@ -312,6 +341,7 @@ public class GameStates : MonoBehaviour
 			if (handlers.TryGetValue(newState, out handler)) {
 				yield return StartCoroutine(handler.CNewState(oldState, newState));
 			}
+			SaveResumeState();
 		}
 		transitioning = false;
 		coTransition = null;
