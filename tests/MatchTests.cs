@@ -71,6 +71,12 @@ public class MatchRuleTests
 		}
 		GameStates.Set(GameState.MENU);
 		Frames(s => s == GameState.MENU && !GameStates.IgnoreInput(), 600);
+		// A match's stage left behind by a test that went straight to the menu is cleared as the
+		// results clear it.
+		if (StageHandler.gameStageLoaded != Stage.NONE) {
+			GameStatesGame.instance.StartCoroutine(GameStatesGame.instance.CClearWorld());
+			BootedGame.Frames(60);
+		}
 		GameStatesLobbyLocal.startGameMode = mode;
 		GameStates.Set(GameState.LOBBY_LOCAL);
 		Frames(s => s == GameState.LOBBY_LOCAL && !GameStates.IgnoreInput(), 600);
@@ -134,13 +140,13 @@ public class MatchRuleTests
 	}
 
 	[Fact]
-	public void WithPointsTheTimeOutEndsTheMatchAndTheMostPointsWin()
+	public void WithPointsTheTimeOutEndsTheMatchAndTheMostPointsWinOrTie()
 	{
 		StartCpuMatch(GameMode.FREE_FOR_ALL, new[] { Team.RED, Team.BLUE }, gs => { gs.usePoints = true; gs.points = 99; gs.time = 60; });
 		PlayToResults();
 		Assert.True(World.instance.worldData.timeLeft <= 0, "ended by the time-out");
-		int winner = Assert.Single(Winners());
-		Assert.True(Data(winner).points > Data(1 - winner).points);
+		int most = System.Math.Max(Data(0).points, Data(1).points);
+		Assert.Equal(new[] { 0, 1 }.Where(n => Data(n).points == most), Winners());
 	}
 
 	[Fact]
