@@ -248,6 +248,10 @@ public class GameStates : MonoBehaviour
 		if (!Platform.Init(gameObject, out error)) {
 			Debug.LogError("Platform init failed: " + error);
 		}
+		// The online services are there before the platform's first sign-in starts them.
+		Stats = Stats.Create();
+		Leaderboards = Leaderboards.Create();
+		Ranking = new Ranking();
 		while (Platform.current.platformInited == BusyState.BUSY) {
 			yield return null;
 		}
@@ -266,9 +270,6 @@ public class GameStates : MonoBehaviour
 		UIScreen.Init();
 		UIScreen.UpdateToConfig();
 		UIInput.Init();
-		Stats = Stats.Create();
-		Leaderboards = Leaderboards.Create();
-		Ranking = new Ranking();
 		Set(startState);
 	}
 

@@ -308,6 +308,9 @@ public class GameStatesGame : GameStatesBase
 		Tutorial.Abort();
 		
 		if (GameSettings.isOnline) Sync.StopNow();
+		// The next match starts with every peer telling again that it is in and ready.
+		gotAllReady = false;
+		Player.ForAll(player=>{ if (player.peer != null) player.peer.inMatch = player.peer.ready = false; });
 
 		Rules.isActive = ActivityState.INACTIVE;
 		
@@ -703,6 +706,8 @@ public class GameStatesGame : GameStatesBase
 	
 	IEnumerator KGameStart() {
 		if (GameSettings.isOnline) {
+			// The match clock starts at frame 0 before the world draws its first random numbers.
+			Sync.Init();
 
 			//setup stage
 			yield return StartCoroutine(CSetupStage());
@@ -747,6 +752,10 @@ public class GameStatesGame : GameStatesBase
 		if (GameSettings.isChallenge && !GameStatesChallenge.Challenge.isLocked && GameStatesChallenge.highestUnlockedId == GameStatesChallenge.Challenge.id) {
 			GameStatesChallenge.UnlockNext(GameStatesChallenge.Challenge);
 		}
+		
+		// Online, the peers' frames run from here, after the intro, so the frames scheduled below
+		// are the same on every peer.
+		if (GameSettings.isOnline) Sync.Start();
 		
 		if (isBossFight) {
 			yield return StartKoroutine(KBossFightStart());

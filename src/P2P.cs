@@ -203,8 +203,9 @@ public class P2P : MonoBehaviour
 	}
 
 	/// <summary>
-	/// With fewer than two players in the match, sync inactive, the host leaving or no player, the
-	/// whole match ends through MP_DISCONNECTED. Otherwise only that player is dropped from sync.
+	/// With two players or fewer in the match (the one leaving counted), sync inactive, the host
+	/// leaving or no player, the whole match ends through MP_DISCONNECTED. Otherwise only that
+	/// player is dropped from sync.
 	/// </summary>
 	static void RemoveOther(Peer otherPeer, DisconnectReason reason) {
 		if (localPeer == null)
@@ -223,7 +224,7 @@ public class P2P : MonoBehaviour
 		otherPeer.UnlinkFromPlayer();	// not before OnOtherLeft
 		localPeer.GetNetworkImplementation().RemoveOther(otherPeerId);
 		Player player = Player.Get(otherPlayerNr);
-		if (Player.nPlayersInMatch < 2
+		if (Player.nPlayersInMatch <= 2
 				|| !Sync.isActive
 				|| otherPlayerNr == HOST_PLAYER_NR
 				|| player == null) {

@@ -26,7 +26,8 @@ public class PlatformBase : KoroutineBehaviour {
     /// </summary>
     public float retryConnectEach = float.MaxValue;
 
-    protected OnlineAvailability onlineAvailable = OnlineAvailability.NO_CONNECTION;
+    // No user is signed in until the platform says so; the first sign-in starts the online services.
+    protected OnlineAvailability onlineAvailable = OnlineAvailability.NO_USER;
     protected OnlineAvailability prevOnlineAvailable = OnlineAvailability.NO_CONNECTION;
     public BusyState platformInited = BusyState.NONE;
     public string platformInitError = string.Empty;

@@ -232,6 +232,7 @@ public class GameStatesGameResult : GameStatesBase
 
 		// An aborted match is shown with zero winners.
 		screenResults.SetResult(players, (!aborted && winners != null ? winners.Count : 0), matchTied);
+		Debug.Log("Result: " + string.Join(", ", players.ConvertAll(p => p.name)) + "; winners " + (!aborted && winners != null ? winners.Count : 0) + (matchTied ? ", tied" : ""));
 		screenResults.ShowOnlineChoices(showOnline);
 
 		// XP

@@ -17,12 +17,14 @@ namespace Steamworks
 			public ulong owner;
 			public long created;
 			public List<ulong> members = new List<ulong>();
-			/// <summary>The last members who left by LeaveLobby (the others who are gone were dropped).</summary>
-			public List<ulong> left = new List<ulong>();
+			/// <summary>The last members who left by LeaveLobby, with when (the others who are gone were dropped).</summary>
+			public Dictionary<ulong, long> left = new Dictionary<ulong, long>();
 			public Dictionary<string, string> data = new Dictionary<string, string>();
 		}
 
 		private const int WatchMs = 100;
+		/// <summary>How long the servers take to tell the members that one left (a direct P2P packet is faster).</summary>
+		private static readonly TimeSpan Relay = TimeSpan.FromMilliseconds(300);
 		/// <summary>The lobbies this user is in, as last seen.</summary>
 		private static readonly Dictionary<ulong, Lobby> joined = new Dictionary<ulong, Lobby>();
 		private static readonly List<Predicate<Lobby>> filters = new List<Predicate<Lobby>>();
@@ -110,9 +112,8 @@ namespace Steamworks
 			if (!joined.Remove(steamIDLobby.m_SteamID)) return;
 			Change(steamIDLobby, l => {
 				if (!l.members.Remove(Me)) return false;
-				l.left.Remove(Me);
-				l.left.Add(Me);
-				if (l.left.Count > 16) l.left.RemoveAt(0);
+				l.left[Me] = DateTime.UtcNow.Ticks;
+				if (l.left.Count > 16) foreach (ulong m in l.left.Keys) { l.left.Remove(m); break; }
 				return true;
 			});
 		}
@@ -247,7 +248,7 @@ namespace Steamworks
 
 		/// <summary>
 		/// Looks at the lobbies this user is in (ten times a second): LobbyChatUpdate_t for each member
-		/// who entered, left or was dropped, LobbyDataUpdate_t when data, owner or joinable changed.
+		/// who entered, left (Relay after leaving) or was dropped, LobbyDataUpdate_t when data, owner or joinable changed.
 		/// </summary>
 		internal static void Poll()
 		{
@@ -266,7 +267,11 @@ namespace Steamworks
 					if (!old.members.Contains(m)) ChatUpdate(id, m, EChatMemberStateChange.k_EChatMemberStateChangeEntered);
 				}
 				foreach (ulong m in old.members) {
-					if (!lobby.members.Contains(m)) ChatUpdate(id, m, lobby.left.Contains(m) ? EChatMemberStateChange.k_EChatMemberStateChangeLeft : EChatMemberStateChange.k_EChatMemberStateChangeDisconnected);
+					long at;
+					if (lobby.members.Contains(m)) continue;
+					if (!lobby.left.TryGetValue(m, out at)) ChatUpdate(id, m, EChatMemberStateChange.k_EChatMemberStateChangeDisconnected);
+					else if (DateTime.UtcNow.Ticks - at >= Relay.Ticks) ChatUpdate(id, m, EChatMemberStateChange.k_EChatMemberStateChangeLeft);
+					else lobby.members.Add(m); // told at a later look
 				}
 				bool same = old.owner == lobby.owner && old.joinable == lobby.joinable && old.data.Count == lobby.data.Count;
 				foreach (KeyValuePair<string, string> pair in lobby.data) {
