@@ -16,13 +16,20 @@ public static class GameRun
 		return dir;
 	}
 
-	/// <summary>The program's output; with frames 0 it runs until the game quits, which must happen within a minute.</summary>
-	public static string Run(string keys, int frames, string data = null)
+	/// <summary>The program to start, with its keyboard and console redirected.</summary>
+	public static ProcessStartInfo StartInfo()
 	{
 		ProcessStartInfo psi = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") {
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
 		};
 		psi.ArgumentList.Add(Path.Combine(Path.GetDirectoryName(typeof(GameRun).Assembly.Location), "Runner.dll"));
+		return psi;
+	}
+
+	/// <summary>The program's output; with frames 0 it runs until the game quits, which must happen within a minute.</summary>
+	public static string Run(string keys, int frames, string data = null)
+	{
+		ProcessStartInfo psi = StartInfo();
 		if (frames > 0) {
 			psi.ArgumentList.Add("--frames");
 			psi.ArgumentList.Add(frames.ToString());
@@ -55,6 +62,12 @@ public static class GameRun
 		return output.Split('\n').Where(l => l.StartsWith("GameStates: ")).Select(l => l.Substring(12).Trim()).ToList();
 	}
 
+	/// <summary>The states entered, from the first time the given one was.</summary>
+	public static List<string> States(string output, string from)
+	{
+		return States(output).SkipWhile(s => s != from).ToList();
+	}
+
 	public static void NoException(string output)
 	{
 		Assert.DoesNotContain("\nException:", "\n" + output);
@@ -80,7 +93,13 @@ public class BootedGame
 
 	public static void Frames(int n)
 	{
-		for (int i = 0; i < n; i++) {
+		FramesUntil(() => false, n);
+	}
+
+	/// <summary>Runs frames until the condition holds, at most max.</summary>
+	public static void FramesUntil(Func<bool> until, int max)
+	{
+		for (int i = 0; i < max && !until(); i++) {
 			EngineLoop.Frame();
 		}
 	}

@@ -19,14 +19,9 @@ public class InputTests
 		// Return held from the title on: its one press leaves the title, and the first-time prompt
 		// that opens while it is still held is not answered (its OK would go to the tutorial).
 		// Then DownArrow held for 35 frames steps from Online every 0.23 s: Versus, Single, Unlocks.
-		string keys = "wait 300\n" + Repeat("Return", 120) + "wait 10\nEscape\nwait 10\n" + Repeat("DownArrow", 35) + "wait 10\nReturn\nwait 30\n";
+		string keys = "wait 300\n" + Script.Times("Return", 120, 0) + "wait 10\nEscape\nwait 10\n" + Script.Times("DownArrow", 35, 0) + "wait 10\nReturn\nwait 30\n";
 		List<string> states = GameRun.States(GameRun.Run(keys, 560));
 		Assert.Equal(new List<string> { "INTRO", "NONE", "MENU", "UNLOCKS" }, states);
-	}
-
-	private static string Repeat(string line, int frames)
-	{
-		return string.Concat(Enumerable.Repeat(line + "\n", frames));
 	}
 }
 

@@ -8,37 +8,25 @@ public class VersusJobTests
 {
 	// From the title into Royale; P0 picks KID, adds a CPU on the second panel that picks RANDOM,
 	// starts on a random stage; rematch after the match, and back to the lobby after the second.
-	const string Versus =
-		"wait 300\nReturn\nwait 100\nEscape\nwait 60\nDownArrow\nwait 20\nReturn\nwait 60\nReturn\nwait 200\n";
-
-	static string Hold(string key, int frames)
-	{
-		return string.Concat(Enumerable.Repeat(key + "\n", frames));
-	}
-
-	static readonly string Start = Versus + Hold("UpArrow", 30) + "wait 5\n" + Hold("RightArrow", 12) + "wait 10\nReturn\nwait 30\n"
-		+ Hold("DownArrow", 40) + "wait 5\n" + Hold("LeftArrow", 24) + "wait 10\nReturn\nwait 30\n"
-		+ Hold("UpArrow", 40) + "wait 5\n" + Hold("RightArrow", 16) + "wait 10\nReturn\nwait 30\nTab\nwait 100\nTab\n";
+	static readonly string Start = Script.Of(Script.Title) + Script.MatchKeys();
 
 	[Fact]
 	public void AMatchIsPlayedToItsResultsThenRematchedAndLeftForTheLobby()
 	{
-		string keys = Start + "wait 18300\nReturn\nwait 19000\nDownArrow\nwait 20\nReturn\nwait 300\n";
+		string keys = Start + "wait 17700\nReturn\nwait 19000\nDownArrow\nwait 20\nReturn\nwait 300\n";
 		string output = GameRun.Run(keys, 40000);
 		GameRun.NoException(output);
-		List<string> states = GameRun.States(output);
 		Assert.Equal(new[] { "LOBBY_LOCAL", "GAME_INTRO", "GAME", "GAME_RESULT", "GAME_INTRO", "GAME", "GAME_RESULT", "LOBBY_LOCAL" },
-			states.Skip(states.IndexOf("LOBBY_LOCAL")));
+			GameRun.States(output, "LOBBY_LOCAL"));
 	}
 
 	[Fact]
 	public void AMatchPausedAndResumedPausesAgainAndItsQuitEndsIt()
 	{
-		string keys = Start + "wait 600\nEscape\nwait 60\nReturn\nwait 120\nEscape\nwait 60\nDownArrow\nwait 15\nDownArrow\nwait 15\nReturn\nwait 300\n";
+		string keys = Start + "Escape\nwait 60\nReturn\nwait 120\nEscape\nwait 60\nDownArrow\nwait 15\nDownArrow\nwait 15\nReturn\nwait 300\n";
 		string output = GameRun.Run(keys, 2600);
 		GameRun.NoException(output);
-		List<string> states = GameRun.States(output);
-		Assert.Equal(new[] { "GAME", "GAME_PAUSE", "GAME", "GAME_PAUSE", "GAME_RESULT" }, states.Skip(states.IndexOf("GAME")));
+		Assert.Equal(new[] { "GAME", "GAME_PAUSE", "GAME", "GAME_PAUSE", "GAME_RESULT" }, GameRun.States(output, "GAME"));
 	}
 
 	[Fact]
@@ -55,7 +43,7 @@ public class VersusJobTests
 public class MatchRuleTests
 {
 	/// <summary>Opens the lobby of the mode, puts CPUs of the given teams in (KID, CANDY, ...), and starts.</summary>
-	public static void StartCpuMatch(GameMode mode, Team[] teams, System.Action<GameSettings> settings = null, uint seed = 7)
+	static void StartCpuMatch(GameMode mode, Team[] teams, System.Action<GameSettings> settings = null, uint seed = 7)
 	{
 		// Results are quit for the lobby; anything else is broken off, as the title breaks off its
 		// demo; then the menu opens.
@@ -103,11 +91,9 @@ public class MatchRuleTests
 	}
 
 	/// <summary>Runs frames until the state matches, at most max.</summary>
-	public static void Frames(System.Func<GameState, bool> until, int max)
+	static void Frames(System.Func<GameState, bool> until, int max)
 	{
-		for (int i = 0; i < max && !until(GameStates.GetCurrent()); i++) {
-			EngineLoop.Frame();
-		}
+		BootedGame.FramesUntil(() => until(GameStates.GetCurrent()), max);
 	}
 
 	static PlayerData Data(int nr)

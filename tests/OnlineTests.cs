@@ -35,7 +35,7 @@ public class OnlineTests
 		string resultA = a.WaitFor("Result: "), resultB = b.WaitFor("Result: ");
 		foreach (Instance i in new[] { a, b }) {
 			string output = i.Stop();
-			Assert.Equal(new List<string> { "LOBBY_ONLINE", "GAME_INTRO", "GAME", "GAME_RESULT" }, GameRun.States(output).SkipWhile(s => s != "LOBBY_ONLINE").ToList());
+			Assert.Equal(new List<string> { "LOBBY_ONLINE", "GAME_INTRO", "GAME", "GAME_RESULT" }, GameRun.States(output, "LOBBY_ONLINE"));
 			Assert.DoesNotContain("Out of sync", output);
 			GameRun.NoException(output);
 		}
@@ -78,7 +78,7 @@ public class OnlineTests
 		string output = b.Stop();
 		Assert.Contains("P2P.RemoveOther(Alice (nr 0)", output);
 		Assert.Contains("winners 0", b.WaitFor("Result: "));
-		Assert.Equal(new List<string> { "GAME", "GAME_RESULT", "MENU" }, GameRun.States(output).SkipWhile(s => s != "GAME").ToList());
+		Assert.Equal(new List<string> { "GAME", "GAME_RESULT", "MENU" }, GameRun.States(output, "GAME"));
 		GameRun.NoException(output);
 	}
 
@@ -102,7 +102,7 @@ public class OnlineTests
 			using Instance b = new Instance("w300 Return", 2, "Bob", net, "+connect_lobby", id, "--frames", "800");
 			string output = b.Stop(false);
 			Assert.Contains(refusal, output);
-			Assert.Equal(new List<string> { "LOBBY_ONLINE", "MENU" }, GameRun.States(output).SkipWhile(s => s != "LOBBY_ONLINE").ToList());
+			Assert.Equal(new List<string> { "LOBBY_ONLINE", "MENU" }, GameRun.States(output, "LOBBY_ONLINE"));
 		}
 		Assert.DoesNotContain("OnAskJoin", a.Stop());
 	}
@@ -115,10 +115,7 @@ public class OnlineTests
 
 		public Instance(string keys, int user, string name, string net, params string[] args)
 		{
-			ProcessStartInfo psi = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") {
-				RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
-			};
-			psi.ArgumentList.Add(Path.Combine(Path.GetDirectoryName(typeof(GameRun).Assembly.Location), "Runner.dll"));
+			ProcessStartInfo psi = GameRun.StartInfo();
 			List<string> all = new List<string> { "-steamNet", net, "-playerId", user.ToString(), "-playerName", name };
 			if (!args.Contains("--data")) all.AddRange(new[] { "--data", GameRun.NewDir() });
 			if (!args.Contains("--frames")) all.Add("--realtime"); // as on a screen, which two instances need

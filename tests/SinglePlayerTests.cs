@@ -8,21 +8,15 @@ using Xunit;
 public class SinglePlayerTests
 {
 	// Past the title and the first-time prompt to the single-player menu (Story focused).
-	private const string ToSingle = "wait 300\nReturn\nwait 100\nEscape\nwait 60\nDownArrow\nwait 15\nDownArrow\nwait 20\nReturn\nwait 60\n";
+	private static readonly string ToSingle = Script.Of(Script.Title) + "DownArrow\nwait 15\nDownArrow\nwait 20\nReturn\nwait 60\n";
 	// In the lobby the cursor goes from the centre to the KID button, picks it and starts.
-	private static readonly string PickKid = "wait 200\n" + Repeat("UpArrow\n", 30) + "wait 5\n" + Repeat("RightArrow\n", 12) + "wait 10\nReturn\nwait 30\nTab\n";
+	private static readonly string PickKid = "wait 200\n" + Script.Times("UpArrow", 30, 0) + "wait 5\n" + Script.Times("RightArrow", 12, 0) + "wait 10\nReturn\nwait 30\nTab\n";
 	private static readonly string ToLadder = ToSingle + "DownArrow\nwait 15\nReturn\n" + PickKid + "wait 400\n";
-
-	private static string Repeat(string lines, int n)
-	{
-		return string.Concat(Enumerable.Repeat(lines, n));
-	}
 
 	/// <summary>The states from the challenge lobby up to the first menu after it.</summary>
 	private static List<string> Ladder(string output)
 	{
-		List<string> states = GameRun.States(output);
-		states = states.Skip(states.IndexOf("LOBBY_CHALLENGE")).ToList();
+		List<string> states = GameRun.States(output, "LOBBY_CHALLENGE");
 		int menu = states.IndexOf("MENU");
 		return menu < 0 ? states : states.Take(menu + 1).ToList();
 	}
@@ -33,7 +27,7 @@ public class SinglePlayerTests
 		// Swinging all along beats the first step's CPU (KID, level 1); the results' OK goes on
 		// to the ladder, whose second match (ROBOT, level 2) starts and is saved as the game goes.
 		string data = GameRun.NewDir();
-		string output = GameRun.Run(ToLadder + Repeat("X\nwait 7\n", 1050) + "wait 300\nReturn\nwait 400\n", 11000, data);
+		string output = GameRun.Run(ToLadder + Script.Times("X", 1050, 7) + "wait 300\nReturn\nwait 400\n", 11000, data);
 		Assert.Equal(new List<string> { "LOBBY_CHALLENGE", "CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LADDER", "GAME_INTRO", "GAME" }, Ladder(output));
 		GameRun.NoException(output);
 		Dictionary<string, string> prefs = File.ReadAllLines(Path.Combine(data, "PlayerPrefs.txt")).Select(l => l.Split('\t')).ToDictionary(f => f[0].Trim('\uFEFF'), f => f[1]);
@@ -49,14 +43,14 @@ public class SinglePlayerTests
 		// Without a key the CPU wins. OK pressed all along takes each continue offered; the two
 		// continues give the same step twice more, and the third loss shows game over, which goes
 		// back to the menu by itself.
-		string taken = GameRun.Run(ToLadder + Repeat("Return\nwait 59\n", 900), 56000);
+		string taken = GameRun.Run(ToLadder + Script.Times("Return", 900, 59), 56000);
 		Assert.Equal(new List<string> { "LOBBY_CHALLENGE", "CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LOST",
 			"CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LOST",
 			"CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LOST", "MENU" }, Ladder(taken));
 		GameRun.NoException(taken.Substring(0, taken.IndexOf("GameStates: MENU", taken.LastIndexOf("CHALLENGE_LOST"))));
 
 		// Down to No and OK refuses the continue offered.
-		string refused = GameRun.Run(ToLadder + "wait 9000\n" + Repeat("DownArrow\nwait 15\nReturn\nwait 45\n", 80), 16000);
+		string refused = GameRun.Run(ToLadder + "wait 9000\n" + Script.Repeat("DownArrow\nwait 15\nReturn\nwait 45\n", 80), 16000);
 		Assert.Equal(new List<string> { "LOBBY_CHALLENGE", "CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LOST", "MENU" }, Ladder(refused));
 	}
 
@@ -66,8 +60,7 @@ public class SinglePlayerTests
 		// Tab on the stage screen picks the centre stage; pause, Quit goes back to the training
 		// lobby, as only the training rules do.
 		string output = GameRun.Run(ToSingle + "DownArrow\nwait 15\nDownArrow\nwait 15\nReturn\n" + PickKid + "wait 100\nTab\nwait 600\nEscape\nwait 100\nDownArrow\nwait 15\nDownArrow\nwait 15\nReturn\nwait 300\n", 2500);
-		List<string> states = GameRun.States(output);
-		Assert.Equal(new List<string> { "LOBBY_TRAINING", "GAME_INTRO", "GAME", "GAME_PAUSE", "GAME_RESULT", "LOBBY_TRAINING" }, states.Skip(states.IndexOf("LOBBY_TRAINING")).ToList());
+		Assert.Equal(new List<string> { "LOBBY_TRAINING", "GAME_INTRO", "GAME", "GAME_PAUSE", "GAME_RESULT", "LOBBY_TRAINING" }, GameRun.States(output, "LOBBY_TRAINING"));
 		GameRun.NoException(output);
 	}
 }
@@ -131,9 +124,7 @@ public class SinglePlayerRulesTests
 		GameStates.Send(Msg.SEL_CHAR, 0, (int)Character.KID);
 		GameStates.Send(Msg.SEL_STAGES);
 		// The lesson asks to hit the ball a second after the ball is there, waiting in the middle.
-		for (int i = 0; i < 1500 && (BallHandler.instance == null || BallHandler.instance.GetBall(0).ballData.ballState != BallState.READY); i++) {
-			BootedGame.Frames(1);
-		}
+		BootedGame.FramesUntil(() => BallHandler.instance != null && BallHandler.instance.GetBall(0).ballData.ballState == BallState.READY, 1500);
 		BootedGame.Frames(120);
 		var hud = UIScreen.GetScreen(ScreenType.GAME_HUD) as ScreenGameHud;
 		string aim = TextHandler.Get("TUT1_AIM");
@@ -152,10 +143,8 @@ public class SinglePlayerRulesTests
 		// The player goes right of the ball, turns to it and swings (the swing key as the
 		// keyboard's map has it now).
 		string swing = InputConfig.GetAssignment(Controller.mouseKeyboard.GetMap(), InputAction.SWING, false).keyCode.ToString();
-		Keyboard.Use(new StringReader(string.Concat(Enumerable.Repeat("RightArrow\n", 32)) + "LeftArrow\n" + string.Concat(Enumerable.Repeat(swing + "\nwait 7\n", 60))));
-		for (int i = 0; i < 1200 && hud.lbMessage.text != aim; i++) {
-			BootedGame.Frames(1);
-		}
+		Keyboard.Use(new StringReader(Script.Times("RightArrow", 32, 0) + "LeftArrow\n" + Script.Times(swing, 60, 7)));
+		BootedGame.FramesUntil(() => hud.lbMessage.text == aim, 1200);
 		Assert.Equal(aim, hud.lbMessage.text);
 		GameStates.Set(GameState.MENU);
 		BootedGame.Frames(30);

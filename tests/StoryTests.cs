@@ -7,7 +7,7 @@ using Xunit;
 public class StoryTests
 {
 	// Main menu, Single, Story.
-	private const string ToStory = "wait 300\nReturn\nwait 100\nEscape\nwait 60\nDownArrow\nwait 20\nDownArrow\nwait 20\nReturn\nwait 60\nReturn\nwait 600\n";
+	private static readonly string ToStory = Script.Of(Script.Title) + "DownArrow\nwait 20\nDownArrow\nwait 20\nReturn\nwait 60\nReturn\nwait 600\n";
 
 	[Fact]
 	public void TheFirstMatchEventPlaysItsComicAndMatchAndItsWinIsThereAtTheNextStart()
@@ -18,7 +18,7 @@ public class StoryTests
 		// the results.
 		string data = Path.Combine(GameRun.NewDir(), "data");
 		string output = GameRun.Run(ToStory + "UpArrow\nwait 30\nReturn\nwait 100\nReturn\nwait 300\nReturn\nwait 60\nReturn\n"
-			+ string.Concat(Enumerable.Repeat("X\nwait 2\n", 3400)) + "Return\nwait 200\n", 12500, data);
+			+ Script.Times("X", 3400, 2) + "Return\nwait 200\n", 12500, data);
 		Assert.Equal(new List<string> { "INTRO", "NONE", "MENU", "STORY_GRID", "STORY_COMIC", "STORY_GRID", "STORY_COMIC", "GAME_INTRO", "GAME", "GAME_RESULT", "STORY_COMIC", "STORY_GRID" }, GameRun.States(output));
 		GameRun.NoException(output);
 

@@ -51,7 +51,7 @@ public class SyncTests : IDisposable
 			p.controller = p.nr == 0 ? Controller.all : Controller.none;
 		});
 		GameStates.Set(GameState.GAME_INTRO);
-		for (int i = 0; i < 600 && !Sync.isActive; i++) BootedGame.Frames(1);
+		BootedGame.FramesUntil(() => Sync.isActive, 600);
 		Assert.True(Sync.isActive);
 		crcs[GameStatesGame.curFrame] = Crc();
 	}

@@ -14,7 +14,13 @@ public static class Script
 	/// <summary>A key pressed n times, each followed by the given wait.</summary>
 	public static string Times(string key, int n, int wait = 15)
 	{
-		return string.Concat(Enumerable.Repeat(key + "\n" + (wait > 0 ? "wait " + wait + "\n" : ""), n));
+		return Repeat(key + "\n" + (wait > 0 ? "wait " + wait + "\n" : ""), n);
+	}
+
+	/// <summary>The script's lines n times over.</summary>
+	public static string Repeat(string lines, int n)
+	{
+		return string.Concat(Enumerable.Repeat(lines, n));
 	}
 
 	// Past the title and the first-time prompt (or, without it, nothing) to the main menu's first button.
