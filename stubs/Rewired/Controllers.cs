@@ -44,9 +44,6 @@ namespace Rewired
 		public int elementIdentifierId;
 		public KeyCode keyCode;
 		public Pole axisContribution;
-		public AxisRange axisRange;
-		public ModifierKeyFlags modifierKeyFlags;
-		public bool invert;
 
 		public string elementIdentifierName { get { return keyCode != KeyCode.None ? keyCode.ToString() : "Element " + elementIdentifierId; } }
 	}
@@ -66,8 +63,6 @@ namespace Rewired
 			this.controllerType = controllerType;
 			this.controllerId = controllerId;
 		}
-
-		public IList<ActionElementMap> AllMaps { get { return maps.AsReadOnly(); } }
 
 		public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId)
 		{
@@ -109,9 +104,11 @@ namespace Rewired
 			m.elementIdentifierId = a.elementIdentifierId;
 			m.keyCode = a.keyboardKey;
 			m.axisContribution = a.axisContribution;
-			m.axisRange = a.axisRange;
-			m.modifierKeyFlags = a.modifierKeyFlags;
-			m.invert = a.invert;
+		}
+
+		private static bool Held(KeyCode k, bool previous)
+		{
+			return previous ? UnityEngine.Keyboard.WasHeld(k) : UnityEngine.Keyboard.IsHeld(k);
 		}
 
 		/// <summary>The value of the action on this map: +1/-1 from held keys by their pole, 0 when none is held.</summary>
@@ -121,8 +118,7 @@ namespace Rewired
 			float v = 0f;
 			foreach (ActionElementMap m in maps) {
 				if (m.actionId != actionId || m.keyCode == KeyCode.None) continue;
-				bool held = previous ? UnityEngine.Keyboard.WasHeld(m.keyCode) : UnityEngine.Keyboard.IsHeld(m.keyCode);
-				if (held) v += m.axisContribution == Pole.Negative ? -1f : 1f;
+				if (Held(m.keyCode, previous)) v += m.axisContribution == Pole.Negative ? -1f : 1f;
 			}
 			return Mathf.Clamp(v, -1f, 1f);
 		}
@@ -131,7 +127,7 @@ namespace Rewired
 		{
 			if (!enabled || controllerType != ControllerType.Keyboard) return false;
 			foreach (ActionElementMap m in maps) {
-				if (m.actionId == actionId && m.keyCode != KeyCode.None && (previous ? UnityEngine.Keyboard.WasHeld(m.keyCode) : UnityEngine.Keyboard.IsHeld(m.keyCode))) return true;
+				if (m.actionId == actionId && m.keyCode != KeyCode.None && Held(m.keyCode, previous)) return true;
 			}
 			return false;
 		}

@@ -15,26 +15,20 @@ namespace Rewired
 		{
 			this.id = id;
 			this.name = name;
-			controllers = new ControllerHelper(this);
+			controllers = new ControllerHelper();
 		}
 
-		public bool GetButton(int actionId)
+		private bool Pressed(int actionId, bool previous)
 		{
 			foreach (ControllerMap m in controllers.maps.all) {
-				if (m.Pressed(actionId, false)) return true;
+				if (m.Pressed(actionId, previous)) return true;
 			}
 			return false;
 		}
 
-		public bool GetButtonPrev(int actionId)
-		{
-			foreach (ControllerMap m in controllers.maps.all) {
-				if (m.Pressed(actionId, true)) return true;
-			}
-			return false;
-		}
+		public bool GetButton(int actionId) { return Pressed(actionId, false); }
 
-		public bool GetButtonDown(int actionId) { return GetButton(actionId) && !GetButtonPrev(actionId); }
+		public bool GetButtonDown(int actionId) { return Pressed(actionId, false) && !Pressed(actionId, true); }
 
 		public float GetAxis(int actionId)
 		{
@@ -45,20 +39,17 @@ namespace Rewired
 
 		public class ControllerHelper
 		{
-			private readonly Player player;
 			public readonly MapHelper maps = new MapHelper();
 			public readonly PollingHelper polling;
 			internal readonly List<Controller> owned = new List<Controller>();
 
-			internal ControllerHelper(Player player)
+			internal ControllerHelper()
 			{
-				this.player = player;
 				polling = new PollingHelper(this);
 			}
 
 			public bool hasKeyboard { get { return owned.Exists(c => c.type == ControllerType.Keyboard); } }
-			public IList<Joystick> Joysticks { get { return owned.FindAll(c => c is Joystick).ConvertAll(c => (Joystick)c); } }
-			public int joystickCount { get { return Joysticks.Count; } }
+			public IList<Joystick> Joysticks { get { return new Joystick[0]; } }
 			public bool ContainsController(Controller c) { return owned.Contains(c); }
 
 			internal void Add(Controller c, ControllerMap map)

@@ -12,7 +12,6 @@ namespace Rewired
 	{
 		public const int SYSTEM_PLAYER_ID = 9999999;
 
-		public static bool isReady { get; private set; }
 		public static readonly PlayerHelper players = new PlayerHelper();
 		public static readonly ControllerHelper controllers = new ControllerHelper();
 
@@ -30,7 +29,6 @@ namespace Rewired
 					(KeyCode)Enum.Parse(typeof(KeyCode), w[1]), ModifierKeyFlags.None, int.Parse(w[0], CultureInfo.InvariantCulture), pole, false, -1));
 			}
 			if (players.list.Count > 0) players.list[0].controllers.Add(controllers.Keyboard, map);
-			isReady = true;
 		}
 
 		public class PlayerHelper
@@ -38,7 +36,6 @@ namespace Rewired
 			internal readonly List<Player> list = new List<Player>();
 			internal Player system;
 
-			public int playerCount { get { return list.Count; } }
 			public IList<Player> Players { get { return list.AsReadOnly(); } }
 			public Player GetPlayer(int playerId) { return playerId == SYSTEM_PLAYER_ID ? system : list.Find(p => p.id == playerId); }
 			public Player GetSystemPlayer() { return system; }
@@ -47,8 +44,6 @@ namespace Rewired
 		public class ControllerHelper
 		{
 			public readonly Keyboard Keyboard = new Keyboard();
-			public int joystickCount { get { return 0; } }
-			public IList<Joystick> Joysticks { get { return new Joystick[0]; } }
 
 			/// <summary>The keyboard: the one controller there is.</summary>
 			public Controller GetLastActiveController() { return Keyboard; }

@@ -60,6 +60,7 @@ namespace Steamworks
 		{
 			List<Posted> batch;
 			lock (gate) {
+				if (queue.Count == 0) return;
 				batch = new List<Posted>(queue);
 				queue.Clear();
 			}
@@ -81,12 +82,9 @@ namespace Steamworks
 	{
 		public delegate void DispatchDelegate(T param);
 
-		private readonly DispatchDelegate handler;
-
 		private Callback(DispatchDelegate handler)
 		{
-			this.handler = handler;
-			Dispatcher.Listen(typeof(T), data => this.handler?.Invoke((T)data));
+			Dispatcher.Listen(typeof(T), data => handler?.Invoke((T)data));
 		}
 
 		public static Callback<T> Create(DispatchDelegate handler) { return new Callback<T>(handler); }

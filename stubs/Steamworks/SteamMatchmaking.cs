@@ -139,31 +139,36 @@ namespace Steamworks
 			return lobby != null && lobby.data.TryGetValue(pchKey, out value) ? value : string.Empty;
 		}
 
-		/// <summary>Only the owner may set data.</summary>
-		public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue)
+		/// <summary>Applies edit if this user owns the lobby; true if the user does.</summary>
+		private static bool ChangeAsOwner(CSteamID steamIDLobby, Func<Lobby, bool> edit)
 		{
 			bool owner = false;
 			Change(steamIDLobby, l => {
 				owner = l.owner == Me;
+				return owner && edit(l);
+			});
+			return owner;
+		}
+
+		/// <summary>Only the owner may set data.</summary>
+		public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue)
+		{
+			return ChangeAsOwner(steamIDLobby, l => {
 				string old;
-				if (!owner || l.data.TryGetValue(pchKey, out old) && old == pchValue) return false;
+				if (l.data.TryGetValue(pchKey, out old) && old == pchValue) return false;
 				l.data[pchKey] = pchValue;
 				return true;
 			});
-			return owner;
 		}
 
 		/// <summary>Only the owner may open or close the lobby to joins (and searches).</summary>
 		public static bool SetLobbyJoinable(CSteamID steamIDLobby, bool bLobbyJoinable)
 		{
-			bool owner = false;
-			Change(steamIDLobby, l => {
-				owner = l.owner == Me;
-				if (!owner || l.joinable == bLobbyJoinable) return false;
+			return ChangeAsOwner(steamIDLobby, l => {
+				if (l.joinable == bLobbyJoinable) return false;
 				l.joinable = bLobbyJoinable;
 				return true;
 			});
-			return owner;
 		}
 
 		public static CSteamID GetLobbyOwner(CSteamID steamIDLobby)

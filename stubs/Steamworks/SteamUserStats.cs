@@ -32,13 +32,15 @@ namespace Steamworks
 		private static readonly Dictionary<ulong, List<(LeaderboardEntry_t entry, int[] details)>> downloads = new Dictionary<ulong, List<(LeaderboardEntry_t, int[])>>();
 		private static ulong lastDownload;
 
-		private static UserStats Current { get { return current ?? (current = Store.ReadJson<UserStats>(StatsPath) ?? new UserStats()); } }
+		private static UserStats Current { get { return current ?? (current = Load()); } }
 		private static string StatsPath { get { return Store.User("", "stats.json"); } }
+
+		private static UserStats Load() { return Store.ReadJson<UserStats>(StatsPath) ?? new UserStats(); }
 
 		/// <summary>Reads this user's stats from the data folder; UserStatsReceived_t follows.</summary>
 		public static bool RequestCurrentStats()
 		{
-			current = Store.ReadJson<UserStats>(StatsPath) ?? new UserStats();
+			current = Load();
 			Dispatcher.Post(new UserStatsReceived_t { m_eResult = EResult.k_EResultOK, m_steamIDUser = Store.UserId });
 			return true;
 		}
@@ -60,8 +62,9 @@ namespace Steamworks
 
 		public static bool GetAchievement(string pchName, out bool pbAchieved)
 		{
-			pbAchieved = !string.IsNullOrEmpty(pchName) && Current.achieved.Contains(pchName);
-			return !string.IsNullOrEmpty(pchName);
+			bool named = !string.IsNullOrEmpty(pchName);
+			pbAchieved = named && Current.achieved.Contains(pchName);
+			return named;
 		}
 
 		public static bool SetAchievement(string pchName)

@@ -9,8 +9,6 @@ namespace TMPro
 	[Flags]
 	public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
 
-	public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
-
 	public class TMP_FontAsset : ScriptableObject
 	{
 		private static TMP_FontAsset defaultFont;
@@ -37,7 +35,6 @@ namespace TMPro
 		public float fontSizeMax = 72f;
 		public bool enableAutoSizing;
 		public FontStyles fontStyle;
-		public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
 		public Color32 outlineColor = new Color32(0, 0, 0, 255);
 
 		public string text { get { return content; } set { content = value ?? string.Empty; } }

@@ -16,9 +16,6 @@ namespace UnityEngine
 
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isFocused { get { return true; } }
-		public static bool runInBackground { get; set; } = true;
-		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get { return "1.0"; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
@@ -26,7 +23,6 @@ namespace UnityEngine
 
 		/// <summary>The game's data folder beside the program: its parent holds Bundles/.</summary>
 		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Data").Replace('\\', '/'); } }
-		public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
 
 		public static string persistentDataPath
 		{

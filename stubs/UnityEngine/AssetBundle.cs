@@ -55,6 +55,13 @@ namespace UnityEngine
 			return o;
 		}
 
+		/// <summary>The asset as a T: of a view's object asked as a component type, its component.</summary>
+		internal static T As<T>(Object o) where T : Object
+		{
+			if (o is GameObject && typeof(Component).IsAssignableFrom(typeof(T))) return ((GameObject)o).GetComponent<T>();
+			return o as T;
+		}
+
 		/// <summary>Of art in lettered variants (name_a, name_b, ...) with no views, a bundle has the first only.</summary>
 		private static bool LaterVariant(string name)
 		{
@@ -64,9 +71,7 @@ namespace UnityEngine
 
 		public T LoadAsset<T>(string assetName) where T : Object
 		{
-			Object o = Load(folder, assets, assetName, typeof(T));
-			if (o is GameObject && typeof(Component).IsAssignableFrom(typeof(T))) return ((GameObject)o).GetComponent<T>();
-			return o as T;
+			return As<T>(Load(folder, assets, assetName, typeof(T)));
 		}
 
 		public Object LoadAsset(string assetName, Type type)
@@ -125,9 +130,7 @@ namespace UnityEngine
 
 		public static T Load<T>(string path) where T : Object
 		{
-			Object o = Load(path, typeof(T));
-			if (o is GameObject && typeof(Component).IsAssignableFrom(typeof(T))) return ((GameObject)o).GetComponent<T>();
-			return o as T;
+			return AssetBundle.As<T>(Load(path, typeof(T)));
 		}
 
 		public static Object Load(string path)

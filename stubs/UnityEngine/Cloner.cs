@@ -20,8 +20,7 @@ namespace UnityEngine
 			GameObject srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
 			if (srcGo == null) {
 				Object copy = original.ShallowCopy();
-				copy.destroyed = false;
-				CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+				CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), 0);
 				copy.name = original.name + "(Clone)";
 				return copy;
 			}
@@ -29,7 +28,7 @@ namespace UnityEngine
 			List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
 			GameObject root = CloneTree(srcGo, null, map, pairs);
 			root.name = srcGo.name + "(Clone)";
-			foreach (KeyValuePair<Component, Component> p in pairs) CopyFields(p.Key, p.Value, map);
+			foreach (KeyValuePair<Component, Component> p in pairs) CopyFields(p.Key, p.Value, map, 0);
 
 			root.sceneHandle = SceneManagement.SceneManager.activeHandle;
 			if (parent != null) {
@@ -55,7 +54,7 @@ namespace UnityEngine
 			go.activeSelfFlag = src.activeSelfFlag;
 			go.layer = src.layer;
 			go.tag = src.tag;
-			if (src.transform.GetType() != typeof(Transform)) go.ReplaceTransform((Transform)Activator.CreateInstance(src.transform.GetType(), true));
+			go.AddComponent(src.transform.GetType());
 			go.transform.CopyFrom(src.transform);
 			map[src.transform] = go.transform;
 			if (parent != null) {
@@ -72,19 +71,6 @@ namespace UnityEngine
 			}
 			foreach (Transform child in src.transform.children) CloneTree(child.gameObject, go.transform, map, pairs);
 			return go;
-		}
-
-		private static void CopyFields(object src, object dst, Dictionary<object, object> map)
-		{
-			for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType) {
-				bool all = IsEngine(t);
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (!all && !Serialized(f)) continue;
-					if (all && f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-					object v = Convert(f.GetValue(src), map, 0);
-					if (v != Skip) f.SetValue(dst, v);
-				}
-			}
 		}
 
 		private static bool IsEngine(Type t) { return t.Assembly == engine || t.Assembly.GetName().Name == "TMPro"; }
@@ -137,26 +123,27 @@ namespace UnityEngine
 			if (t.IsValueType) {
 				if (t.IsPrimitive || t.Namespace == "UnityEngine") return v;
 				object boxed = RuntimeHelpers.GetUninitializedObject(t);
-				CopyFieldsDeep(v, boxed, map, depth);
+				CopyFields(v, boxed, map, depth + 1);
 				return boxed;
 			}
 			object obj = RuntimeHelpers.GetUninitializedObject(t);
 			ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 			if (ctor != null) ctor.Invoke(obj, null);
-			CopyFieldsDeep(v, obj, map, depth);
+			CopyFields(v, obj, map, depth + 1);
 			return obj;
 		}
 
-		private static void CopyFieldsDeep(object src, object dst, Dictionary<object, object> map, int depth)
+		/// <summary>Copies the fields of a cloned script or asset (depth 0) or of a value nested in one, as serialized; a struct's other fields come as they are, and those of Object, Component, Behaviour and MonoBehaviour stay the copy's.</summary>
+		private static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)
 		{
-			for (Type t = src.GetType(); t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) {
+			for (Type t = src.GetType(); t != null && t != typeof(object) && t != typeof(ValueType) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType) {
 				bool all = IsEngine(t);
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (all ? f.IsDefined(typeof(NonSerializedAttribute), false) : !Serialized(f)) {
 						if (t.IsValueType) f.SetValue(dst, f.GetValue(src));
 						continue;
 					}
-					object v = Convert(f.GetValue(src), map, depth + 1);
+					object v = Convert(f.GetValue(src), map, depth);
 					if (v != Skip) f.SetValue(dst, v);
 				}
 			}

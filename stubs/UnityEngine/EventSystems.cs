@@ -21,7 +21,6 @@ namespace UnityEngine.EventSystems
 		private void OnEnable() { enabledSystems.Add(this); }
 		private void OnDisable() { enabledSystems.Remove(this); }
 
-		public GameObject currentSelectedGameObject { get { return selected; } }
 		public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
 		/// <summary>The active raycast-target graphics under the screen point; a later one in the hierarchy lies on top and has a greater depth.</summary>
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)

@@ -89,13 +89,10 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return Keyboard.IsHeld(key); }
 		public static bool GetKeyDown(KeyCode key) { return Keyboard.IsHeld(key) && !Keyboard.WasHeld(key); }
 		public static bool GetKeyUp(KeyCode key) { return !Keyboard.IsHeld(key) && Keyboard.WasHeld(key); }
-		public static bool anyKey { get { return Keyboard.AnyHeld; } }
 		public static bool anyKeyDown { get { return Keyboard.AnyDown; } }
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 
 		/// <summary>The engine's default axes: Horizontal and Vertical from the arrows and WASD, without smoothing.</summary>
 		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }

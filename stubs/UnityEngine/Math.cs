@@ -204,7 +204,6 @@ namespace UnityEngine
 		public const float PI = (float)System.Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Infinity = float.PositiveInfinity;
 		public static float Abs(float v) { return System.Math.Abs(v); }
 		public static int Abs(int v) { return System.Math.Abs(v); }
 		public static float Min(float a, float b) { return a < b ? a : b; }

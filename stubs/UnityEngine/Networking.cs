@@ -40,13 +40,7 @@ namespace UnityEngine.Networking
 
 	public class HostTopology
 	{
-		private readonly ConnectionConfig config;
-		private readonly int maxConnections;
-		public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections)
-		{
-			config = defaultConfig;
-			maxConnections = maxDefaultConnections;
-		}
+		public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections) { }
 	}
 
 	/// <summary>Hosts and connections get numbers; sends go nowhere and no event ever arrives.</summary>

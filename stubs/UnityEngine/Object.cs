@@ -22,7 +22,6 @@ namespace UnityEngine
 		public virtual string name { get { return objName; } set { objName = value; } }
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() { return instanceId; }
 		public override int GetHashCode() { return instanceId; }
 		public override bool Equals(object other) { return ReferenceEquals(this, other); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -173,7 +172,6 @@ namespace UnityEngine
 		}
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 		public bool CompareTag(string t) { return tag == t; }
 		public Scene scene { get { return new Scene(tf.root.gameObject.sceneHandle); } }
 		internal bool inScene { get { return tf.root.gameObject.sceneHandle >= 0; } }
@@ -289,8 +287,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public override string name { get { return base.name; } set { base.name = value; } }
 	}
 
 	public class Component : Object
@@ -332,8 +328,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
 		public Coroutine StartCoroutine(string methodName)
 		{
@@ -342,10 +336,8 @@ namespace UnityEngine
 		}
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
 		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
-		public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
 		public void Invoke(string methodName, float time) { EngineLoop.InvokeLater(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.InvokeLater(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
 		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }

@@ -31,21 +31,11 @@ namespace UnityEngine
 
 		internal static void Reload() { values = null; }
 
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
-
 		public static int GetInt(string key, int defaultValue = 0)
 		{
 			string s;
 			int v;
 			return Values.TryGetValue(key, out s) && int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : defaultValue;
-		}
-		public static float GetFloat(string key, float defaultValue = 0f)
-		{
-			string s;
-			float v;
-			return Values.TryGetValue(key, out s) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : defaultValue;
 		}
 		public static string GetString(string key, string defaultValue = "")
 		{

@@ -72,12 +72,6 @@ namespace UnityEngine
 			float d = p.z - c.z, scale = PixelHeight / (2f * HalfHeight(d));
 			return new Vector3((p.x - c.x) * scale + PixelWidth * 0.5f, (p.y - c.y) * scale + PixelHeight * 0.5f, d);
 		}
-		public Vector3 ScreenToWorldPoint(Vector3 s)
-		{
-			Vector3 c = transform.position;
-			float scale = PixelHeight / (2f * HalfHeight(s.z));
-			return new Vector3((s.x - PixelWidth * 0.5f) / scale + c.x, (s.y - PixelHeight * 0.5f) / scale + c.y, c.z + s.z);
-		}
 		public Vector3 WorldToViewportPoint(Vector3 p) { return ScreenToViewportPoint(WorldToScreenPoint(p)); }
 		public Vector3 ScreenToViewportPoint(Vector3 s) { return new Vector3(s.x / PixelWidth, s.y / PixelHeight, s.z); }
 	}

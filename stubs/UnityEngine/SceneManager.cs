@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get { return SceneManager.NameOf(handle); } }
 		public bool IsValid() { return handle >= 0 && SceneManager.NameOf(handle) != null; }
 		public bool isLoaded { get { return IsValid(); } }
-		public int buildIndex { get { return -1; } }
 	}
 
 	public static class SceneManager
@@ -29,9 +28,7 @@ namespace UnityEngine.SceneManagement
 			return scenes.TryGetValue(handle, out n) ? n : null;
 		}
 
-		public static int sceneCount { get { return scenes.Count - 1; } }
 		public static Scene GetActiveScene() { return new Scene(activeHandle); }
-		public static bool SetActiveScene(Scene scene) { activeHandle = scene.handle; return true; }
 		public static Scene GetSceneByName(string name)
 		{
 			foreach (KeyValuePair<int, string> kv in scenes) {
@@ -41,31 +38,13 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
-		public static void LoadScene(string name, LoadSceneMode mode)
-		{
-			AsyncOperation op = new AsyncOperation();
-			EngineLoop.AtFrameStart(() => Load(name, mode, op));
-		}
+		public static void LoadScene(string name, LoadSceneMode mode) { LoadSceneAsync(name, mode); }
 
 		public static AsyncOperation LoadSceneAsync(string name) { return LoadSceneAsync(name, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
 		{
 			AsyncOperation op = new AsyncOperation();
 			EngineLoop.AtFrameStart(() => Load(name, mode, op));
-			return op;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string name)
-		{
-			AsyncOperation op = new AsyncOperation();
-			Scene s = GetSceneByName(name);
-			EngineLoop.AtFrameStart(() => {
-				if (s.handle > 0) {
-					EngineLoop.UnloadScene(s.handle);
-					scenes.Remove(s.handle);
-				}
-				op.Finish();
-			});
 			return op;
 		}
 

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float deltaTime { get { return FRAME * scale; } }
 		public static float unscaledDeltaTime { get { return FRAME; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		/// <summary>The project's fixed step: one frame.</summary>
 		public static float fixedDeltaTime { get; set; } = FRAME;
 		public static float timeScale { get { return scale; } set { scale = value < 0f ? 0f : value; } }

@@ -24,10 +24,8 @@ namespace UnityEngine
 
 		public Transform parent { get { return parentTf; } set { SetParent(value, true); } }
 		public Transform root { get { Transform t = this; while (t.parentTf != null) t = t.parentTf; return t; } }
-		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTf) if (t == p) return true; return false; }
 
 		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
@@ -50,7 +48,6 @@ namespace UnityEngine
 		}
 		private static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-		public int GetSiblingIndex() { return parentTf == null ? 0 : parentTf.children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
 		{
 			if (parentTf == null) return;
@@ -59,7 +56,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.SetParent(null, true); }
 
 		/// <summary>Finds a child by name, or by a path of names separated by '/'.</summary>
 		public Transform Find(string n)
@@ -75,7 +71,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) { return Find(n); }
 
 		// World space
 		public Vector3 position
@@ -90,7 +85,6 @@ namespace UnityEngine
 		}
 		public Vector3 lossyScale { get { return parentTf == null ? localScale : Vector3.Scale(parentTf.lossyScale, localScale); } }
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
@@ -103,7 +97,6 @@ namespace UnityEngine
 			return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		public void Translate(Vector3 t) { Translate(t, Space.Self); }
 		public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.Self ? TransformDirection(t) : t; }
@@ -222,15 +215,6 @@ namespace UnityEngine
 			Vector2 ps = ParentSize();
 			if (axis == Axis.Horizontal) sizeDelta.x = size - (anchorMax.x - anchorMin.x) * ps.x;
 			else sizeDelta.y = size - (anchorMax.y - anchorMin.y) * ps.y;
-		}
-
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			Rect r = rect;
-			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
 		}
 	}
 }

@@ -42,7 +42,6 @@ namespace UnityEngine.UI
 	public class Image : MaskableGraphic
 	{
 		public Sprite sprite;
-		public float fillAmount = 1f;
 
 		/// <summary>Sizes the rectangle to the sprite's pixels.</summary>
 		public override void SetNativeSize()

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Video: VideoPlayer prepares at once and plays silently for the clip's length; nothing is shown.
-using System;
-
 namespace UnityEngine.Video
 {
 	public enum VideoSource { VideoClip }
@@ -30,7 +28,6 @@ namespace UnityEngine.Video
 		private bool prepared;
 		private bool playing;
 		private double startTime;
-		private AudioSource[] targets = new AudioSource[1];
 
 		public bool isPrepared { get { return prepared; } }
 		/// <summary>True from Play until the clip's length has passed (a looping player until Stop); without a clip it is done at once.</summary>
@@ -42,11 +39,7 @@ namespace UnityEngine.Video
 			}
 		}
 
-		public void SetTargetAudioSource(ushort trackIndex, AudioSource source)
-		{
-			if (trackIndex >= targets.Length) Array.Resize(ref targets, trackIndex + 1);
-			targets[trackIndex] = source;
-		}
+		public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
 		public void Prepare() { prepared = true; }
 		public void Play()
 		{
