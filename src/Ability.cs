@@ -131,14 +131,10 @@ public class Ability
 		entity.AddSingleAbilityState(state);
 	}
 
-	/// <summary>
-	/// One frame at 60 fps per count, shaved like Entity.framesDuration60fps so a timer reaching it
-	/// is not missed by rounding.
-	/// </summary>
+	/// <summary>The entity's Entity.framesDuration60fps, for the states the ability adds.</summary>
 	public floatf framesDuration60fps(int frames)
 	{
-		floatf oneFrame = (floatf)1 / 60;
-		return (floatf)frames * oneFrame - floatf.Precision * 2;
+		return entity.framesDuration60fps(frames);
 	}
 
 	#endregion
@@ -279,7 +275,10 @@ public class Ability
 		{
 			entity.TurnHeadingToInput();
 		}
-		SetFeetAngle(abilityState.animName != string.Empty ? !entity.OnGround() : IsLeaning());
+		if (abilityState.animName != string.Empty)
+		{
+			SetFeetAngle(!entity.OnGround());
+		}
 	}
 
 	/// <summary>
@@ -317,11 +316,6 @@ public class Ability
 	}
 
 	private bool leaning;
-
-	private bool IsLeaning()
-	{
-		return leaning;
-	}
 
 	/// <summary>
 	/// Leans the model by airAnimVariationFeetAngle, mirrored for the heading, while on.

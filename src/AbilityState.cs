@@ -113,11 +113,6 @@ public class AbilityState
 	{
 	}
 
-	public bool HasDuration()
-	{
-		return duration != NO_DURATION;
-	}
-
 	private static List<string> HitboxList(string hitbox)
 	{
 		List<string> list = new List<string>();

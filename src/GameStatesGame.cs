@@ -766,9 +766,9 @@ public class GameStatesGame : GameStatesBase
 			// The wait is converted to frames. It is two fixed steps scaled by World.FPS, then
 			// rounded to a whole frame. The players in STANDBY spawn on the same frame as the ball,
 			// as after every burst.
-			var framesWait = Time.fixedDeltaTime * 2 * World.FPS;
-			SendMessageOnFrame(curFrame + Mathf.RoundToInt(framesWait), Msg.GAME_SPAWN_BALL, true);
-			SendMessageOnFrame(curFrame + Mathf.RoundToInt(framesWait), Msg.GAME_RESPAWN_DEAD_PLAYERS, true);
+			var framesWait = Mathf.RoundToInt(Time.fixedDeltaTime * 2 * World.FPS);
+			SendMessageOnFrame(curFrame + framesWait, Msg.GAME_SPAWN_BALL, true);
+			SendMessageOnFrame(curFrame + framesWait, Msg.GAME_RESPAWN_DEAD_PLAYERS, true);
 			
 			GameCamera.instance.ActivateMovement(true);
 		}

@@ -23,10 +23,9 @@ public static class InputHandler
 	public static Action<Controller, Joystick> onControllerAdded;
 	public static Action<Controller, Joystick> onControllerRemoved;
 
-	private const int MAX_PLAYERS = 4;
-	private static readonly int[,] held = new int[MAX_PLAYERS, InputAction.nGameActions];
-	private static readonly int[,] pressed = new int[MAX_PLAYERS, InputAction.nGameActions];
-	private static readonly bool[,] heldBefore = new bool[MAX_PLAYERS, InputAction.nGameActions];
+	private static readonly int[,] held = new int[Player.MAX_PLAYERS, InputAction.nGameActions];
+	private static readonly int[,] pressed = new int[Player.MAX_PLAYERS, InputAction.nGameActions];
+	private static readonly bool[,] heldBefore = new bool[Player.MAX_PLAYERS, InputAction.nGameActions];
 
 	private static readonly KeyCode[][] movementKeyCodes = {
 		null,
@@ -81,7 +80,7 @@ public static class InputHandler
 	/// <summary>After a frame: a new press counts for one frame only.</summary>
 	public static void SetCurrentInputToPrevious()
 	{
-		for (int p = 0; p < MAX_PLAYERS; p++) {
+		for (int p = 0; p < Player.MAX_PLAYERS; p++) {
 			for (int i = 0; i < InputAction.nGameActions; i++) {
 				pressed[p, i] = 0;
 			}
@@ -91,14 +90,14 @@ public static class InputHandler
 	/// <summary>Any key or button pressed this frame, with the Rewired id of the player whose device it is.</summary>
 	public static bool GetAnyButtonDown(out int joystickId)
 	{
-		joystickId = GetFirstJoystickId();
-		return !GameStates.IgnoreInput() && Input.anyKeyDown;
+		bool down = GetAnyButtonDown();
+		joystickId = down ? GetFirstJoystickId() : -1;
+		return down;
 	}
 
 	public static bool GetAnyButtonDown()
 	{
-		int joystickId;
-		return GetAnyButtonDown(out joystickId);
+		return !GameStates.IgnoreInput() && Input.anyKeyDown;
 	}
 
 	/// <summary>The Rewired id of the player that owns the first device.</summary>
@@ -160,7 +159,7 @@ public static class InputHandler
 	{
 		foreach (Controller c in GetControllers(false)) {
 			bool assigned = false;
-			for (int nr = 0; nr < MAX_PLAYERS; nr++) {
+			for (int nr = 0; nr < Player.MAX_PLAYERS; nr++) {
 				Player p = Player.Get(nr);
 				if (p.inMatch && !p.isAI && p.controller == c) {
 					assigned = true;

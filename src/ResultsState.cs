@@ -231,8 +231,9 @@ public class GameStatesGameResult : GameStatesBase
 		if(losers != null) players.AddRange(losers);
 
 		// An aborted match is shown with zero winners.
-		screenResults.SetResult(players, (!aborted && winners != null ? winners.Count : 0), matchTied);
-		Debug.Log("Result: " + string.Join(", ", players.ConvertAll(p => p.name)) + "; winners " + (!aborted && winners != null ? winners.Count : 0) + (matchTied ? ", tied" : ""));
+		int nWinners = !aborted && winners != null ? winners.Count : 0;
+		screenResults.SetResult(players, nWinners, matchTied);
+		Debug.Log("Result: " + string.Join(", ", players.ConvertAll(p => p.name)) + "; winners " + nWinners + (matchTied ? ", tied" : ""));
 		screenResults.ShowOnlineChoices(showOnline);
 
 		// XP

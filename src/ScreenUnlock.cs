@@ -21,6 +21,7 @@ public class ScreenUnlock : ScreenBase {
             GameStates.Send(Msg.BACK, -1);
         };
 
+        // Esc, Menu and Cancel send BACK the same way the button does.
         msgEsc = msgMenu = msgCancel = Msg.BACK;
     }
     
@@ -56,7 +57,5 @@ public class ScreenUnlock : ScreenBase {
     void Done()
     {
         btOk.visible = true;
-        // Once text is set, Esc, Menu and Cancel send BACK the same way the button does.
-        msgCancel = msgEsc = msgMenu = Msg.BACK;
     }
 }
