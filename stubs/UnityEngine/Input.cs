@@ -46,7 +46,6 @@ namespace UnityEngine
 		public static bool IsHeld(KeyCode key) { return held.Contains(key); }
 		public static bool WasHeld(KeyCode key) { return prev.Contains(key); }
 		public static IEnumerable<KeyCode> Held { get { return held; } }
-		public static bool AnyHeld { get { return held.Count > 0; } }
 		public static bool AnyDown { get { foreach (KeyCode k in held) if (!prev.Contains(k)) return true; return false; } }
 
 		internal static void NextFrame()

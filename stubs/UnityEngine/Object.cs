@@ -337,7 +337,7 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
 		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
 
-		public void Invoke(string methodName, float time) { EngineLoop.InvokeLater(this, methodName, time, -1f); }
+		public void Invoke(string methodName, float time) { EngineLoop.InvokeLater(this, methodName, time); }
 		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
 		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
