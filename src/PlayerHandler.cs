@@ -264,11 +264,11 @@ public class PlayerHandler : Handler
     }
 
     /// <summary>
-    /// Gives back true if someone can be killed at all
+    /// Gives back true if, with HP on, someone could be killed by a hit of ball 0
     /// </summary>
     public static bool SomeoneCouldDieWithHP()
     {
-        if (GameSettings.current.useHP) {
+        if (!GameSettings.current.useHP) {
             return false;
         }
 

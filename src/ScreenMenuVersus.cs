@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Versus submenu: one button per mode of a local match; each sends its mode's message and focus
-/// starts on the first.
+/// starts on the first. Locked modes are not offered.
 /// </summary>
 public class ScreenMenuVersus : ScreenBase
 {
@@ -30,6 +30,8 @@ public class ScreenMenuVersus : ScreenBase
 		btVolley.onClick = delegate(int playerNr) {
 			GameStates.Send(Msg.SEL_VOLLEY, playerNr);
 		};
+		btStrikers.SetActive(Progress.IsUnlocked(UnlockableMode.STRIKERS));
+		btVolley.SetActive(Progress.IsUnlocked(UnlockableMode.VOLLEYBALL));
 	}
 
 	public override void UpdateText()

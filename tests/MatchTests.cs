@@ -186,6 +186,15 @@ public class MatchRuleTests
 	}
 
 	[Fact]
+	public void WithHPOffAPowerupComesIn()
+	{
+		// Each burst draws whether the machine comes and its wait, so the match is given a few minutes.
+		StartCpuMatch(GameMode.FREE_FOR_ALL, new[] { Team.RED, Team.BLUE }, gs => { gs.useHP = false; gs.havePowerups = true; gs.stocks = 99; gs.usePoints = false; gs.time = 600; });
+		BootedGame.FramesUntil(() => PowerupHandler.instance.powerupData.state == PowerupState.COMING_IN, 18000);
+		Assert.Equal(PowerupState.COMING_IN, PowerupHandler.instance.powerupData.state);
+	}
+
+	[Fact]
 	public void TheSameSeedPlaysTheSameMatch()
 	{
 		string Play()

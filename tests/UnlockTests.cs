@@ -67,38 +67,53 @@ public class UnlockRuleTests
 	[Fact]
 	public void APurchaseCostsItsPriceAndOneCostingMoreThanTheBalanceIsRefused()
 	{
+		// Nothing bought: the Versus menu offers neither locked mode.
+		Assert.Equal(new[] { false, false }, VersusOffers());
 		GameStates.Set(GameState.UNLOCKS);
 		BootedGame.Frames(60);
 		GameStates.Send(Msg.SEL_MODES);
 		BootedGame.Frames(30);
-		SaveData.currency = 200;
+		SaveData.currency = 500;
 
 		// In focus mode a hovered mode is bought on OK: the question comes first, and OK pays.
-		GameStates.Send(Msg.HOVER_MODE, 0, (int)UnlockableMode.ADVANCED_TUTORIAL);
-		GameStates.Send(Msg.SEL_MODE, 0, (int)UnlockableMode.ADVANCED_TUTORIAL);
+		GameStates.Send(Msg.HOVER_MODE, 0, (int)UnlockableMode.STRIKERS);
+		GameStates.Send(Msg.SEL_MODE, 0, (int)UnlockableMode.STRIKERS);
 		BootedGame.Frames(10);
-		Assert.Equal(200, SaveData.currency);
+		Assert.Equal(500, SaveData.currency);
 		(UIScreen.GetScreen(2) as ScreenDialogConfirmation).btOk.OnClick(0);
-		Assert.Equal(40, SaveData.currency);
-		Assert.True(Progress.IsUnlocked(UnlockableMode.ADVANCED_TUTORIAL));
+		Assert.Equal(100, SaveData.currency);
+		Assert.True(Progress.IsUnlocked(UnlockableMode.STRIKERS));
 		GameStates.Send(Msg.BACK);
 		BootedGame.Frames(30);
 		Assert.IsType<ScreenUnlock>(UIScreen.GetScreen(2));
 		GameStates.Send(Msg.BACK);
 		BootedGame.Frames(30);
 
-		// Volleyball costs 400: only the notice opens, and nothing is paid or unlocked.
+		// Volleyball costs 400 too: only the notice opens, and nothing is paid or unlocked.
 		GameStates.Send(Msg.HOVER_MODE, 0, (int)UnlockableMode.VOLLEYBALL);
 		GameStates.Send(Msg.SEL_MODE, 0, (int)UnlockableMode.VOLLEYBALL);
 		BootedGame.Frames(10);
 		Assert.IsType<ScreenDialog>(UIScreen.GetScreen(2));
-		Assert.Equal(40, SaveData.currency);
+		Assert.Equal(100, SaveData.currency);
 		Assert.False(Progress.IsUnlocked(UnlockableMode.VOLLEYBALL));
 
 		GameStates.Send(Msg.BACK);
 		BootedGame.Frames(30);
+
+		// The next open of the Versus menu offers the bought mode.
+		Assert.Equal(new[] { true, false }, VersusOffers());
 		SaveData.currency = SaveData.modesUnlocked = 0;
 		GameStates.Set(GameState.MENU);
 		BootedGame.Frames(60);
+	}
+
+	private static bool[] VersusOffers()
+	{
+		GameStates.Set(GameState.MENU, false);
+		BootedGame.Frames(30);
+		GameStates.Send(Msg.SEL_VERSUS);
+		BootedGame.Frames(30);
+		ScreenMenuVersus versus = (ScreenMenuVersus)UIScreen.GetScreen(1);
+		return new[] { versus.btStrikers.GetActive(), versus.btVolley.GetActive() };
 	}
 }
