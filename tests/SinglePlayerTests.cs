@@ -63,6 +63,13 @@ public class SinglePlayerTests
 		Assert.Equal(new List<string> { "LOBBY_TRAINING", "GAME_INTRO", "GAME", "GAME_PAUSE", "GAME_RESULT", "LOBBY_TRAINING" }, GameRun.States(output, "LOBBY_TRAINING"));
 		GameRun.NoException(output);
 	}
+
+	[Fact]
+	public void BackFromTheTutorialLobbyFocusesTheTutorialButton()
+	{
+		string output = GameRun.Run(ToSingle + Script.Times("DownArrow", 3) + "Return\nwait 200\nEscape\nwait 100\nReturn\nwait 100\n", 1200);
+		Assert.Equal(new List<string> { "LOBBY_TUTORIAL", "MENU", "LOBBY_TUTORIAL" }, GameRun.States(output, "LOBBY_TUTORIAL"));
+	}
 }
 
 /// <summary>Issue 7: the resume state's round trip and the tutorial's lessons, on the game running in this process.</summary>
