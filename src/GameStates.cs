@@ -350,7 +350,9 @@ public class GameStates : MonoBehaviour
 
 	/// <summary>
 	/// Breaks off the current state: a running state change stops, the requests waiting are
-	/// dropped, and the state's handler aborts; the next state change skips its exit.
+	/// dropped, and the state's handler aborts; the next state change skips its exit. As the exits
+	/// that unload a stage do, the abort ends by hiding the loading screen, which gives the UI a
+	/// camera again when the stage's went with it.
 	/// </summary>
 	public IEnumerator CAbort()
 	{
@@ -365,6 +367,7 @@ public class GameStates : MonoBehaviour
 		if (handlers.TryGetValue(current, out handler)) {
 			yield return StartCoroutine(handler.CAbortState(current));
 		}
+		UIScreen.SetLoadingScreen(false);
 	}
 
 	public static void Send(Msg msg, int playerNr = -1, int index = -1)

@@ -36,6 +36,14 @@ public class VersusJobTests
 		GameRun.NoException(output);
 		Assert.Equal(new[] { "INTRO", "GAME", "INTRO" }, GameRun.States(output).Where(s => s != "NONE"));
 	}
+
+	[Fact]
+	public void AKeyDuringTheDemoOpensAMainMenuThatQuits()
+	{
+		string output = GameRun.Run(Script.Of("wait 2400;Space;wait 100;Escape;wait 60;UpArrow;wait 20;Return;wait 30;Return;wait 30"), 3000);
+		GameRun.NoException(output);
+		Assert.Equal(new[] { "INTRO", "GAME", "NONE", "MENU", "QUIT" }, GameRun.States(output));
+	}
 }
 
 /// <summary>CPU matches set up in the lobby and started as its stage choice starts them.</summary>
