@@ -136,7 +136,7 @@ public class KidPlayer : PlayerEntity
     {
         // Wall slide is registered as an air-only ability state so it can be entered through
         // SetPlayerState.
-        AddSingleAbilityState(new AbilityState(PlayerState.ACTION, "KID_WALLSLIDE", AbilityState.NO_ABILITYSTATE, "wallslideStart", null, AbilityGroundType.AIR));
+        AddSingleAbilityState(new AbilityState(PlayerState.ACTION, "KID_WALLSLIDE", AbilityState.NO_ABILITYSTATE, "wallSlideStart", null, AbilityGroundType.AIR));
 
         AddAbility(new DoubleStrikeAbility(this));
 

@@ -21,14 +21,14 @@ public class AchievementTests
 		Directory.CreateDirectory(Path.GetDirectoryName(copy));
 		File.Copy(save, copy);
 
-		string first = GameRun.Run(Script.Of(Script.Title) + Script.MatchKeys() + Script.Of("wait 17300"), 19100, data);
+		string first = GameRun.Run(Script.Of(Script.Title) + Script.MatchKeys() + Script.Of("wait 17800"), 19700, data);
 		Assert.Contains("Matches played: 100", first);
 		Assert.Contains("ACHIEVED: MATCH_100", first);
 		Assert.Contains("MATCH_100", File.ReadAllText(Directory.GetFiles(data, "stats.json", SearchOption.AllDirectories).Single()));
 
 		// The run ends on the results, before the progress is saved: the next start's match is the
 		// hundredth again, and the achievement read back is not earned again.
-		string next = GameRun.Run(Script.Of(Script.Title) + Script.MatchKeys() + Script.Of("wait 17300"), 19100, data);
+		string next = GameRun.Run(Script.Of(Script.Title) + Script.MatchKeys() + Script.Of("wait 17800"), 19700, data);
 		Assert.Contains("Matches played: 100", next);
 		Assert.DoesNotContain("ACHIEVED", next);
 		Directory.Delete(data, true);

@@ -13,11 +13,12 @@ public class VersusJobTests
 	[Fact]
 	public void AMatchIsPlayedToItsResultsThenRematchedAndLeftForTheLobby()
 	{
-		string keys = Start + "wait 17700\nReturn\nwait 19000\nDownArrow\nwait 20\nReturn\nwait 300\n";
-		string output = GameRun.Run(keys, 40000);
+		string keys = Start + "wait 17700\nReturn\nwait 36600\nDownArrow\nwait 20\nReturn\nwait 300\n";
+		string output = GameRun.Run(keys, 57700);
 		GameRun.NoException(output);
 		Assert.Equal(new[] { "LOBBY_LOCAL", "GAME_INTRO", "GAME", "GAME_RESULT", "GAME_INTRO", "GAME", "GAME_RESULT", "LOBBY_LOCAL" },
 			GameRun.States(output, "LOBBY_LOCAL"));
+		Assert.DoesNotContain("animatie niet gev0nden", output);
 	}
 
 	[Fact]

@@ -27,7 +27,7 @@ public class SinglePlayerTests
 		// Swinging all along beats the first step's CPU (KID, level 1); the results' OK goes on
 		// to the ladder, whose second match (ROBOT, level 2) starts and is saved as the game goes.
 		string data = GameRun.NewDir();
-		string output = GameRun.Run(ToLadder + Script.Times("X", 1050, 7) + "wait 300\nReturn\nwait 400\n", 11000, data);
+		string output = GameRun.Run(ToLadder + Script.Times("X", 2800, 7) + "wait 300\nReturn\nwait 400\n", 25500, data);
 		Assert.Equal(new List<string> { "LOBBY_CHALLENGE", "CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LADDER", "GAME_INTRO", "GAME" }, Ladder(output));
 		GameRun.NoException(output);
 		Dictionary<string, string> prefs = File.ReadAllLines(Path.Combine(data, "PlayerPrefs.txt")).Select(l => l.Split('\t')).ToDictionary(f => f[0].Trim('\uFEFF'), f => f[1]);
@@ -50,7 +50,7 @@ public class SinglePlayerTests
 		GameRun.NoException(taken.Substring(0, taken.IndexOf("GameStates: MENU", taken.LastIndexOf("CHALLENGE_LOST"))));
 
 		// Down to No and OK refuses the continue offered.
-		string refused = GameRun.Run(ToLadder + "wait 9000\n" + Script.Repeat("DownArrow\nwait 15\nReturn\nwait 45\n", 80), 16000);
+		string refused = GameRun.Run(ToLadder + "wait 16000\n" + Script.Repeat("DownArrow\nwait 15\nReturn\nwait 45\n", 80), 23000);
 		Assert.Equal(new List<string> { "LOBBY_CHALLENGE", "CHALLENGE_LADDER", "GAME_INTRO", "GAME", "GAME_RESULT", "CHALLENGE_LOST", "MENU" }, Ladder(refused));
 	}
 

@@ -18,7 +18,7 @@ public class StoryTests
 		// the results.
 		string data = Path.Combine(GameRun.NewDir(), "data");
 		string output = GameRun.Run(ToStory + "UpArrow\nwait 30\nReturn\nwait 100\nReturn\nwait 300\nReturn\nwait 60\nReturn\n"
-			+ Script.Times("X", 3400, 2) + "Return\nwait 200\n", 12500, data);
+			+ Script.Times("X", 5000, 2) + "Return\nwait 200\n", 17500, data);
 		Assert.Equal(new List<string> { "INTRO", "NONE", "MENU", "STORY_GRID", "STORY_COMIC", "STORY_GRID", "STORY_COMIC", "GAME_INTRO", "GAME", "GAME_RESULT", "STORY_COMIC", "STORY_GRID" }, GameRun.States(output));
 		GameRun.NoException(output);
 

@@ -45,11 +45,11 @@ public class UnlockTests
 		// tutorial (160) is bought (OK, Back closes the question, OK the notice) and volleyball (400)
 		// refused. The next start's single-player menu then has the advanced tutorial, fifth.
 		string data = GameRun.NewDir();
-		string keys = Script.Of(Script.Title) + Script.MatchKeys() + Script.Of("wait 17250;Return;wait 17300;DownArrow;wait 20;Return;wait 400;Escape;wait 400;Escape;wait 60")
+		string keys = Script.Of(Script.Title) + Script.MatchKeys() + Script.Of("wait 17700;Return;wait 36600;DownArrow;wait 20;Return;wait 400;Escape;wait 400;Escape;wait 60")
 			+ Script.Times("DownArrow", 2) + Script.Of("Return;wait 120;DownArrow;wait 15;Return;wait 60") + Script.Times("DownArrow", 9)
 			+ Script.Of("Return;wait 30;Return;wait 30;Escape;wait 60;Return;wait 60") + Script.Times("UpArrow", 6)
 			+ Script.Of("Return;wait 60;Return;wait 60;Escape;wait 60;Escape;wait 60");
-		string first = GameRun.Run(keys, 38500, data);
+		string first = GameRun.Run(keys, 58250, data);
 		GameRun.NoException(first);
 		Assert.Equal(1, first.Split('\n').Count(l => l.StartsWith("Unlocked ")));
 		Assert.Contains("Unlocked ADVANCED_TUTORIAL", first);

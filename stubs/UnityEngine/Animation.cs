@@ -9,8 +9,8 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		public WrapMode wrapMode;
-		/// <summary>Blank clips have no curves: their length is what their maker gives.</summary>
-		public float length { get; internal set; }
+		/// <summary>Blank clips have no curves: a clip lasts a second unless its view gives its length.</summary>
+		public float length { get; internal set; } = 1f;
 	}
 
 	/// <summary>A clip's state on one Animation. While enabled its time runs at its speed; a clip that does not loop stops and rewinds at its end.</summary>
