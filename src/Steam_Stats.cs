@@ -5,11 +5,14 @@ using UnityEngine;
 /// <summary>
 /// The player's stats kept by Steam, one stat per StatID under its name. Init asks Steam for the
 /// current values and caches them; changes go to the cache and a queue, and the upload writes the
-/// queue to Steam and stores it. Global stats are uploaded only when asked for.
+/// queue to Steam and stores it. Global stats are uploaded only when asked for. An opponent's stats
+/// are asked for by user ID and cached apart.
 /// </summary>
 public class Steam_Stats : Stats
 {
 	private Steamworks.Callback<Steamworks.UserStatsReceived_t> userStatsReceived;
+
+	private Steamworks.CallResult<Steamworks.UserStatsReceived_t> opponentStatsReceived;
 
 	public override void Init(string currentUserID)
 	{
@@ -54,6 +57,35 @@ public class Steam_Stats : Stats
 		OnStatsInitializedWrapper(success);
 	}
 
+	public override void DownloadStatsForOpponent(string userID)
+	{
+		opponentStatsReceived = Steamworks.CallResult<Steamworks.UserStatsReceived_t>.Create(OnOpponentStatsReceived);
+		opponentStatsReceived.Set(Steamworks.SteamUserStats.RequestUserStats(PlatformSteam.PeerToSteam(userID)));
+	}
+
+	private void OnOpponentStatsReceived(Steamworks.UserStatsReceived_t pCallback, bool bIOFailure)
+	{
+		if (bIOFailure || pCallback.m_eResult != Steamworks.EResult.k_EResultOK)
+		{
+			return;
+		}
+		Dictionary<StatID, Stat> cache = new Dictionary<StatID, Stat>();
+		foreach (StatID statID in Enum.GetValues(typeof(StatID)))
+		{
+			int value;
+			if (statID != StatID.none && Steamworks.SteamUserStats.GetUserStat(pCallback.m_steamIDUser, statID.ToString(), out value))
+			{
+				cache[statID] = new Stat(statID, value);
+			}
+		}
+		opponentsStatsCache[PlatformSteam.SteamToPeer(pCallback.m_steamIDUser)] = cache;
+	}
+
+	public override void ClearCachedStatsForOpponent(string userID)
+	{
+		opponentsStatsCache.Remove(userID);
+	}
+
 	public override long GetStatValue(StatID stat)
 	{
 		Stat cached;
@@ -64,15 +96,25 @@ public class Steam_Stats : Stats
 		return statsCache.TryGetValue(stat, out cached) ? cached.value : 0L;
 	}
 
+	/// <summary>
+	/// The local player's own value comes from its cache, an opponent's from the downloaded stats;
+	/// -1 until they are there.
+	/// </summary>
 	public override long GetStatValueForUser(string userID, StatID stat)
 	{
 		Dictionary<StatID, Stat> cache;
 		Stat cached;
-		if (opponentsStatsCache.TryGetValue(userID, out cache) && cache.TryGetValue(stat, out cached))
+		long value = -1L;
+		if (userID == Platform.current.GetUserId())
 		{
-			return cached.value;
+			value = GetStatValue(stat);
 		}
-		return -1L;
+		else if (opponentsStatsCache.TryGetValue(userID, out cache) && cache.TryGetValue(stat, out cached))
+		{
+			value = cached.value;
+		}
+		Debug.Log($"[Stats] {stat} of user {userID}: {value}");
+		return value;
 	}
 
 	public override void SetStatValue(StatID stat, long newValue)

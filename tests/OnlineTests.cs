@@ -46,10 +46,11 @@ public class OnlineTests
 	public void RankedPlayersAreMatchedAndTheResultIsUploadedAndShown()
 	{
 		// Both search a ranked match; the first one quits it from the pause menu, so the other wins.
-		string net = GameRun.NewDir(), dataB = GameRun.NewDir();
-		using Instance a = new Instance(ToOnline + "DownArrow w20 DownArrow w20 Return w400 " + Kid + "w1000 Return w800 Escape w30 DownArrow w20 Return", 1, "Alice", net);
+		string net = GameRun.NewDir(), dataA = GameRun.NewDir(), dataB = GameRun.NewDir();
+		string pickA = ToOnline + "DownArrow w20 DownArrow w20 Return w400 " + Kid, pickB = ToOnline + "DownArrow w20 DownArrow w20 Return w200 " + Pong;
+		using Instance a = new Instance(pickA + "w1000 Return w800 Escape w30 DownArrow w20 Return", 1, "Alice", net, "--data", dataA);
 		a.LobbyId();
-		using Instance b = new Instance(ToOnline + "DownArrow w20 DownArrow w20 Return w200 " + Pong + "w600 Return", 2, "Bob", net, "--data", dataB);
+		using Instance b = new Instance(pickB + "w600 Return", 2, "Bob", net, "--data", dataB);
 		// The loser's score, lowered to the floor of 1000, and the winner's, raised, go to the leaderboard.
 		a.WaitFor("LeaderboardScoreUploaded] - 1 -- ", "-- 1000 --");
 		b.WaitFor("LeaderboardScoreUploaded] - 1 -- ", "-- 1015 --");
@@ -59,9 +60,16 @@ public class OnlineTests
 			Assert.Contains("GAME_RESULT", GameRun.States(output));
 			GameRun.NoException(output);
 		}
-		// The winner's next start reads the new score from the leaderboard.
-		using Instance again = new Instance("w300 Return w100", 2, "Bob", net, "--data", dataB, "--frames", "500");
-		Assert.Contains("[Ranking] User rank downloaded Rank [1] Score [1015]", again.Stop(false));
+		// At the next start the winner reads the new score from the leaderboard, and both read the
+		// victory with Pong on the next ranked match's stage screen.
+		using Instance a2 = new Instance(pickA, 1, "Alice", net, "--data", dataA);
+		a2.LobbyId();
+		using Instance b2 = new Instance(pickB, 2, "Bob", net, "--data", dataB);
+		b2.WaitFor("[Ranking] User rank downloaded Rank [1] Score [1015]");
+		foreach (Instance i in new[] { a2, b2 }) {
+			i.WaitFor("[Stats] numMatchesWon_KID of user 76561197960265729: 0");
+			i.WaitFor("[Stats] numMatchesWon_PONG of user 76561197960265730: 1");
+		}
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Steamworks' user stats API: this user's stats and achievements in the data folder
-// (steam/USER/stats.json, written by StoreStats), and leaderboards shared in the network folder.
+// (steam/USER/stats.json, written by StoreStats), and leaderboards and each signed-in user's stats
+// (stats/USER.json, read by other users' instances) shared in the network folder.
 using System;
 using System.Collections.Generic;
 
@@ -29,18 +30,22 @@ namespace Steamworks
 		}
 
 		private static UserStats current;
+		private static readonly Dictionary<ulong, UserStats> users = new Dictionary<ulong, UserStats>();
 		private static readonly Dictionary<ulong, List<(LeaderboardEntry_t entry, int[] details)>> downloads = new Dictionary<ulong, List<(LeaderboardEntry_t, int[])>>();
 		private static ulong lastDownload;
 
 		private static UserStats Current { get { return current ?? (current = Load()); } }
 		private static string StatsPath { get { return Store.User("", "stats.json"); } }
 
+		private static string SharedPath(CSteamID user) { return Store.Net("stats", user.m_SteamID + ".json"); }
+
 		private static UserStats Load() { return Store.ReadJson<UserStats>(StatsPath) ?? new UserStats(); }
 
-		/// <summary>Reads this user's stats from the data folder; UserStatsReceived_t follows.</summary>
+		/// <summary>Reads this user's stats from the data folder and shares them; UserStatsReceived_t follows.</summary>
 		public static bool RequestCurrentStats()
 		{
 			current = Load();
+			Store.WriteJson(SharedPath(Store.UserId), current);
 			Dispatcher.Post(new UserStatsReceived_t { m_eResult = EResult.k_EResultOK, m_steamIDUser = Store.UserId });
 			return true;
 		}
@@ -50,6 +55,26 @@ namespace Steamworks
 			pData = 0;
 			if (string.IsNullOrEmpty(pchName)) return false;
 			Current.stats.TryGetValue(pchName, out pData);
+			return true;
+		}
+
+		/// <summary>Reads the stats the user's instance shared; the call's UserStatsReceived_t fails for a user who never signed in.</summary>
+		public static SteamAPICall_t RequestUserStats(CSteamID steamIDUser)
+		{
+			SteamAPICall_t call = Dispatcher.NewCall();
+			UserStats stats = Store.ReadJson<UserStats>(SharedPath(steamIDUser));
+			if (stats != null) users[steamIDUser.m_SteamID] = stats;
+			Dispatcher.Post(new UserStatsReceived_t { m_eResult = stats == null ? EResult.k_EResultFail : EResult.k_EResultOK, m_steamIDUser = steamIDUser }, call, false);
+			return call;
+		}
+
+		/// <summary>A stat of a user whose stats were received; false before that.</summary>
+		public static bool GetUserStat(CSteamID steamIDUser, string pchName, out int pData)
+		{
+			pData = 0;
+			UserStats stats;
+			if (string.IsNullOrEmpty(pchName) || !users.TryGetValue(steamIDUser.m_SteamID, out stats)) return false;
+			stats.stats.TryGetValue(pchName, out pData);
 			return true;
 		}
 
@@ -74,10 +99,11 @@ namespace Steamworks
 			return true;
 		}
 
-		/// <summary>Writes the stats and achievements set so far to the data folder.</summary>
+		/// <summary>Writes the stats and achievements set so far to the data folder and shares them.</summary>
 		public static bool StoreStats()
 		{
 			Store.WriteJson(StatsPath, Current);
+			Store.WriteJson(SharedPath(Store.UserId), Current);
 			return true;
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for what Steam's servers and client keep: the settings (user, network folder), the shared
-// network folder (lobbies, leaderboards, each signed-in user's UDP port) and the per-user data folder.
+// network folder (lobbies, leaderboards, each signed-in user's stats and UDP port) and the per-user
+// data folder.
 using System;
 using System.IO;
 using System.Text.Json;
