@@ -44,14 +44,7 @@ public class Steam_Stats : Stats
 		if (success)
 		{
 			statsCache.Clear();
-			foreach (StatID statID in Enum.GetValues(typeof(StatID)))
-			{
-				int value;
-				if (statID != StatID.none && Steamworks.SteamUserStats.GetStat(statID.ToString(), out value))
-				{
-					statsCache[statID] = new Stat(statID, value);
-				}
-			}
+			ReadStats(statsCache, Steamworks.SteamUserStats.GetStat);
 		}
 		currentState = success ? State.ready : State.notInitialized;
 		OnStatsInitializedWrapper(success);
@@ -70,15 +63,23 @@ public class Steam_Stats : Stats
 			return;
 		}
 		Dictionary<StatID, Stat> cache = new Dictionary<StatID, Stat>();
+		ReadStats(cache, (string name, out int value) => Steamworks.SteamUserStats.GetUserStat(pCallback.m_steamIDUser, name, out value));
+		opponentsStatsCache[PlatformSteam.SteamToPeer(pCallback.m_steamIDUser)] = cache;
+	}
+
+	private delegate bool StatReader(string name, out int value);
+
+	/// <summary>Puts every stat the reader has, by its name, into the cache.</summary>
+	private static void ReadStats(Dictionary<StatID, Stat> cache, StatReader read)
+	{
 		foreach (StatID statID in Enum.GetValues(typeof(StatID)))
 		{
 			int value;
-			if (statID != StatID.none && Steamworks.SteamUserStats.GetUserStat(pCallback.m_steamIDUser, statID.ToString(), out value))
+			if (statID != StatID.none && read(statID.ToString(), out value))
 			{
 				cache[statID] = new Stat(statID, value);
 			}
 		}
-		opponentsStatsCache[PlatformSteam.SteamToPeer(pCallback.m_steamIDUser)] = cache;
 	}
 
 	public override void ClearCachedStatsForOpponent(string userID)

@@ -101,15 +101,21 @@ public class StoryRuleTests
 		Assert.Equal(EventStatus.UNLOCKED, Status(EventCode.BOSS));
 	}
 
+	/// <summary>Starts the event from the story grid, with the given events done, and runs the frames.</summary>
+	private static void StartEvent(EventCode ev, int frames, params EventCode[] done)
+	{
+		SaveData.eventsCompleted = Done(done);
+		GameStates.Set(GameState.STORY_GRID);
+		BootedGame.Frames(120);
+		GameStates.Send(Msg.START, 0, (int)ev);
+		BootedGame.Frames(frames);
+	}
+
 	[Fact]
 	public void AWonEventIsSavedWithItsPlayersSlot()
 	{
 		// An event with no match and no comic is won as soon as it is started.
-		SaveData.eventsCompleted = Done(EventCode.INTRO, EventCode.ENQUIRY);
-		GameStates.Set(GameState.STORY_GRID);
-		BootedGame.Frames(120);
-		GameStates.Send(Msg.START, 0, (int)EventCode.SAFETY_LEAGUE);
-		BootedGame.Frames(120);
+		StartEvent(EventCode.SAFETY_LEAGUE, 120, EventCode.INTRO, EventCode.ENQUIRY);
 		Assert.Equal(GameState.STORY_GRID, GameStates.GetCurrent());
 		Assert.Equal(Saved((EventCode.INTRO, 1), (EventCode.ENQUIRY, 1), (EventCode.SAFETY_LEAGUE, 0b11)), SaveData.eventsCompleted);
 	}
@@ -117,11 +123,7 @@ public class StoryRuleTests
 	[Fact]
 	public void TheComicShowsItsPanelsInOrderOnKeyPresses()
 	{
-		SaveData.eventsCompleted = Done(EventCode.INTRO);
-		GameStates.Set(GameState.STORY_GRID);
-		BootedGame.Frames(120);
-		GameStates.Send(Msg.START, 0, (int)EventCode.RENEGADES);
-		BootedGame.Frames(300);
+		StartEvent(EventCode.RENEGADES, 300, EventCode.INTRO);
 		ScreenStoryComic screen = (ScreenStoryComic)UIScreen.GetScreen(0);
 		Assert.StartsWith("<color=yellow>Raptor:", screen.lbLines.text);
 		UnityEngine.Keyboard.Use(new StringReader("Return\n"));
@@ -136,11 +138,7 @@ public class StoryRuleTests
 	public void TheBossEventsMatchIsABossFight()
 	{
 		// The boss event opens the story lobby; the fighter picked there plays against the boss.
-		SaveData.eventsCompleted = Done(EventCode.INTRO, EventCode.ROUND2);
-		GameStates.Set(GameState.STORY_GRID);
-		BootedGame.Frames(120);
-		GameStates.Send(Msg.START, 0, (int)EventCode.BOSS);
-		BootedGame.Frames(120);
+		StartEvent(EventCode.BOSS, 120, EventCode.INTRO, EventCode.ROUND2);
 		Assert.Equal(GameState.LOBBY_STORY, GameStates.GetCurrent());
 		GameStates.Send(Msg.SEL_CHAR, 0, (int)Character.KID);
 		GameStates.Send(Msg.SEL_STAGES, 0);

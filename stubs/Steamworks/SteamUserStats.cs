@@ -52,9 +52,15 @@ namespace Steamworks
 
 		public static bool GetStat(string pchName, out int pData)
 		{
+			return Read(Current, pchName, out pData);
+		}
+
+		// A stat of the given stats (0 if never set); false without stats or a name.
+		private static bool Read(UserStats stats, string pchName, out int pData)
+		{
 			pData = 0;
-			if (string.IsNullOrEmpty(pchName)) return false;
-			Current.stats.TryGetValue(pchName, out pData);
+			if (stats == null || string.IsNullOrEmpty(pchName)) return false;
+			stats.stats.TryGetValue(pchName, out pData);
 			return true;
 		}
 
@@ -71,11 +77,9 @@ namespace Steamworks
 		/// <summary>A stat of a user whose stats were received; false before that.</summary>
 		public static bool GetUserStat(CSteamID steamIDUser, string pchName, out int pData)
 		{
-			pData = 0;
 			UserStats stats;
-			if (string.IsNullOrEmpty(pchName) || !users.TryGetValue(steamIDUser.m_SteamID, out stats)) return false;
-			stats.stats.TryGetValue(pchName, out pData);
-			return true;
+			users.TryGetValue(steamIDUser.m_SteamID, out stats);
+			return Read(stats, pchName, out pData);
 		}
 
 		public static bool SetStat(string pchName, int nData)
