@@ -125,7 +125,7 @@ public class PowerupAI : CombatAI
                 }
                 else if (haveBall)
                 {
-                    if (opponent != null)
+                    if (opponent != null && opponent.GetCurrentlyActiveHurtbox() != null)
                     {
                         // Holding a direction toward the opponent's hurtbox relative to the ball
                         // steers the ball at them. At most one horizontal and one vertical input

@@ -204,6 +204,20 @@ public class MatchRuleTests
 	}
 
 	[Fact]
+	public void ACpuHoldingTheShockBallLeavesAnOpponentWithNoHurtboxAlone()
+	{
+		// Getting up with a grab, a player has no hurtbox in its first two phases.
+		StartCpuMatch(GameMode._1v1, new[] { Team.RED, Team.BLUE });
+		PowerupHandler.instance.powerupData.state = PowerupState.POWERUP_IN_MATCH;
+		PowerupHandler.instance.powerupData.powerup = Powerup.SHOCK;
+		PowerupHandler.instance.powerupData.powerupPhase = PowerupPhase.ACTIVE;
+		BallHandler.instance.GetBall(0).ballData.lastHitterIndex = 1;
+		Player.Get(0).playerEntity.SetAbilityState("GET_UP_GRAB_PRE");
+		Assert.Null(Player.Get(0).playerEntity.GetCurrentlyActiveHurtbox());
+		AIHandler.instance.GetAI(1).PowerupBehavoir();
+	}
+
+	[Fact]
 	public void TheSameSeedPlaysTheSameMatch()
 	{
 		string Play()

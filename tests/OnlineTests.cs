@@ -107,8 +107,10 @@ public class OnlineTests
 				node["max"] = int.Parse(value);
 			}
 			File.WriteAllText(lobby, node.ToJsonString());
-			using Instance b = new Instance("w300 Return", 2, "Bob", net, "+connect_lobby", id, "--frames", "800");
-			string output = b.Stop(false);
+			using Instance b = new Instance("w300 Return", 2, "Bob", net, "+connect_lobby", id);
+			b.WaitFor(refusal);
+			b.WaitFor("GameStates: MENU");
+			string output = b.Stop();
 			Assert.Contains(refusal, output);
 			Assert.Equal(new List<string> { "LOBBY_ONLINE", "MENU" }, GameRun.States(output, "LOBBY_ONLINE"));
 		}
