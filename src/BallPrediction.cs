@@ -371,7 +371,7 @@ public class BallPrediction
             if (distanceLeft >= stepPerIt || hitstunTimer > 0)
             {
                 doPrediction = true;
-                distanceLeft = 0;
+                distanceLeft = distanceLeft >= stepPerIt ? distanceLeft - stepPerIt : 0;
                 ticker++;
                 bool shouldExit = true;
                 for (int i = nAgainstBoxes - 1; i >= 0; i--)
