@@ -120,7 +120,7 @@ public class BossPlayer : PlayerEntity {
 		if (playerData.onGround && !playerData.gravityOff && GetInput(InputAction.JUMP)) {
 			DoJump();
 		}
-		if (HasExtraJumpLeft() && GetInput(InputAction.JUMP)) {
+		if (HasExtraJumpLeft() && GetInputNew(InputAction.JUMP)) {
 			abilityData.extraJumps--;
 			playerData.specialFAmount = maxFuel;
 			playerData.gravityOff = true;
