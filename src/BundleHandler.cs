@@ -62,7 +62,7 @@ public class BundleHandler : MonoBehaviour
 			loadedBundles[bundleIndex] = assetBundle;
 		}
 
-		if (loadAllAssets)
+		if (loadAllAssets && assetBundle != null)
 		{
 			// Priority is raised only for the bulk load and restored afterwards.
 			Application.backgroundLoadingPriority = ThreadPriority.High;
@@ -81,7 +81,8 @@ public class BundleHandler : MonoBehaviour
 		if (loadedBundles.TryGetValue(bundleIndex, out assetBundle))
 		{
 			// Unload(true) also destroys objects loaded from the bundle that are still in use.
-			assetBundle.Unload(true);
+			if (assetBundle != null)
+				assetBundle.Unload(true);
 			loadedBundles.Remove(bundleIndex);
 		}
 	}
