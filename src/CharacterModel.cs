@@ -194,9 +194,8 @@ public class CharacterModel : KoroutineBehaviour
             tf.localScale               = Vector3.one * modelValues.scale;
             teamOutlines.Clear();
 
-            // While the model root is inactive, as after a model switch, GetComponentsInChildren
-            // without includeInactive returns no renderers, so this pass only reaches an instance
-            // that is still active.
+            // Inactive renderers are included, so this pass also reaches a model whose root is
+            // inactive, as after a model switch.
             ForAllRenderers(_curModel, delegate(Renderer r, bool isEffect) {
                 if(isEffect) {
                     r.enabled       = false;
@@ -234,12 +233,11 @@ public class CharacterModel : KoroutineBehaviour
                         r.material.EnableKeyword("_MENU_RENDER");
                     }
                 }
-            }, false);
+            }, true);
 
             if(purpose == CharacterModelPurpose.COMIC) {
                 _curModel.SetActive(true);
-                // Scans again after SetActive(true) so team outlines are found even when the pass
-                // above ran on an inactive model; on an unchanged model both passes add them, so
+                // Scans again after SetActive(true); both passes add the team outlines, so
                 // entries can repeat.
                 ForAllRenderers(_curModel, delegate(Renderer r, bool skip) {
                     if(r.name.Contains("teamOutline")) {
@@ -554,10 +552,9 @@ public class CharacterModel : KoroutineBehaviour
 
         if(poseCam == null) {
             poseCam = ((GameObject)Object.Instantiate(Resources.Load<GameObject>("Prefabs/characterCamera"))).GetComponent<CharacterPoseCamera>();
-            // The mask is set only when the camera is first created; later calls with another
-            // layer keep the first one. Example: layer 22 gives 1 << 22.
-            poseCam.cam.cullingMask = 1 << layer;
         }
+        // The mask follows the layer on every call. Example: layer 22 gives 1 << 22.
+        poseCam.cam.cullingMask = 1 << layer;
 
         Transform tf = poseCam.transform;
         tf.parent                = camController;
@@ -579,7 +576,7 @@ public class CharacterModel : KoroutineBehaviour
         tf.localPosition	= Vector3.zero;
         tf.localRotation	= Quaternion.identity;
         Light light = tf.GetComponent<Light>();
-        // Unlike the camera's, the light's mask follows the layer on every call.
+        // As the camera's, the light's mask follows the layer on every call.
         if(light!=null) light.cullingMask = 1 << layer;
     }
 
