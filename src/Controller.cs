@@ -182,6 +182,7 @@ public partial struct Controller {
     if (rePlayer == null) return Vector2.zero;
 
     Rewired.Player player = GetInputPlayer ();
+    if (player == null) return Vector2.zero;
     Vector2 stick = new Vector2 (player.GetAxis (InputAction.HOR_AXIS),
                                  player.GetAxis (InputAction.VERT_AXIS));
     return stick;
@@ -191,7 +192,8 @@ public partial struct Controller {
     if (GameStates.IgnoreInput ()) return false;
     if (rePlayer == null) return false;
 
-    bool b =  GetInputPlayer ().GetButton (inputAction);
+    Rewired.Player player = GetInputPlayer ();
+    bool b =  player != null && player.GetButton (inputAction);
     return b;
   }
 
@@ -199,7 +201,8 @@ public partial struct Controller {
     if (GameStates.IgnoreInput ()) return false;
     if (rePlayer == null) return false;
 
-    bool b = GetInputPlayer ().GetButtonDown (inputAction);
+    Rewired.Player player = GetInputPlayer ();
+    bool b = player != null && player.GetButtonDown (inputAction);
     return b;
   }
 
@@ -296,7 +299,7 @@ public partial struct Controller {
       Debug.LogWarning ("Getting hardware name for ControllerType.ALL");
     }
     Rewired.ControllerType reType = GetReControllerType ();
-    if (reType == Rewired.ControllerType.Joystick) {
+    if (reType == Rewired.ControllerType.Joystick && GetJoystick () != null) {
       return GetJoystick ().hardwareName;
     } else {
       return reType.ToString ();
