@@ -60,12 +60,14 @@ public class DebugSettings : MonoBehaviour
     #endregion
 
     /// <summary>
-    /// Every field is forced back to its default after the singleton check. Any new switch must
-    /// also be reset here, or it will keep whatever value was set in the inspector.
+    /// Outside the editor and DEBUG / LL_DEBUG builds, every field is forced back to its default
+    /// after the singleton check. Any new switch must also be reset here, or it will keep whatever
+    /// value was set in the inspector.
     /// </summary>
     void Awake()
     {
         GameStates.CheckSingleton(this, ref instance);
+#if !(UNITY_EDITOR || DEBUG || LL_DEBUG)
 
         quickStartOnline = quickSelectCharacterAndStage = skipMatchIntro = skipStartSceneLoad = skipMenuSceneLoad = false;
         dontSaveStoryProgress = false;
@@ -83,5 +85,6 @@ public class DebugSettings : MonoBehaviour
         // consoleEnabled and createFrameLogs are cleared above. forceUseStageBlocks is not reset
         // here.
         localRollbacks = effectsApocalypse = disableMultipleUpdatesPerFrame = false;
+#endif
     }
 }
