@@ -103,6 +103,9 @@ public class DoubleStrikeAbility : SpecialAbility {
 				}
 
 				HitableEntity hitableEntity = (HitableEntity)World.instance.GetEntity(data.trackedHitEntityID[i]);
+				if (hitableEntity == null) {
+					continue;
+				}
 				// The 60 s stun holds targets in place until the strike in Update sets the real
 				// hitstun.
 				hitableEntity.StartHitstun((floatf)60m, HitstunState.SWING_STUN);
