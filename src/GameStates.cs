@@ -75,6 +75,7 @@ public struct ResumeState {
 				gs.pointsInfinite = true;
 			}
 			else {
+				gs.pointsInfinite = false;
 				gs.points = stocksOrPoints;
 			}
 		}
@@ -86,6 +87,7 @@ public struct ResumeState {
 			gs.timeInfinite = true;
 		}
 		else {
+			gs.timeInfinite = false;
 			gs.time = time;
 		}
 		
