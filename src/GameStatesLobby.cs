@@ -486,6 +486,7 @@ public abstract class GameStatesLobby : GameStatesBase {
 		if(message.msg == Msg.BACK && screenDialog != null)
 		{
 			UIScreen.Close(screenDialog, ScreenTransition.NONE);
+			screenDialog = null;
 			UIScreen.GetScreen(0).SetActive(true);
 
 			// Restores the control that had focus before the dialog opened, saved in
