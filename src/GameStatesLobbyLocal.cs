@@ -310,6 +310,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 		if (screenPlayers == null)
 		{
 			UnityEngine.Debug.Log("Screen players null");
+			return;
 		}
 		screenPlayers.SetGameMode(resumeState.gameMode);
 		UpdateSettingTexts();
