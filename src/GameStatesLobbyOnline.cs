@@ -577,7 +577,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
             case Msg.SEL_SKIN:
             case Msg.SEL_TEAM:
             {
-                if (selector != index)
+                if (selector != index && selector != index - 100)
                 {
                     break;
                 }
@@ -722,7 +722,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                             {
                                 break;
                             }
-                            if (playerNr != -1 && playerNr != 0 && (P2P.localPeer != null || playerNr != P2P.localPeer.playerNr))
+                            if (playerNr != -1 && playerNr != 0 && (P2P.localPeer != null && playerNr != P2P.localPeer.playerNr))
                             {
                                 PlayerLeft(playerNr);
                                 break;
