@@ -179,7 +179,7 @@ public class GameStatesOptions : GameStatesBase
 					{
 						text3 += text2.Substring(0, num);
 					}
-					text3 = text3 + "<color=#ff8080>" + text2.Substring(num + 1, num2 - num - 1) + "</color>";
+					text3 = text3 + "<color=#ff8080>" + text2.Substring(num + 1, Mathf.Max(0, num2 - num - 1)) + "</color>";
 					if (num2 < text2.Length - 1)
 					{
 						text3 += text2.Substring(num2 + 1);
