@@ -302,7 +302,7 @@ public class GameStatesStoryComic: GameStatesBase {
 				yield return StartKoroutine(kId, comicCamera.KSlideView(i % 2, 0, -1));
 
 				// start shake #2
-				if (curPanel.shake.duration != 0) {
+				if (curPanel.shake != null && curPanel.shake.duration != 0) {
 					// The second shake runs on the incoming camera, (i + 1) % 2, after the
 					// outgoing panel has left.
 					comicCamera.StartViewportShake(curPanel.shake.duration, curPanel.shake.intensity, (i + 1) % 2);
@@ -916,7 +916,7 @@ public class GameStatesStoryComic: GameStatesBase {
 		if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) {
 			velocity /= 4;
 		}
-		if (elementSelected == ComicElement.CAMERA) {
+		if (elementSelected == ComicElement.CAMERA && curPanel != null) {
 			// Camera vars
 			float dFov = 0;
 			if (Input.GetKey(KeyCode.B)) {
@@ -965,7 +965,13 @@ public class GameStatesStoryComic: GameStatesBase {
 					// Remove
 					int iThing = curPanel.GetActorIndex(curActor);
 					if (iThing >= 0 || iThing < curPanel.actors.Count) {
-						UnityEngine.Object.Destroy(curActorModels[curActor].gameObject);
+						CharacterModel removedModel = curActorModels[curActor];
+						if (modelsPool.ContainsValue(removedModel)) {
+							removedModel.transform.parent = tfComic;
+							removedModel.transform.localPosition = Vector3.down * 1000;
+						} else {
+							UnityEngine.Object.Destroy(removedModel.gameObject);
+						}
 						curActorModels.Remove(curActor);
 						curPanel.actors.RemoveAt(iThing);
 						if (iThing == curPanel.actors.Count) {
