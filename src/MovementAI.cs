@@ -235,6 +235,9 @@ public class MovementAI : AI
 		case Side.DOWN:
 			SetInput(InputAction.DOWN, 100, false);
 			break;
+		case Side.UP:
+			SetInput(InputAction.UP, 100, false);
+			break;
 		default:
 			SetInput(InputAction.RIGHT, 100, false);
 			break;
