@@ -170,7 +170,16 @@ public abstract class NetSockets : PeerImplementation
 	private static void OnData(IAsyncResult ar)
 	{
 		IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, portListen);
-		byte[] bytes = socketListen.EndReceive(ar, ref remoteEndPoint);
+		byte[] bytes;
+		try
+		{
+			bytes = socketListen.EndReceive(ar, ref remoteEndPoint);
+		}
+		catch (SocketException ex)
+		{
+			Debug.LogWarning("Receiving packet: " + ex.Message);
+			bytes = new byte[0];
+		}
 		socketListen.BeginReceive(OnData, null);
 		if(bytes.Length > 0)
 		{
