@@ -374,7 +374,7 @@ public class PacketHandler
         return MAX_ACKS_INJECT;
     }
     /// <summary>
-    /// Writes nothing at all when no queue exists for this receiver, leaving its slots as they are.
+    /// Writes ten -1 slots when no queue exists for this receiver.
     /// Acks beyond ten stay queued for the next write.
     /// </summary>
     public void WriteSyncData(int[] data, ref int d, string receiver)
@@ -395,6 +395,13 @@ public class PacketHandler
 
             // Clear
             for (int j = 0; j < MAX_ACKS_INJECT - acksToWriteLength; j++)
+            {
+                data[d++] = -1;
+            }
+        }
+        else
+        {
+            for (int j = 0; j < MAX_ACKS_INJECT; j++)
             {
                 data[d++] = -1;
             }
