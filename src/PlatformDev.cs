@@ -319,6 +319,7 @@ public class PlatformDev : PlatformBase {
 		Machine machine = GetMachine(peerId);
 		if( machine == null) {
 			Debug.Log("Don't know peer '" + peerId + "'!");
+			return string.Empty;
 		}
 		// The info is peer id, name and port base separated by double quotes, which
 		// HandlePlatformPeerInfo splits back into exactly three parts.
