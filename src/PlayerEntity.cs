@@ -194,7 +194,7 @@ public class PlayerEntity : GetHitPlayerEntity {
         CreateHitbox("DOWN_AIR_HITBOX", new Vector2f(sizeTop.x * PIXEL_SIZE * (floatf)1.1m, 170 * PIXEL_SIZE), new Vector2f(0, -95 * PIXEL_SIZE), "DOWN_AIR_HIT", false);
 
         //BUNT HITBOX
-        PlayerHitbox bunt = CreateHitbox("BUNT_HITBOX", new Vector2f(sizeSwing.x * PIXEL_SIZE, sizeSwing.y * 0.75f * PIXEL_SIZE), new Vector2f(offsetSwing.x * PIXEL_SIZE, offsetSwing.y - sizeSwing.y * 0.125f * PIXEL_SIZE),
+        PlayerHitbox bunt = CreateHitbox("BUNT_HITBOX", new Vector2f(sizeSwing.x * PIXEL_SIZE, sizeSwing.y * 0.75f * PIXEL_SIZE), new Vector2f(offsetSwing.x * PIXEL_SIZE, (offsetSwing.y - sizeSwing.y * 0.125f) * PIXEL_SIZE),
             "BUNT_HIT", false, (floatf)0.08m);
         bunt.canStealPitchBall = true;
         bunt.bunts = true;
