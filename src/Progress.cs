@@ -50,7 +50,7 @@ public class Progress
         }
 
         // The first skins come with the character, the rest have to be unlocked.
-        if(IsUnlocked(pChar) && pCharVar < CharacterVariant.ALT3) return true;
+        if(IsUnlocked(pChar, peerPlayerNr) && pCharVar < CharacterVariant.ALT3) return true;
 
         // A peer number indexes the received unlock set instead of the local save; that slot must
         // have been filled beforehand.
