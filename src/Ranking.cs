@@ -224,6 +224,12 @@ public class Ranking
 
             int newRank = CalculateScore(0f, userScore, (int)offsetScore);
 
+            if (newRank == -1)
+            {
+                Debug.LogError("[Ranking] Failed to calculate rank for previous match! User rank is invalid!");
+                return;
+            }
+
             // The score is compared with its shifted copy. If they differ, the cached score was
             // changed outside these methods and the penalty is silently dropped.
             int uScore = DeObfuscateScore(obfUserScore, userRank);
