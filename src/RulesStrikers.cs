@@ -22,17 +22,28 @@ public class RulesStrikers : RulesTeam
 
 	protected override void _BallHitGoal(Team goalByTeam, PlayerEntity p)
 	{
-		p.playerData.points++;
+		bool scorerInTeam = false;
+		int goalTeamPoints = 0;
 
 		Player.ForAllInTeam(goalByTeam, (PlayerEntity teamMember) => {
 			teamMember.playerData.teamPoints++;
+			goalTeamPoints = teamMember.playerData.teamPoints;
+			if (teamMember == p)
+			{
+				scorerInTeam = true;
+			}
 		});
+
+		if (scorerInTeam)
+		{
+			p.playerData.points++;
+		}
 
 		World.instance.goalAnim[(int)goalByTeam].PlayCustom("hitGoal", WrapMode.Once);
 
-		// Reads the scorer's teamPoints after the team loop above, which assumes the scorer is in
-		// goalByTeam; an own goal is checked against the scorer's team total.
-		if (p.playerData.teamPoints >= GameSettings.current.points && !GameSettings.current.pointsInfinite)
+		// Reads goalByTeam's teamPoints as taken in the team loop above, so an own goal is
+		// checked against the credited team's total.
+		if (goalTeamPoints >= GameSettings.current.points && !GameSettings.current.pointsInfinite)
 		{
 			// End match
 			this.GameDone();
