@@ -552,6 +552,8 @@ public class ScreenConsole : ScreenBase {
 			return "Usage: spawn <character>[ <charactervariant>], or: spawn prop <modelName> <matName> optional:outlineoff\nExamples: spawn nitro_cop alt2, spawn prop ball ballMat outlineoff";
 		// The prop form reads vars[1] as the model name.
 		if(vars[0] == "prop") {
+			if(vars.Count < 2)
+				return "Usage: spawn prop <modelName> <matName> optional:outlineoff";
 			if(ModelValues.CanFindGameModel(vars[1]))
 				return GameStatesStoryComic.ConsoleSpawnProp(vars);
 			return "Can't find game model " + vars[1];
@@ -582,6 +584,8 @@ public class ScreenConsole : ScreenBase {
 			case "set":
 				// After dropping "set", vars[0] is the duration and vars[1] the intensity.
 				vars.RemoveAt(0);
+				if(vars.Count < 2)
+					return usage;
 				if(float.TryParse(vars[0], out float dur) && float.TryParse(vars[1], out float str))
 					return GameStatesStoryComic.ConsoleScreenShakeSet(dur, str);
 				return "Invalid parameters, should be: (float)duration (float)intensity " + vars[0] + "," + vars[1];
