@@ -183,9 +183,12 @@ public class ScreenIntroTitle : ScreenBase
 		bgQuad.GetComponent<MeshRenderer>().material = Assets.GetMaterial("Old/Stages/blackMat");
 		quadRenderer.material.mainTexture = this.textureNoGlitch;
 		ScreenBase scr0 = UIScreen.GetScreen(0);
-		// If another screen is open by now, the step ends here and both quads are left in place.
+		// If another screen is open by now, the step ends here and both quads are removed.
 		if (scr0 == null || scr0.screenType != ScreenType.INTRO)
 		{
+			UnityEngine.Object.Destroy(quad);
+			UnityEngine.Object.Destroy(bgQuad);
+			this.coroutine2 = null;
 			yield break;
 		}
 		AudioHandler.PlaySfx(Sfx.INTRO_GLITCH1);
