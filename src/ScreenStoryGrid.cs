@@ -349,7 +349,7 @@ public class ScreenStoryGrid : ScreenBase
 
                     // The search begins at most two steps ahead and tries each control until one
                     // takes focus.
-                    for (int i = Mathf.Min(2, 1 + (move.y > 0 ? lastIndexOfControl : firstIndexOfControl) - focusedControlIndex); i < allControls.Count + 1; i++)
+                    for (int i = Mathf.Max(1, Mathf.Min(2, 1 + (move.y > 0 ? lastIndexOfControl : firstIndexOfControl) - focusedControlIndex)); i < allControls.Count + 1; i++)
                     {
                         var newfocus = allControls[(focusedControlIndex + i) % allControls.Count];
                         if (UIInput.mainCursor.SetFocus(newfocus))
