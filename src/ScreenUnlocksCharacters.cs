@@ -112,7 +112,7 @@ public class ScreenUnlocksCharacters : ScreenBase
             // Jumps one row (columns steps) but never past the far end of the grid, so a move from
             // the last row lands just after it. Example: columns 3, focus at index 7, last button
             // at 8 in a forward list gives min(3, 1 + 8 - 7) = 2.
-            int startIndex = Mathf.Min(this.columns, 1+(move.y > 0 ? lastBtnIndex : firstBtnIndex)-focusIndex);
+            int startIndex = Mathf.Min(this.columns, 1+(move.y > 0 ? firstBtnIndex : lastBtnIndex)-focusIndex);
             // Walks forward with wraparound until a control accepts focus; the +1 bound allows one
             // full lap past the start.
             for(int i = startIndex; i < focuables.Count+1; i++)
