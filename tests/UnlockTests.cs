@@ -59,6 +59,18 @@ public class UnlockTests
 		Assert.Equal(new List<string> { "INTRO", "NONE", "MENU", "LOBBY_TUTORIAL" }, GameRun.States(next));
 		Directory.Delete(data, true);
 	}
+
+	[Fact]
+	public void OkOnTheSelectedTrackPlaysItFromTheKeyboard()
+	{
+		// Unlocks, Music: the first track is selected as the page opens, and the buy and play
+		// buttons stay hidden while the keyboard moves the focus; OK on that track plays it.
+		string keys = Script.Of(Script.Title) + Script.Times("DownArrow", 3) + Script.Of("Return;wait 120")
+			+ Script.Times("DownArrow", 3) + Script.Of("Return;wait 60") + Script.Times("Return", 2, 30);
+		string output = GameRun.Run(keys, 900);
+		GameRun.NoException(output);
+		Assert.Equal(2, output.Split('\n').Count(l => l.Trim() == "Now playing BEVERLY_CHILLS"));
+	}
 }
 
 [Collection("game in process")]
