@@ -1296,6 +1296,8 @@ public class Sync
 				statusInput.ReadData(data, ref d, pn, "statusInput(awaiting)");
 				HandleAwait(info, awaitFrame);
 			}
+			else
+				d += FrameStatus.SYNC_DATA_SIZE;
 		}
 
 		statusInput.Update();
