@@ -333,9 +333,9 @@ public class TextHandler : MonoBehaviour {
         }
 
         int first = str.IndexOf('{');
-        // The closing brace is searched from the start of the string, not after the opening brace,
-        // so a "}" placed before the first "{" gives a negative length in Substring.
-        int second = first >= 0 ? str.IndexOf('}') : 0;
+        // The closing brace is searched after the opening brace, so a "}" placed before the
+        // first "{" is skipped.
+        int second = first >= 0 ? str.IndexOf('}', first + 1) : 0;
 
         if (first < 0 || second < 0) {
             return str; //nothing to replace
