@@ -191,6 +191,7 @@ public class UIScreen : MonoBehaviour
 			if (currentScreens[i] != null) {
 				oldScreens.Add(currentScreens[i]);
 			}
+			currentScreens[i] = null;
 		}
 		// Storing the screen before the transition starts means GetScreen and AllActiveScreens see
 		// it during the slide, while old screens stay out of the array.
@@ -677,14 +678,19 @@ public class UIScreen : MonoBehaviour
 	// =============================
 	public static void SetDefaultFocus(LLCursor cursor)
 	{
+		bool focusSet = false;
 		AllActiveScreens(
 			delegate(ScreenBase screen) {
+				if (focusSet) {
+					return;
+				}
 				LLClickable ctrl;
 				ctrl = screen.GetDefaultFocus(cursor);
 				if (ctrl != null) {
-					// This return leaves only the delegate, so lower screens can still take focus,
-					// and the last screen visited (the lowest layer) wins.
+					// Once a screen sets focus, lower screens are skipped, so the first screen
+					// visited (the highest layer) wins.
 					cursor.SetFocus(ctrl);
+					focusSet = true;
 					return;
 				}
 			}
