@@ -48,6 +48,13 @@ public class UnetSocket {
 		onReceive = _onReceive;
 		onTimeOut = _onTimeOut;
 		socketId = NetworkTransport.AddHost( _topology, _port);
+		if( socketId < 0 ) {
+			LogError("couldn't add host on port " + _port);
+			if( sockets.Count == 0 ) {
+				NetworkTransport.Shutdown();
+			}
+			return;
+		}
         sockets.Add(this);
         active = true;
 	}
