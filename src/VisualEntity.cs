@@ -48,7 +48,7 @@ public class VisualEntity : Entity
 		// The sprite quad's collider is disabled and then destroyed, so the quad never takes part
 		// in physics.
 		vis.transform.parent = tf;
-		vis.GetComponent<MeshCollider>().gameObject.SetActive(false);
+		vis.GetComponent<MeshCollider>().enabled = false;
 
 		vis.layer = 8;
 		Object.Destroy(vis.GetComponent<MeshCollider>());
@@ -211,7 +211,7 @@ public class VisualEntity : Entity
 							// The white outline only goes to the second renderer of a model that
 							// asks for "outline_white_on_mesh2".
 							string matName = modelValues.instruction == "outline_white_on_mesh2" && i == 1 ? "Materials/Characters/outlineWhiteMat" : "Materials/Characters/outlineMat";
-							outlineMaterials[j] = Resources.Load<Material>(matName);
+							outlineMaterials[j] = Object.Instantiate(Resources.Load<Material>(matName)) as Material;
 							// Outline colour comes from the source material's _OutlineColor, or is
 							// black when the material lacks that property.
 							outlineMaterials[j].SetColor("_Color", outlineColor);
@@ -617,6 +617,8 @@ public class VisualEntity : Entity
 	{
 		// visualTable is null when the object is destroyed before Init has run.
 		if (visualTable == null) return;
+		if (BG.instance != null)
+			BG.instance.eclipseEvents.RemoveListener(SetEclipseShadowColor);
 		foreach (Visual visual in visualTable.Values)
 		{
 			if (visual != null)

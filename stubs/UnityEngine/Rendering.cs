@@ -145,7 +145,10 @@ namespace UnityEngine
 		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
 	}
 
-	public class Collider : Component { }
+	public class Collider : Component
+	{
+		public bool enabled = true;
+	}
 
 	public class BoxCollider : Collider { }
 
