@@ -960,7 +960,7 @@ public class World : MonoBehaviour {
                 pPlayer2.ClampWithinStage();
                 pPlayer2.UpdateUnityTransform();
                 //move ball with player2
-                ballHandler.GetBall(0).SetPosition(player2Pos - pPlayer2.GetPosition());
+                ballHandler.GetBall(0).SetPosition(ballHandler.GetBall(0).GetPosition() + (pPlayer2.GetPosition() - player2Pos));
                 ballHandler.GetBall(0).UpdateUnityTransform();
             }
         }
