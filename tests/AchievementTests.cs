@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 10: achievements through the platform into the stand-in's stats in the data folder.</summary>
+/// <summary>Achievements through the platform into the stand-in's stats in the data folder.</summary>
 [Collection("game in process")]
 public class AchievementTests
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>Issue 3: the program starts, and a later start reads what an earlier one saved.</summary>
+/// <summary>The program starts, and a later start reads what an earlier one saved.</summary>
 public class BootTests
 {
 	[Fact]

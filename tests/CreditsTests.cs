@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>Issue 10: the credits and the thanks after the end.</summary>
+/// <summary>The credits and the thanks after the end.</summary>
 public class CreditsTests
 {
 	[Fact]

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Issue 3: the state machine's rules, on the game running in this process.</summary>
+/// <summary>The state machine's rules, on the game running in this process.</summary>
 [Collection("game in process")]
 public class GameStatesTests
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 4: the keyboard as the game reads it.</summary>
+/// <summary>The keyboard as the game reads it.</summary>
 public class InputTests
 {
 	[Fact]

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>Issue 5: the main menu, its submenus and quitting.</summary>
+/// <summary>The main menu, its submenus and quitting.</summary>
 public class MenuTests
 {
 	// Past the title and the first-time prompt, on the main menu's first button (Online); Up from

@@ -9,7 +9,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// Issue 9: two instances of the program meet through the platform stand-in's network folder and
+/// Two instances of the program meet through the platform stand-in's network folder and
 /// play each other over loopback, each with its own user, data folder and key script.
 /// </summary>
 public class OnlineTests

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 10: the options pages, saved and applied at the next start.</summary>
+/// <summary>The options pages, saved and applied at the next start.</summary>
 public class OptionsTests
 {
 	[Fact]

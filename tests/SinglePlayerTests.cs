@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 7: the challenge ladder and training, run from the program's start.</summary>
+/// <summary>The challenge ladder and training, run from the program's start.</summary>
 public class SinglePlayerTests
 {
 	// Past the title and the first-time prompt to the single-player menu (Story focused).
@@ -72,7 +72,7 @@ public class SinglePlayerTests
 	}
 }
 
-/// <summary>Issue 7: the resume state's round trip and the tutorial's lessons, on the game running in this process.</summary>
+/// <summary>The resume state's round trip and the tutorial's lessons, on the game running in this process.</summary>
 [Collection("game in process")]
 public class SinglePlayerRulesTests
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 8: story mode.</summary>
+/// <summary>Story mode.</summary>
 public class StoryTests
 {
 	// Main menu, Single, Story.
@@ -30,7 +30,7 @@ public class StoryTests
 	}
 }
 
-/// <summary>Issue 8: the story's rules, on the game running in this process.</summary>
+/// <summary>The story's rules, on the game running in this process.</summary>
 [Collection("game in process")]
 public class StoryRuleTests
 {

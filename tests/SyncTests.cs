@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// Issue 9: the rollback sync of an online match, on the game running in this process, hosting a
+/// The rollback sync of an online match, on the game running in this process, hosting a
 /// match against a peer whose sync packets the test hands to the sync itself (its id is no user's,
 /// so what this side sends it goes nowhere).
 /// </summary>

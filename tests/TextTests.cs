@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 5: the rules of the text sheet, read by TextHandler from the program's Data folder.</summary>
+/// <summary>The rules of the text sheet, read by TextHandler from the program's Data folder.</summary>
 [Collection("game in process")]
 public class TextTests : IDisposable
 {

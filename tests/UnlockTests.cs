@@ -35,7 +35,7 @@ public static class Script
 	}
 }
 
-/// <summary>Issue 10: currency earned by matches and spent on unlocks.</summary>
+/// <summary>Currency earned by matches and spent on unlocks.</summary>
 public class UnlockTests
 {
 	[Fact]
