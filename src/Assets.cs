@@ -324,7 +324,7 @@ public class Assets
 		{
 			return "???";
 		}
-		return TextHandler.Get(text, new string[0]);
+		return TextHandler.Get(text);
 	}
 
 	/// <summary>
@@ -338,7 +338,7 @@ public class Assets
 		{
 			text = text.Substring(0, text.Length - 3);
 		}
-		return TextHandler.Get(text, new string[0]);
+		return TextHandler.Get(text);
 	}
 
 	/// <summary>
@@ -377,7 +377,7 @@ public class Assets
 		case Character.SKATE:
 			return "JET";
 		case Character.RANDOM:
-			return TextHandler.Get("PLAYER_TXT_RANDOM", new string[0]);
+			return TextHandler.Get("PLAYER_TXT_RANDOM");
         }
 
 		return character.ToString();
@@ -412,7 +412,7 @@ public class Assets
 		{
 			return "???";
 		}
-		return TextHandler.Get(text, new string[0]);
+		return TextHandler.Get(text);
 	}
 
 	/// <summary>

@@ -139,7 +139,7 @@ public class GameStatesUnlocks : GameStatesBase
 				{
 					if (Progress.CanUnlock(this._selectedCharacter))
 					{
-						base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("WANT_UNLOCK_CHARACTER", new string[0]), delegate()
+						base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("WANT_UNLOCK_CHARACTER"), delegate()
 						{
 							// Unlock comes before the currency is subtracted, and the cost is read
 							// again here rather than when the dialog opened, so the price is
@@ -155,12 +155,12 @@ public class GameStatesUnlocks : GameStatesBase
 							{
 								screenUnlocksCharacters3.UpdateText();
 							}
-							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_CHARACTER", new string[0]), Assets.GetCharacterName(this._selectedCharacter), false));
+							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_CHARACTER"), Assets.GetCharacterName(this._selectedCharacter), false));
 						}));
 					}
 					else
 					{
-						base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("NOT_ENOUGH_CURRENCY", new string[0]), true));
+						base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("NOT_ENOUGH_CURRENCY"), true));
 					}
 				}
 				else if (Progress.IsUnlocked(this._selectedCharacter, -1))
@@ -255,7 +255,7 @@ public class GameStatesUnlocks : GameStatesBase
 					{
 						if (Progress.CanUnlock(this._selectedCharacter, this._selectedSkin))
 						{
-							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("WANT_UNLOCK_SKIN", new string[0]), delegate()
+							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("WANT_UNLOCK_SKIN"), delegate()
 							{
 								Progress.Unlock(this._selectedCharacter, this._selectedSkin);
 								Progress.SubtractCurrency(Progress.GetCost(this._selectedCharacter, this._selectedSkin));
@@ -269,12 +269,12 @@ public class GameStatesUnlocks : GameStatesBase
 									screenUnlocksSkins3.ShowBuyButton(false);
 								}
 								string skinName = Progress.SkinName(this._selectedCharacter, (int)this._selectedSkin);
-								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_SKIN", new string[0]), skinName, false));
+								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_SKIN"), skinName, false));
 							}));
 						}
 						else
 						{
-							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("NOT_ENOUGH_CURRENCY", new string[0]), true));
+							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("NOT_ENOUGH_CURRENCY"), true));
 						}
 					}
 				}
@@ -299,7 +299,7 @@ public class GameStatesUnlocks : GameStatesBase
 					{
 						if (Progress.CanUnlock(this._selectedMode))
 						{
-							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("WANT_UNLOCK_MODE", new string[0]), delegate()
+							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("WANT_UNLOCK_MODE"), delegate()
 							{
 								Progress.Unlock(this._selectedMode);
 								Progress.SubtractCurrency(Progress.GetCost(this._selectedMode));
@@ -312,12 +312,12 @@ public class GameStatesUnlocks : GameStatesBase
 								{
 									screenUnlocksModes2.ShowBuyButton(false);
 								}
-								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_MODE", new string[0]), TextHandler.Get("UNLOCKMODE_" + this._selectedMode.ToString(), new string[0]), false));
+								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_MODE"), TextHandler.Get("UNLOCKMODE_" + this._selectedMode.ToString()), false));
 							}));
 						}
 						else
 						{
-							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("NOT_ENOUGH_CURRENCY", new string[0]), true));
+							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("NOT_ENOUGH_CURRENCY"), true));
 						}
 					}
 				}
@@ -350,7 +350,7 @@ public class GameStatesUnlocks : GameStatesBase
 					{
 						if (Progress.CanUnlock(this._selectedTrack))
 						{
-							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("WANT_UNLOCK_MUSIC", new string[0]), delegate()
+							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("WANT_UNLOCK_MUSIC"), delegate()
 							{
 								Progress.Unlock(this._selectedTrack);
 								Progress.SubtractCurrency(Progress.GetCost(this._selectedTrack));
@@ -360,12 +360,12 @@ public class GameStatesUnlocks : GameStatesBase
 									screenUnlocksMusic.ShowBuyButton(false);
 									screenUnlocksMusic.ShowPlayButton(UIInput.mainCursor.GetState() != CursorState.FOCUS);
 								}
-								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_MUSIC", new string[0]), GameStates.instance.musicAssetLinks.GetAudioTrackLinks(this._selectedTrack).audioClipName, false));
+								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_MUSIC"), GameStates.instance.musicAssetLinks.GetAudioTrackLinks(this._selectedTrack).audioClipName, false));
 							}));
 						}
 						else
 						{
-							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("NOT_ENOUGH_CURRENCY", new string[0]), true));
+							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("NOT_ENOUGH_CURRENCY"), true));
 						}
 					}
 				}
@@ -396,7 +396,7 @@ public class GameStatesUnlocks : GameStatesBase
 					{
 						if (Progress.CanUnlock(this._selectedStage))
 						{
-							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("WANT_UNLOCK_STAGE", new string[0]), delegate()
+							base.StartCoroutine(this.OpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("WANT_UNLOCK_STAGE"), delegate()
 							{
 								Progress.Unlock(this._selectedStage);
 								Progress.SubtractCurrency(Progress.GetCost(this._selectedStage));
@@ -409,12 +409,12 @@ public class GameStatesUnlocks : GameStatesBase
 								{
 									screenUnlocksStages.ShowBuyButton(false);
 								}
-								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_STAGE", new string[0]), Progress.GetStageName(this._selectedStage), false));
+								base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("UNLOCKED_STAGE"), Progress.GetStageName(this._selectedStage), false));
 							}));
 						}
 						else
 						{
-							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE", new string[0]), TextHandler.Get("NOT_ENOUGH_CURRENCY", new string[0]), true));
+							base.StartCoroutine(this.OpenUnlockDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("NOT_ENOUGH_CURRENCY"), true));
 						}
 					}
 				}

@@ -15,7 +15,7 @@ public class Loading : MonoBehaviour {
         lbLoading.fontSize = TextHandler.GetFontSize("MSG_LOADING");
         lbLoading.enabled = true;
         // An unknown language gives no word, so only the animated dots are shown.
-        strLoading = !TextHandler.languageKnown ? string.Empty : TextHandler.Get("MSG_LOADING", new string[0]);
+        strLoading = !TextHandler.languageKnown ? string.Empty : TextHandler.Get("MSG_LOADING");
         SetLoadingText();
     }
 

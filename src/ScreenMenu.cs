@@ -160,7 +160,7 @@ public class ScreenMenu : ScreenBase
 		string text = string.Empty;
 		if (string.IsNullOrEmpty(this.playerName))
 		{
-			text = TextHandler.Get("MAIN_TXT_NO_LOGGED_IN", true, new string[0]);
+			text = TextHandler.Get("MAIN_TXT_NO_LOGGED_IN", true);
 		}
 		// A text starting with "[" is treated as a missing translation, so the fallback branch
 		// runs instead.
