@@ -17,32 +17,32 @@ public class FrameInput : FrameObject
 	/// </summary>
 	public static bool GetAction(int input, int action, bool newDown)
 	{
-		int num = InputAction.ActionToIndex(action);
+		int actionIndex = InputAction.ActionToIndex(action);
 		if (newDown)
 		{
-			return (input & 2 << 2 * num) != 0;
+			return (input & 2 << 2 * actionIndex) != 0;
 		}
-		return (input & 1 << 2 * num) != 0;
+		return (input & 1 << 2 * actionIndex) != 0;
 	}
 
 	public static int GetFromInputHandler(Player player)
 	{
-		int num = InputAction.nGameActions;
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int actionCount = InputAction.nGameActions;
+		int inputBits = 0;
+		for (int i = 0; i < actionCount; i++)
 		{
 			int action = InputAction.IndexToAction(i);
 			if (InputHandler.GetInput(player, action, true))
 			{
 				// A new press sets both bits (3), so it also counts as held.
-				num2 |= 3 << i * 2;
+				inputBits |= 3 << i * 2;
 			}
 			else if (InputAction.ActionHeldRelevant(action) && InputHandler.GetInput(player, action, false))
 			{
-				num2 |= 1 << i * 2;
+				inputBits |= 1 << i * 2;
 			}
 		}
-		return num2;
+		return inputBits;
 	}
 
 	public static FrameInput zero
@@ -55,30 +55,30 @@ public class FrameInput : FrameObject
 
 	public int CreatePrediction()
 	{
-		int num = InputAction.nGameActions;
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int actionCount = InputAction.nGameActions;
+		int predictedInput = 0;
+		for (int i = 0; i < actionCount; i++)
 		{
-			int num3 = 1 << 2 * i;
-			if ((this.input & num3) != 0 && InputAction.ActionHeldRelevant(InputAction.IndexToAction(i)))
+			int heldBit = 1 << 2 * i;
+			if ((this.input & heldBit) != 0 && InputAction.ActionHeldRelevant(InputAction.IndexToAction(i)))
 			{
-				num2 |= num3;
+				predictedInput |= heldBit;
 			}
 		}
-		return num2;
+		return predictedInput;
 	}
 
 	public static string InputToDesc(int input)
 	{
-		int num = InputAction.nGameActions;
+		int actionCount = InputAction.nGameActions;
 		string text = string.Empty;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < actionCount; i++)
 		{
-			// num2 > 1 means the new-down bit is set, shown with a "+" prefix.
-			int num2 = input & 3 << i * 2;
-			if (num2 > 0)
+			// actionBits > 1 means the new-down bit is set, shown with a "+" prefix.
+			int actionBits = input & 3 << i * 2;
+			if (actionBits > 0)
 			{
-				text = text + ((num2 > 1) ? "+" : string.Empty) + InputHandler.ActionToDesc(InputAction.IndexToAction(i)).ToUpper() + " ";
+				text = text + ((actionBits > 1) ? "+" : string.Empty) + InputHandler.ActionToDesc(InputAction.IndexToAction(i)).ToUpper() + " ";
 			}
 		}
 		return text;

@@ -11,11 +11,11 @@ public abstract class FrameObject
 	/// </summary>
 	public static bool AddToList<T>(List<T> list, T item) where T : FrameObject
 	{
-		int num = list.Count - 1;
+		int lastItemIndex = list.Count - 1;
 		bool result = true;
-		if (num >= 0)
+		if (lastItemIndex >= 0)
 		{
-			int frame = list[num].frame;
+			int frame = list[lastItemIndex].frame;
 			if (frame != item.frame - 1)
 			{
 				FrameObject.lastError = string.Concat(new object[]
@@ -49,23 +49,23 @@ public abstract class FrameObject
 			item = (default(T));
 			return 1;
 		}
-		int frame2 = list[0].frame;
-		if (frame < frame2)
+		int firstFrame = list[0].frame;
+		if (frame < firstFrame)
 		{
 			item = (default(T));
-			FrameObject.lastBorderFrame = frame2;
+			FrameObject.lastBorderFrame = firstFrame;
 			return -1;
 		}
 		// Index lookup relies on consecutive frames; e.g. first frame 10 with 5 items covers
 		// frames 10..14, so frame 15 is past the end.
-		if (frame - frame2 > list.Count - 1)
+		if (frame - firstFrame > list.Count - 1)
 		{
 			item = (default(T));
-			FrameObject.lastBorderFrame = frame2 + list.Count - 1;
+			FrameObject.lastBorderFrame = firstFrame + list.Count - 1;
 			return 1;
 		}
 		FrameObject.lastBorderFrame = frame;
-		FrameObject.lastIndex = frame - frame2;
+		FrameObject.lastIndex = frame - firstFrame;
 		item = list[FrameObject.lastIndex];
 		return 0;
 	}
@@ -81,12 +81,12 @@ public abstract class FrameObject
 		{
 			return null;
 		}
-		int frame2 = list[0].frame;
-		if (frame < frame2 || frame - frame2 > list.Count - 1)
+		int firstFrame = list[0].frame;
+		if (frame < firstFrame || frame - firstFrame > list.Count - 1)
 		{
 			return null;
 		}
-		FrameObject.lastIndex = frame - frame2;
+		FrameObject.lastIndex = frame - firstFrame;
 		return list[FrameObject.lastIndex];
 	}
 

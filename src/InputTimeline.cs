@@ -79,42 +79,42 @@ public class InputTimeline
 			Debug.LogError("Shouldn't do GetInput when frames are known to be incorrect");
 		}
 		FrameInput frameInput;
-		int item = FrameObject.GetItem<FrameInput>(this.timeline, frame, out frameInput);
+		int position = FrameObject.GetItem<FrameInput>(this.timeline, frame, out frameInput);
 		// 0 means the frame is stored; a null from an empty slot is treated as zero input.
-		if (item == 0)
+		if (position == 0)
 		{
 			if (frameInput == null)
 			{
 				frameInput = FrameInput.zero;
 			}
 		}
-		else if (item > 0)
+		else if (position > 0)
 		{
 			// Past the stored run, one FrameInput object serves every predicted frame, and its
 			// frame field is moved to the latest request.
 			if (this.prediction == null)
 			{
-				int num;
+				int predictedInput;
 				if (this.timeline.Count > 0)
 				{
-					FrameInput frameInput2 = this.timeline[this.timeline.Count - 1];
+					FrameInput lastInput = this.timeline[this.timeline.Count - 1];
 					// The prediction keeps only held-relevant buttons from the last known input,
 					// with no new presses.
-					num = frameInput2.CreatePrediction();
-					this.predictionFirst = frameInput2.frame + 1;
+					predictedInput = lastInput.CreatePrediction();
+					this.predictionFirst = lastInput.frame + 1;
 				}
 				else
 				{
-					num = 0;
+					predictedInput = 0;
 					this.predictionFirst = 0;
 				}
-				this.prediction = new FrameInput(frame, num);
+				this.prediction = new FrameInput(frame, predictedInput);
 			}
 			this.prediction.frame = frame;
 			this.predictionLast = frame;
 			frameInput = this.prediction;
 		}
-		else if (item < 0)
+		else if (position < 0)
 		{
 			Debug.LogError("Requesting frame input for frame that's already dropped");
 			// The frame was already deleted, so the oldest stored frame is returned instead.

@@ -22,13 +22,13 @@ public class SendableState
 
 	public virtual void AddString(string v, string varName)
 	{
-		long num = 0L;
+		long charSum = 0L;
 		for (int i = 0; i < v.Length; i++)
 		{
 			// Position-weighted character sum, e.g. "ab" gives 1*97 + 2*98 = 293.
-			num += (long)((i + 1) * (int)v[i]);
+			charSum += (long)((i + 1) * (int)v[i]);
 		}
-		this.ProcessValue(num);
+		this.ProcessValue(charSum);
 	}
 
 	public virtual void AddFloatf(floatf v, string varName)
@@ -67,13 +67,13 @@ public class SendableState
 
 	public void ProcessValue(long _v)
 	{
-		ulong num = (ulong)_v;
+		ulong nextValue = (ulong)_v;
 		// Moves the top five bits of the low 32 back to the bottom after the shift of 5, rotating
 		// the low 32 bits before the XOR. Only the low 32 bits are returned.
-		ulong num2 = this.crc & 4160749568UL;
+		ulong topBits = this.crc & 4160749568UL;
 		this.crc <<= 5;
-		this.crc ^= num2 >> 27;
-		this.crc ^= num;
+		this.crc ^= topBits >> 27;
+		this.crc ^= nextValue;
 	}
 
 	public virtual int GetCrc()

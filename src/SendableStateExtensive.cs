@@ -40,12 +40,12 @@ public class SendableStateExtensive : SendableState
 
 	public override void AddString(string v, string varName)
 	{
-		long num = 0L;
+		long charSum = 0L;
 		for (int i = 0; i < v.Length; i++)
 		{
-			num += (long)((i + 1) * (int)v[i]);
+			charSum += (long)((i + 1) * (int)v[i]);
 		}
-		this.Add(num, varName, "'" + v + "'", SendableValueType.VALUE);
+		this.Add(charSum, varName, "'" + v + "'", SendableValueType.VALUE);
 	}
 
 	public override void AddFloatf(floatf v, string varName)
@@ -100,11 +100,11 @@ public class SendableStateExtensive : SendableState
 	public object GetObject()
 	{
 		List<byte> list = new List<byte>(30 * SendableStateExtensive.valuesCount);
-		int num = SendableStateExtensive.valuesCount;
+		int count = SendableStateExtensive.valuesCount;
 		// The count is written as two little-endian bytes, so only counts up to 65535 survive.
-		list.Add((byte)num);
-		list.Add((byte)(num >> 8));
-		for (int i = 0; i < num; i++)
+		list.Add((byte)count);
+		list.Add((byte)(count >> 8));
+		for (int i = 0; i < count; i++)
 		{
 			SendableStateExtensive.values[i].GetBytes(list);
 		}
@@ -116,111 +116,111 @@ public class SendableStateExtensive : SendableState
 	/// </summary>
 	public override int GetCrc()
 	{
-		ulong num = 0UL;
+		ulong hash = 0UL;
 		for (int i = 0; i < SendableStateExtensive.valuesCount; i++)
 		{
-			ulong num2 = (ulong)SendableStateExtensive.values[i].value;
-			ulong num3 = num & 4160749568UL;
-			num <<= 5;
-			num ^= num3 >> 27;
-			num ^= num2;
+			ulong nextValue = (ulong)SendableStateExtensive.values[i].value;
+			ulong topBits = hash & 4160749568UL;
+			hash <<= 5;
+			hash ^= topBits >> 27;
+			hash ^= nextValue;
 		}
-		return (int)num;
+		return (int)hash;
 	}
 
 	public StateComparison Compare(byte[] bytes)
 	{
-		int num = 0;
+		int parsedCount = 0;
 		int i = 0;
-		int num2 = 0;
+		int declaredCount = 0;
 		if (bytes.Length >= 2)
 		{
-			num2 = (int)bytes[i++];
-			num2 += (int)bytes[i++] << 8;
+			declaredCount = (int)bytes[i++];
+			declaredCount += (int)bytes[i++] << 8;
 		}
 		// Parsing stops at the declared count, at buffer capacity, or when the bytes run short, so
 		// a truncated payload compares as a shorter state.
-		for (int j = 0; j < num2 && num < SendableStateExtensive.valuesOther.Length && SendableStateExtensive.HasValueAt(bytes, i); j++)
+		for (int j = 0; j < declaredCount && parsedCount < SendableStateExtensive.valuesOther.Length && SendableStateExtensive.HasValueAt(bytes, i); j++)
 		{
-			SendableStateExtensive.valuesOther[num++] = SendableValue.FromBytes(bytes, ref i);
+			SendableStateExtensive.valuesOther[parsedCount++] = SendableValue.FromBytes(bytes, ref i);
 		}
 		StateComparison stateComparison = new StateComparison();
-		int num3 = SendableStateExtensive.valuesCount;
-		int num4 = num;
-		if (num3 != num4)
+		int ownCount = SendableStateExtensive.valuesCount;
+		int otherCount = parsedCount;
+		if (ownCount != otherCount)
 		{
-			stateComparison.AddError(num3.ToString(), num4.ToString(), "PackedState length");
+			stateComparison.AddError(ownCount.ToString(), otherCount.ToString(), "PackedState length");
 		}
-		int num5 = 0;
+		int ownListToGo = 0;
 		int k = 0;
 		// Values are walked in step. When list lengths differ, the side whose list ended early is
 		// set to -1 and waits while the other side skips to its separators.
-		bool flag = num3 == 0 || num4 == 0;
-		SendableValue sendableValue = default(SendableValue);
-		SendableValue sendableValue2 = default(SendableValue);
+		bool done = ownCount == 0 || otherCount == 0;
+		SendableValue ownValue = default(SendableValue);
+		SendableValue otherValue = default(SendableValue);
 		int l = 0;
 		int m = 0;
-		while (!flag)
+		while (!done)
 		{
-			if (num5 >= 0)
+			if (ownListToGo >= 0)
 			{
-				sendableValue = SendableStateExtensive.values[l++];
+				ownValue = SendableStateExtensive.values[l++];
 			}
 			if (k >= 0)
 			{
-				sendableValue2 = SendableStateExtensive.valuesOther[m++];
+				otherValue = SendableStateExtensive.valuesOther[m++];
 			}
 			// The loop ends when either side runs out, so trailing values on the longer side are
 			// not compared.
-			flag = (l >= num3 || m >= num4);
-			if (num5 < 0 || k < 0)
+			done = (l >= ownCount || m >= otherCount);
+			if (ownListToGo < 0 || k < 0)
 			{
-				if (num5 >= 0 && sendableValue.type == SendableValueType.LIST_SEPARATOR)
+				if (ownListToGo >= 0 && ownValue.type == SendableValueType.LIST_SEPARATOR)
 				{
-					num5--;
+					ownListToGo--;
 				}
-				if (k >= 0 && sendableValue2.type == SendableValueType.LIST_SEPARATOR)
+				if (k >= 0 && otherValue.type == SendableValueType.LIST_SEPARATOR)
 				{
 					k--;
 				}
-				if (num5 <= 0 && k <= 0)
+				if (ownListToGo <= 0 && k <= 0)
 				{
-					num5 = 0;
+					ownListToGo = 0;
 					k = 0;
 				}
 			}
 			else
 			{
-				if (sendableValue.type != sendableValue2.type)
+				if (ownValue.type != otherValue.type)
 				{
 					// Once the types diverge the two streams no longer line up, so comparing
 					// further would only give noise.
-					stateComparison.AddError(sendableValue.type.ToString(), sendableValue2.type.ToString(), "PackedValue type (aborting)");
+					stateComparison.AddError(ownValue.type.ToString(), otherValue.type.ToString(), "PackedValue type (aborting)");
 					break;
 				}
-				switch (sendableValue.type)
+				switch (ownValue.type)
 				{
 				case SendableValueType.VALUE:
 				{
-					if (sendableValue.value != sendableValue2.value)
+					if (ownValue.value != otherValue.value)
 					{
-						stateComparison.AddError(sendableValue.strValue, sendableValue2.strValue, sendableValue.varName);
+						stateComparison.AddError(ownValue.strValue, otherValue.strValue, ownValue.varName);
 					}
 					continue;
 				}
 				case SendableValueType.LIST_START:
 				{
-					num5 = (int)sendableValue.value;
-					k = (int)sendableValue2.value;
-					if (num5 != k)
+					ownListToGo = (int)ownValue.value;
+					k = (int)otherValue.value;
+					if (ownListToGo != k)
 					{
-						stateComparison.AddError(sendableValue.strValue, sendableValue2.strValue, sendableValue.varName);
+						stateComparison.AddError(ownValue.strValue, otherValue.strValue, ownValue.varName);
 					}
-					if (num5 == 0 && k > 0)
+					if (ownListToGo == 0 && k > 0)
 					{
-						num5 = -1;
+						ownListToGo = -1;
 					}
-					else if (k == 0 && num5 > 0)
+					else if (k == 0 && ownListToGo > 0)
 					{
 						k = -1;
 					}
@@ -228,30 +228,30 @@ public class SendableStateExtensive : SendableState
 				}
 				case SendableValueType.LIST_SEPARATOR:
 				{
-					num5--;
+					ownListToGo--;
 					k--;
-					if (num5 < 0 && k < 0)
+					if (ownListToGo < 0 && k < 0)
 					{
 						Debug.LogError("List mismatch");
 					}
-					else if (num5 == 0 && k > 0)
+					else if (ownListToGo == 0 && k > 0)
 					{
-						num5 = -1;
+						ownListToGo = -1;
 					}
-					else if (k == 0 && num5 > 0)
+					else if (k == 0 && ownListToGo > 0)
 					{
 						k = -1;
 					}
-					else if (num5 <= 0 && k <= 0)
+					else if (ownListToGo <= 0 && k <= 0)
 					{
-						num5 = 0;
+						ownListToGo = 0;
 						k = 0;
 					}
 					continue;
 				}
 				case SendableValueType.HEADER_OPEN:
 				{
-					stateComparison.AddHeader(sendableValue.varName);
+					stateComparison.AddHeader(ownValue.varName);
 					continue;
 				}
 				case SendableValueType.HEADER_CLOSE:

@@ -39,9 +39,9 @@ public struct SendableValue
 		result.value += (long)bytes[i++] << 40;
 		result.value += (long)bytes[i++] << 48;
 		result.value += (long)bytes[i++] << 56;
-		int num = (int)bytes[i++];
-		StringBuilder stringBuilder = new StringBuilder(num);
-		for (int j = 0; j < num; j++)
+		int strLength = (int)bytes[i++];
+		StringBuilder stringBuilder = new StringBuilder(strLength);
+		for (int j = 0; j < strLength; j++)
 		{
 			stringBuilder.Append((char)bytes[i++]);
 		}

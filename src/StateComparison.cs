@@ -49,10 +49,10 @@ public class StateComparison
 		}
 		// Caps the output at 100 errors plus an omission line. The count in the heading includes
 		// that line.
-		int num = 100;
-		if (this.errors.Count > num)
+		int maxErrors = 100;
+		if (this.errors.Count > maxErrors)
 		{
-			this.errors.RemoveRange(num, this.errors.Count - num);
+			this.errors.RemoveRange(maxErrors, this.errors.Count - maxErrors);
 			this.errors.Add("(more errors omitted)");
 		}
 		for (int i = 0; i < this.errors.Count; i++)

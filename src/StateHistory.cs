@@ -93,21 +93,21 @@ public class StateHistory
 			return "[empty]";
 		}
 		int frame = this.history[0].frame;
-		int frame2 = this.history[this.history.Count - 1].frame;
+		int lastFrame = this.history[this.history.Count - 1].frame;
 		string text = string.Concat(new object[]
 		{
 			"[",
 			frame,
 			" - ",
-			frame2
+			lastFrame
 		});
 		// A count that does not match the frame span means the frames are not consecutive.
-		if (this.history.Count - 1 != frame2 - frame)
+		if (this.history.Count - 1 != lastFrame - frame)
 		{
-			string text2 = text;
+			string rangeText = text;
 			text = string.Concat(new object[]
 			{
-				text2,
+				rangeText,
 				" (length ",
 				this.history.Count,
 				"??)"
