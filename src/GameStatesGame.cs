@@ -570,12 +570,12 @@ public class GameStatesGame : GameStatesBase
 			
 		case Msg.SEL_SETTING:
 			var setting = (GameSetting)message.playerNr;
-			var dir = message.index;
-			curGameSettings.Set(setting, dir);
+			var value = message.index;
+			curGameSettings.Set(setting, value);
 			if (setting == GameSetting.MIN_SPEED) {
-				// The direction value is scaled by the fixed-point pixel size and written directly
+				// The new value is scaled by the fixed-point pixel size and written directly
 				// to ball 0. That ball must exist while paused.
-				BallHandler.instance.balls[0].minFlySpeed =  dir * World.FPIXEL60_SIZE;
+				BallHandler.instance.balls[0].minFlySpeed =  value * World.FPIXEL60_SIZE;
 			}
 			if (screenSettings != null) screenSettings.UpdateSettingTexts();
 			break;

@@ -44,15 +44,15 @@ public class GameStatesLobbyLocal : GameStatesLobby
 				{
 					player.ResetTeam(curGameSettings.gameMode, changeAnyway: false);
 				});
-				Player player2 = Player.Get(0);
+				Player firstPlayer = Player.Get(0);
 				Controller controller = Platform.current.GetPrimaryController();
 				// Falls back to the last used controller when the platform has no primary one.
 				if (controller.IsNone())
 				{
 					controller = InputHandler.GetLastActiveController();
 				}
-				player2.controller = controller;
-				this.AddPlayer(player2);
+				firstPlayer.controller = controller;
+				this.AddPlayer(firstPlayer);
 			}
 			success = true;
 		}
@@ -82,12 +82,12 @@ public class GameStatesLobbyLocal : GameStatesLobby
 		Player.ForAll(delegate(Player player)
 		{
 			bool active = player.cursor.GetActive();
-			bool flag = player.inMatch && !player.isAI;
+			bool shouldBeActive = player.inMatch && !player.isAI;
 			// Cursors are only toggled on change, so an already shown cursor keeps its position.
-			if (flag != active)
+			if (shouldBeActive != active)
 			{
-				player.SetCursorActive(flag);
-				if (flag)
+				player.SetCursorActive(shouldBeActive);
+				if (shouldBeActive)
 				{
 					player.cursor.SetRelPos(0.5f, 0.5f);
 				}
@@ -114,24 +114,24 @@ public class GameStatesLobbyLocal : GameStatesLobby
 		Msg msg = message.msg;
 		// Slot numbers outside 0..3 count as no sender, so player is null for them and any case
 		// that dereferences it needs a valid slot.
-		int num = ((message.playerNr >= 4 || message.playerNr <= -1) ? (-1) : message.playerNr);
-		int num2 = message.index;
+		int senderNr = ((message.playerNr >= 4 || message.playerNr <= -1) ? (-1) : message.playerNr);
+		int msgIndex = message.index;
 		// An index of 100 or more encodes a backward step; the slot is index minus 100, so 102
 		// targets slot 2 and moves backward.
-		int num3 = ((num2 >= 100) ? (num2 - 100) : num2);
-		Player player = ((num >= 4 || num <= -1) ? null : Player.Get(num));
-		Player targetPlayer = ((num3 >= 4 || num3 <= -1) ? null : Player.Get(num3));
+		int targetNr = ((msgIndex >= 100) ? (msgIndex - 100) : msgIndex);
+		Player player = ((senderNr >= 4 || senderNr <= -1) ? null : Player.Get(senderNr));
+		Player targetPlayer = ((targetNr >= 4 || targetNr <= -1) ? null : Player.Get(targetNr));
 		switch (msg)
 		{
 		case Msg.SEL_CHAR:
 		{
 			// While this player is picking for a CPU slot, the pick goes to that CPU player
 			// instead of the sender.
-			Player player4 = ((player.cpuSelecting <= -1) ? player : Player.Get(player.cpuSelecting));
-			Character character = (Character)num2;
-			if (!player4.isAI)
+			Player pickTarget = ((player.cpuSelecting <= -1) ? player : Player.Get(player.cpuSelecting));
+			Character character = (Character)msgIndex;
+			if (!pickTarget.isAI)
 			{
-				player4.CheckCheats(character);
+				pickTarget.CheckCheats(character);
 			}
 			// Cheat checks run before the unlock test, so a cheat input can count even for a
 			// fighter that is still locked.
@@ -141,19 +141,19 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			}
 			player.cpuSelecting = -1;
 			// Picking the fighter already selected cycles its skin instead of choosing it again.
-			if (player4.characterSelected != character || !player4.selected)
+			if (pickTarget.characterSelected != character || !pickTarget.selected)
 			{
-				player4.characterSelected = character;
-				player4.selected = true;
-				player4.variant = player4.GetVariantFirst();
+				pickTarget.characterSelected = character;
+				pickTarget.selected = true;
+				pickTarget.variant = pickTarget.GetVariantFirst();
 				AudioHandler.PlayAnnounce(character);
-				this.UpdatePlayer(player4);
+				this.UpdatePlayer(pickTarget);
 			}
 			else
 			{
-				player4.variant = player4.GetVariantNext(1);
+				pickTarget.variant = pickTarget.GetVariantNext(1);
 				AudioHandler.PlaySfx(Sfx.MENU_SCROLL);
-				this.UpdatePlayer(player4);
+				this.UpdatePlayer(pickTarget);
 			}
 			break;
 		}
@@ -168,7 +168,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			// One CPU slot at a time per player; the choice ends once that slot picks a fighter.
 			if (player.cpuSelecting < 0)
 			{
-				player.cpuSelecting = num3;
+				player.cpuSelecting = targetNr;
 				targetPlayer.isAI = true;
 				// New CPU players start at the strength last chosen, so several CPUs share one
 				// setting.
@@ -181,14 +181,14 @@ public class GameStatesLobbyLocal : GameStatesLobby
 		case Msg.SEL_CPU_LEVEL:
 		{
 			// Strength runs 1 to 7 and wraps, so 7 steps to 1.
-			int num5 = targetPlayer.aiLevel + 1;
-			if (num5 > 7)
+			int newLevel = targetPlayer.aiLevel + 1;
+			if (newLevel > 7)
 			{
-				num5 = 1;
+				newLevel = 1;
 			}
-			targetPlayer.aiLevel = num5;
-			this.lastSelectedCpuLevel = num5;
-			this.screenPlayers.SetCpuLevel(num3, num5);
+			targetPlayer.aiLevel = newLevel;
+			this.lastSelectedCpuLevel = newLevel;
+			this.screenPlayers.SetCpuLevel(targetNr, newLevel);
 			break;
 		}
 		case Msg.SEL_USER:
@@ -201,7 +201,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			{
 				break;
 			}
-			int add = ((num2 >= 100) ? (-1) : 1);
+			int add = ((msgIndex >= 100) ? (-1) : 1);
 			if (Rules.IsTeamMode(curGameSettings.gameMode))
 			{
 				targetPlayer.team = targetPlayer.GetNextTeam(curGameSettings.gameMode, add);
@@ -219,7 +219,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 				{
 					targetPlayer.team = targetPlayer.GetNextTeam(curGameSettings.gameMode, add);
 				}
-				this.screenPlayers.SetTeam(num3, targetPlayer.team);
+				this.screenPlayers.SetTeam(targetNr, targetPlayer.team);
 				this.UpdatePlayer(targetPlayer);
 			}
 			break;
@@ -230,7 +230,7 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			{
 				break;
 			}
-			int dir = ((num2 >= 100) ? (-1) : 1);
+			int dir = ((msgIndex >= 100) ? (-1) : 1);
 			Character characterSelected = targetPlayer.characterSelected;
 			if (characterSelected != Character.RANDOM)
 			{
@@ -274,10 +274,10 @@ public class GameStatesLobbyLocal : GameStatesLobby
 			// for.
 			if (player.cpuSelecting > -1 || !player.selected)
 			{
-				Player player3 = ((player.cpuSelecting <= -1) ? player : Player.Get(player.cpuSelecting));
-				player3.characterSelected = (Character)num2;
-				player3.variant = CharacterVariant.DEFAULT;
-				this.UpdatePlayer(player3, play_selection_anim: false);
+				Player previewPlayer = ((player.cpuSelecting <= -1) ? player : Player.Get(player.cpuSelecting));
+				previewPlayer.characterSelected = (Character)msgIndex;
+				previewPlayer.variant = CharacterVariant.DEFAULT;
+				this.UpdatePlayer(previewPlayer, play_selection_anim: false);
 			}
 			break;
 		case Msg.QUIT:

@@ -1143,12 +1143,12 @@ public class GameStatesLobbyOnline : GameStatesLobby
             p.JoinMatch(p.character != Character.NONE, "decisions");
             p.team = (Team)decisions[pos++];
         });
-        int[] array = new int[GameStatesLobby.curGameSettings.GetNSettings()];
-        for (int i = 0; i < array.Length; i++)
+        int[] settings = new int[GameStatesLobby.curGameSettings.GetNSettings()];
+        for (int i = 0; i < settings.Length; i++)
         {
-            array[i] = decisions[pos++];
+            settings[i] = decisions[pos++];
         }
-        GameStatesLobby.curGameSettings.SetSettings(array);
+        GameStatesLobby.curGameSettings.SetSettings(settings);
         GameStatesLobby.curGameSettings.Set(GameSetting.HEAD_SIZE, 0);
         if (decisions.Length - pos >= 4)
         {

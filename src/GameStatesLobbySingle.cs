@@ -183,10 +183,10 @@ public class GameStatesLobbySingle : GameStatesLobby {
   }
 
   protected override void ProcessMsgPlayers(Message message) {
-    int num = message.index;
+    int msgIndex = message.index;
     switch(message.msg) {
       case Msg.SEL_CHAR: {
-        Character character = (Character)num;
+        Character character = (Character)msgIndex;
         mainPlayer.CheckCheats(character);
         // Cheat check runs first, so a cheat input still counts even when the character is locked.
         if (!Progress.IsUnlocked(character, -1)) break;
@@ -209,7 +209,7 @@ public class GameStatesLobbySingle : GameStatesLobby {
       case Msg.HOVER_CHAR: {
         if (!mainPlayer.selected) {
           // Hover only previews while nothing is chosen; it shows the default skin.
-          mainPlayer.characterSelected = (Character)num;
+          mainPlayer.characterSelected = (Character)msgIndex;
           mainPlayer.variant = CharacterVariant.DEFAULT;
           UpdatePlayer(mainPlayer);
         }
@@ -219,7 +219,7 @@ public class GameStatesLobbySingle : GameStatesLobby {
         if (!mainPlayer.selected) break;
         // Index below 100 steps skins forward, 100 or above steps back, e.g. 5 gives +1 and 105
         // gives -1.
-        int dir = num < 100? 1: -1;
+        int dir = msgIndex < 100? 1: -1;
         Character character = mainPlayer.characterSelected;
         // RANDOM has no skins to step through.
         if (character != Character.RANDOM) {

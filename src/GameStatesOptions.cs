@@ -164,29 +164,29 @@ public class GameStatesOptions : GameStatesBase
 				break;
 			case Msg.SEL_RESET:
 			{
-				string text2 = TextHandler.Get("OPTIONS_RESET_PROGRESS_CONFIRM2_TEXT");
-				int num = text2.IndexOf("_");
+				string confirmText = TextHandler.Get("OPTIONS_RESET_PROGRESS_CONFIRM2_TEXT");
+				int firstUnderscore = confirmText.IndexOf("_");
 				// The coloring runs only when an underscore exists at an index above 1; the text
 				// between the first and last underscore is colored and both underscores are
 				// dropped. Example: "Erase _all_ data" becomes "Erase <color=#ff8080>all</color>
-				// data". With a single underscore num equals num2, so the colored part is empty
-				// and only that underscore is dropped.
-				int num2 = text2.LastIndexOf("_");
-				if (num > -1 && num2 > 1)
+				// data". With a single underscore firstUnderscore equals lastUnderscore, so the
+				// colored part is empty and only that underscore is dropped.
+				int lastUnderscore = confirmText.LastIndexOf("_");
+				if (firstUnderscore > -1 && lastUnderscore > 1)
 				{
-					string text3 = string.Empty;
-					if (num > 0)
+					string coloredText = string.Empty;
+					if (firstUnderscore > 0)
 					{
-						text3 += text2.Substring(0, num);
+						coloredText += confirmText.Substring(0, firstUnderscore);
 					}
-					text3 = text3 + "<color=#ff8080>" + text2.Substring(num + 1, Mathf.Max(0, num2 - num - 1)) + "</color>";
-					if (num2 < text2.Length - 1)
+					coloredText = coloredText + "<color=#ff8080>" + confirmText.Substring(firstUnderscore + 1, Mathf.Max(0, lastUnderscore - firstUnderscore - 1)) + "</color>";
+					if (lastUnderscore < confirmText.Length - 1)
 					{
-						text3 += text2.Substring(num2 + 1);
+						coloredText += confirmText.Substring(lastUnderscore + 1);
 					}
-					text2 = text3;
+					confirmText = coloredText;
 				}
-				StartCoroutine(COpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("OPTIONS_RESET_PROGRESS_CONFIRM_TEXT"), text2, delegate
+				StartCoroutine(COpenConfirmationDialog(TextHandler.Get("NOTIFICATION_TITLE"), TextHandler.Get("OPTIONS_RESET_PROGRESS_CONFIRM_TEXT"), confirmText, delegate
 				{
 					// The language setting is read before the full reset and written back
 					// afterwards, so a progress reset does not change the displayed language.
@@ -249,15 +249,15 @@ public class GameStatesOptions : GameStatesBase
 
 	private void SetBarsGameText()
 	{
-		int num = 0;
+		int barIndex = 0;
 		if (Platform.current.settingRumbleCapabilities != 0)
 		{
-			screenOptions.SetBarText(num++, TextHandler.Get("OPTIONS_BT_RUMBLE"));
+			screenOptions.SetBarText(barIndex++, TextHandler.Get("OPTIONS_BT_RUMBLE"));
 		}
-		screenOptions.SetBarText(num++, TextHandler.Get("OPTIONS_BT_LANGUAGE"));
-		screenOptions.SetBarText(num++, TextHandler.Get("OPTIONS_RESET_PROGRESS"));
-		// num was already incremented, so num - 1 is the reset-progress bar just labelled.
-		OptionsBar optionsBar = screenOptions.optionBars[num - 1];
+		screenOptions.SetBarText(barIndex++, TextHandler.Get("OPTIONS_BT_LANGUAGE"));
+		screenOptions.SetBarText(barIndex++, TextHandler.Get("OPTIONS_RESET_PROGRESS"));
+		// barIndex was already incremented, so barIndex - 1 is the reset-progress bar just labelled.
+		OptionsBar optionsBar = screenOptions.optionBars[barIndex - 1];
 		if (optionsBar.lbText.enableAutoSizing)
 		{
 			optionsBar.lbText.fontSizeMax = TextHandler.GetFontSize("OPTIONS_RESET_PROGRESS");
@@ -266,7 +266,7 @@ public class GameStatesOptions : GameStatesBase
 		{
 			optionsBar.lbText.fontSize = TextHandler.GetFontSize("OPTIONS_RESET_PROGRESS");
 		}
-		screenOptions.SetBarText(num++, TextHandler.Get("BT_USE_DEFAULTS"));
+		screenOptions.SetBarText(barIndex++, TextHandler.Get("BT_USE_DEFAULTS"));
 	}
 
 	private void SetupBarsAudio()
@@ -285,14 +285,14 @@ public class GameStatesOptions : GameStatesBase
 		screenOptions.AddBar(OptionsBarType.SLIDER, TextHandler.Get("OPTIONS_VOL_SFX"), ConfigVar.VOLUME_SFX).onChange = OnAudioSettingChangeSfx;
 		screenOptions.AddBar(OptionsBarType.SLIDER, TextHandler.Get("OPTIONS_VOL_MUSIC"), ConfigVar.VOLUME_MUSIC).onChange = OnAudioSettingChange;
 		screenOptions.AddBar(OptionsBarType.SLIDER, TextHandler.Get("OPTIONS_VOL_VOICE"), ConfigVar.VOLUME_VOICE).onChange = OnAudioSettingChangeVoice;
-		OptionsBar optionsBar2 = screenOptions.AddBar(OptionsBarType.IMAGE_TOGGLE, TextHandler.Get("OPTIONS_BT_MUTE"), ConfigVar.VOLUME_MUTE);
-		optionsBar2.onChange = OnAudioSettingChange;
-		optionsBar2.SetImages(Assets.GetMenuSprite("_spriteOptionsUnmute"), Assets.GetMenuSprite("_spriteOptionsMute"));
+		OptionsBar muteBar = screenOptions.AddBar(OptionsBarType.IMAGE_TOGGLE, TextHandler.Get("OPTIONS_BT_MUTE"), ConfigVar.VOLUME_MUTE);
+		muteBar.onChange = OnAudioSettingChange;
+		muteBar.SetImages(Assets.GetMenuSprite("_spriteOptionsUnmute"), Assets.GetMenuSprite("_spriteOptionsMute"));
 		screenOptions.AddBar(OptionsBarType.BUTTON, TextHandler.Get("BT_USE_DEFAULTS"), Msg.SEL_DEFAULT);
 		// A dedicated AudioSource plays slider previews so they do not use the shared sources.
-		GameObject obj = new GameObject(base.name);
-		obj.transform.SetParent(base.transform);
-		audioSliders = obj.AddComponent<AudioSource>();
+		GameObject sliderAudioObject = new GameObject(base.name);
+		sliderAudioObject.transform.SetParent(base.transform);
+		audioSliders = sliderAudioObject.AddComponent<AudioSource>();
 		audioSliders.playOnAwake = false;
 	}
 
@@ -301,15 +301,15 @@ public class GameStatesOptions : GameStatesBase
 		screenOptions.offsetBars = new Vector3(-7.4f, -42f, 0f);
 		OptionsBar optionsBar = null;
 		screenOptions.AddBar(OptionsBarType.TOGGLE, TextHandler.Get("OPTIONS_FULL_SCREEN"), ConfigVar.FULLSCREEN).onChange = OnVideoSettingChange;
-		List<string> list = new List<string>();
+		List<string> resolutionNames = new List<string>();
 		Resolution[] availableResolutions = Utility.GetAvailableResolutions();
 		foreach (Resolution resolution in availableResolutions)
 		{
-			list.Add(string.Format("{0}x{1} {2}.00Hz", resolution.width, resolution.height, resolution.refreshRate));
+			resolutionNames.Add(string.Format("{0}x{1} {2}.00Hz", resolution.width, resolution.height, resolution.refreshRate));
 		}
-		optionsBar = screenOptions.AddBar(OptionsBarType.ENUM, TextHandler.Get("OPTIONS_RESOLUTION"), ConfigVar.RESOLUTION_WIDTH, list);
+		optionsBar = screenOptions.AddBar(OptionsBarType.ENUM, TextHandler.Get("OPTIONS_RESOLUTION"), ConfigVar.RESOLUTION_WIDTH, resolutionNames);
 		optionsBar.onChange = OnVideoSettingChange;
-		optionsBar.enumSize = list.Count;
+		optionsBar.enumSize = resolutionNames.Count;
 		if (!Platform.current.enforceVsync)
 		{
 			screenOptions.AddBar(OptionsBarType.TOGGLE, TextHandler.Get("OPTIONS_BT_VSYNC"), ConfigVar.VSYNC).onChange = OnVideoSettingChange;
@@ -317,12 +317,12 @@ public class GameStatesOptions : GameStatesBase
 		optionsBar = screenOptions.AddBar(OptionsBarType.ENUM, "MSAA", ConfigVar.MSAA, new List<string> { "Off", "x2", "x4", "x8" });
 		optionsBar.onChange = OnVideoSettingChange;
 		optionsBar.enumSize = 4;
-		List<string> list2 = new List<string>();
-		list2.Add(TextHandler.Get("OPTIONS_LOW"));
-		list2.Add(TextHandler.Get("OPTIONS_MEDIUM"));
-		list2.Add(TextHandler.Get("OPTIONS_HIGH"));
-		list2.Add(TextHandler.Get("OPTIONS_VERY_HIGH"));
-		List<string> enumValues = list2;
+		List<string> shadowResNames = new List<string>();
+		shadowResNames.Add(TextHandler.Get("OPTIONS_LOW"));
+		shadowResNames.Add(TextHandler.Get("OPTIONS_MEDIUM"));
+		shadowResNames.Add(TextHandler.Get("OPTIONS_HIGH"));
+		shadowResNames.Add(TextHandler.Get("OPTIONS_VERY_HIGH"));
+		List<string> enumValues = shadowResNames;
 		optionsBar = screenOptions.AddBar(OptionsBarType.ENUM, TextHandler.Get("OPTIONS_SHADOW_RESOLUTION"), ConfigVar.SHADOWRES, enumValues);
 		optionsBar.onChange = OnVideoSettingChange;
 		optionsBar.enumSize = 4;
@@ -335,16 +335,16 @@ public class GameStatesOptions : GameStatesBase
 	{
 		screenOptions.offsetBars = new Vector3(-6.4f, -36f, 0f);
 		(screenOptions.AddBar(OptionsBarType.INPUT_CONFIG, string.Empty, ConfigVar.NONE) as OptionsBarInputConfig).inputConfigBarType = InputConfigBarType.TITLES;
-		int[] array = InputAction.EConfigurables();
-		foreach (int num in array)
+		int[] configurableActions = InputAction.EConfigurables();
+		foreach (int inputAction in configurableActions)
 		{
-			string inputActionName = TextHandler.GetInputActionName(num);
-			(screenOptions.AddBar(OptionsBarType.INPUT_CONFIG, inputActionName, ConfigVar.INPUT) as OptionsBarInputConfig).inputAction = num;
+			string inputActionName = TextHandler.GetInputActionName(inputAction);
+			(screenOptions.AddBar(OptionsBarType.INPUT_CONFIG, inputActionName, ConfigVar.INPUT) as OptionsBarInputConfig).inputAction = inputAction;
 			// These four actions get a second bar for an alternate binding.
-			if (num == InputAction.SWING || num == InputAction.BUNT || num == InputAction.JUMP || num == InputAction.GRAB)
+			if (inputAction == InputAction.SWING || inputAction == InputAction.BUNT || inputAction == InputAction.JUMP || inputAction == InputAction.GRAB)
 			{
 				OptionsBarInputConfig optionsBarInputConfig = screenOptions.AddBar(OptionsBarType.INPUT_CONFIG, string.Empty, ConfigVar.INPUT) as OptionsBarInputConfig;
-				optionsBarInputConfig.inputAction = num;
+				optionsBarInputConfig.inputAction = inputAction;
 				optionsBarInputConfig.altInput = true;
 			}
 		}
@@ -462,11 +462,11 @@ public class GameStatesOptions : GameStatesBase
 			{
 				for (int j = 0; j < screenOptions.optionBars.Count; j++)
 				{
-					OptionsBarInputConfig optionsBarInputConfig2 = screenOptions.optionBars[j] as OptionsBarInputConfig;
-					if (i != j && !(optionsBarInputConfig2 == null) && optionsBarInputConfig2.inputConfigBarType == InputConfigBarType.ACTION)
+					OptionsBarInputConfig otherBar = screenOptions.optionBars[j] as OptionsBarInputConfig;
+					if (i != j && !(otherBar == null) && otherBar.inputConfigBarType == InputConfigBarType.ACTION)
 					{
-						string curControlText2 = optionsBarInputConfig2.GetCurControlText(inputConfigController);
-						if (curControlText2 == curControlText)
+						string otherControlText = otherBar.GetCurControlText(inputConfigController);
+						if (otherControlText == curControlText)
 						{
 							conflict = true;
 							break;
@@ -564,18 +564,18 @@ public class GameStatesOptions : GameStatesBase
 			if (inputConfigController.reControllerType == ControllerType.Keyboard)
 			{
 				KeyCode keyboardKey = controllerPollingInfo.keyboardKey;
-				bool flag = false;
+				bool keyAllowed = false;
 				// A key is accepted only if it falls in one of these ranges; Minus and Keypad
 				// minus are then excluded, and movement keys are rejected afterwards so movement
 				// cannot be rebound to an action.
-				flag |= keyboardKey >= KeyCode.A && keyboardKey <= KeyCode.Z;
-				flag |= keyboardKey == KeyCode.Backspace || keyboardKey == KeyCode.Tab || keyboardKey == KeyCode.Return || keyboardKey == KeyCode.Pause || keyboardKey == KeyCode.Escape;
-				flag |= keyboardKey == KeyCode.Delete || keyboardKey == KeyCode.Insert || keyboardKey == KeyCode.Home || keyboardKey == KeyCode.End || keyboardKey == KeyCode.PageUp || keyboardKey == KeyCode.PageDown;
-				flag |= keyboardKey >= KeyCode.Space && keyboardKey <= KeyCode.Underscore;
-				flag |= keyboardKey >= KeyCode.Keypad0 && keyboardKey <= KeyCode.KeypadEquals;
-				flag |= keyboardKey >= KeyCode.Numlock && keyboardKey <= KeyCode.Menu;
-				flag &= keyboardKey != KeyCode.Minus && keyboardKey != KeyCode.KeypadMinus;
-				if (flag)
+				keyAllowed |= keyboardKey >= KeyCode.A && keyboardKey <= KeyCode.Z;
+				keyAllowed |= keyboardKey == KeyCode.Backspace || keyboardKey == KeyCode.Tab || keyboardKey == KeyCode.Return || keyboardKey == KeyCode.Pause || keyboardKey == KeyCode.Escape;
+				keyAllowed |= keyboardKey == KeyCode.Delete || keyboardKey == KeyCode.Insert || keyboardKey == KeyCode.Home || keyboardKey == KeyCode.End || keyboardKey == KeyCode.PageUp || keyboardKey == KeyCode.PageDown;
+				keyAllowed |= keyboardKey >= KeyCode.Space && keyboardKey <= KeyCode.Underscore;
+				keyAllowed |= keyboardKey >= KeyCode.Keypad0 && keyboardKey <= KeyCode.KeypadEquals;
+				keyAllowed |= keyboardKey >= KeyCode.Numlock && keyboardKey <= KeyCode.Menu;
+				keyAllowed &= keyboardKey != KeyCode.Minus && keyboardKey != KeyCode.KeypadMinus;
+				if (keyAllowed)
 				{
 					KeyCode[] movementKeys = InputHandler.GetMovementKeys();
 					if (movementKeys != null)
@@ -584,12 +584,12 @@ public class GameStatesOptions : GameStatesBase
 						{
 							if (keyboardKey == movementKeys[i])
 							{
-								flag = false;
+								keyAllowed = false;
 							}
 						}
 					}
 				}
-				if (!flag)
+				if (!keyAllowed)
 				{
 					continue;
 				}
@@ -653,17 +653,17 @@ public class GameStatesOptions : GameStatesBase
 		{
 			return;
 		}
-		string @string;
+		string controllerName;
 		if (controller.GetReControllerType() == ControllerType.Keyboard)
 		{
-			@string = TextHandler.Get("OPTIONS_TXT_KEYS");
+			controllerName = TextHandler.Get("OPTIONS_TXT_KEYS");
 		}
 		else
 		{
 			// Joystick labels are numbered from 1.
-			@string = TextHandler.Get("OPTIONS_TXT_JOY", new string[1] { (controller.GetNr(true) + 1).ToString() });
+			controllerName = TextHandler.Get("OPTIONS_TXT_JOY", new string[1] { (controller.GetNr(true) + 1).ToString() });
 		}
-		InputConfigController inputConfigController = new InputConfigController(controller, @string);
+		InputConfigController inputConfigController = new InputConfigController(controller, controllerName);
 		inputConfigControllers.Add(inputConfigController);
 		screenOptions.AddController(inputConfigController);
 		instance.ShowConflicts(inputConfigController);

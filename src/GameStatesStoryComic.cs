@@ -1096,9 +1096,9 @@ public class GameStatesStoryComic: GameStatesBase {
 			return;
 		}
 		int i = 0;
-		foreach (AnimationState anim2 in anim) {
+		foreach (AnimationState clipState in anim) {
 			if (i == animIndex) {
-				SetAnimClip(anim, anim2.clip);
+				SetAnimClip(anim, clipState.clip);
 				return;
 			}
 			i++;

@@ -111,10 +111,10 @@ public class ScreenMenuMain : ScreenBase
 		{
 			// Availability is checked every frame, but the color changes only when the state
 			// flips; a grayed button still keeps its click handler.
-			bool flag = Platform.current.OnlineAvailable() != OnlineAvailability.AVAILABLE;
-			if (this.onlineGray != flag)
+			bool onlineUnavailable = Platform.current.OnlineAvailable() != OnlineAvailability.AVAILABLE;
+			if (this.onlineGray != onlineUnavailable)
 			{
-				this.onlineGray = flag;
+				this.onlineGray = onlineUnavailable;
 				this.btOnline.SetColorDefault((!this.onlineGray) ? this.onlineColDefault : this.onlineColDisabled);
 			}
 		}

@@ -33,24 +33,24 @@ public class ScreenUnlocksCharacters : ScreenBase
 		// other overlay children; it is destroyed on close rather than moved back.
 		characterBackdrop.transform.SetParent(GameStatesUnlocks.screenMenu.tfBackgroundOverlay, true);
 		characterBackdrop.transform.SetAsFirstSibling();
-		int num = this.characters.Length;
-		this.characterButtons = new PlayersCharacterButton[num];
-		for (int i = 0; i < num; i++)
+		int nCharacters = this.characters.Length;
+		this.characterButtons = new PlayersCharacterButton[nCharacters];
+		for (int i = 0; i < nCharacters; i++)
 		{
-			GameObject gameObject = Object.Instantiate(pfCharacterButton);
-			Transform component = gameObject.transform;
-			component.SetParent(this.pnCharacterButtons);
+			GameObject buttonObject = Object.Instantiate(pfCharacterButton);
+			Transform buttonTransform = buttonObject.transform;
+			buttonTransform.SetParent(this.pnCharacterButtons);
 			{
                 // Grid layout by index: column = i % columns, row = i / columns. With columns 3,
                 // offsets 85, -104, -24, i = 4 is column 1, row 1, so x = -85 + 85 - 24 = -24 and
                 // y = -104.
-                component.localPosition = new Vector3((float)(-(float)this.columnOffset + i % this.columns * this.columnOffset + i / this.columns * this.rowXOffset), (float)(i / this.columns * this.rowYOffset));
+                buttonTransform.localPosition = new Vector3((float)(-(float)this.columnOffset + i % this.columns * this.columnOffset + i / this.columns * this.rowXOffset), (float)(i / this.columns * this.rowYOffset));
 			}
-			component.localScale = Vector3.one;
-			component.localRotation = Quaternion.identity;
-			PlayersCharacterButton component2 = gameObject.GetComponent<PlayersCharacterButton>();
-			this.characterButtons[i] = component2;
-			component2.Init(this.characters[i], Progress.IsUnlocked(this.characters[i], -1));
+			buttonTransform.localScale = Vector3.one;
+			buttonTransform.localRotation = Quaternion.identity;
+			PlayersCharacterButton characterButton = buttonObject.GetComponent<PlayersCharacterButton>();
+			this.characterButtons[i] = characterButton;
+			characterButton.Init(this.characters[i], Progress.IsUnlocked(this.characters[i], -1));
 		}
     }
 
