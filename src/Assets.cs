@@ -83,9 +83,9 @@ public class Assets
 		{
 			// Destroy is deferred to the end of the frame, so removing children while iterating
 			// the transform does not disturb the enumeration.
-			foreach (object obj in gameObject.transform)
+			foreach (object child in gameObject.transform)
 			{
-				Transform transform = (Transform)obj;
+				Transform transform = (Transform)child;
 				UnityEngine.Object.Destroy(transform.gameObject);
 			}
 			UnityEngine.Object.Destroy(gameObject.GetComponent<GraphicRaycaster>());
@@ -141,12 +141,12 @@ public class Assets
 	/// </summary>
 	private static T SpawnFromBundle<T>(Bundle bundle, string asset) where T : UnityEngine.Object
 	{
-		UnityEngine.Object @object = Assets.LoadFromBundle<UnityEngine.Object>(bundle, asset, false);
-		if (@object == null)
+		UnityEngine.Object loadedAsset = Assets.LoadFromBundle<UnityEngine.Object>(bundle, asset, false);
+		if (loadedAsset == null)
 		{
 			return (T)((object)null);
 		}
-		return (T)((object)UnityEngine.Object.Instantiate<UnityEngine.Object>(@object));
+		return (T)((object)UnityEngine.Object.Instantiate<UnityEngine.Object>(loadedAsset));
 	}
 
 	public static Material GetMaterial(string name)
@@ -160,12 +160,12 @@ public class Assets
 	/// </summary>
 	private static Sprite GetSprite(Bundle bundle, string name, int index)
 	{
-		Sprite[] array = BundleHandler.LoadSpritesFromBundle(bundle, name, false);
-		if (array == null || array.Length == 0)
+		Sprite[] sprites = BundleHandler.LoadSpritesFromBundle(bundle, name, false);
+		if (sprites == null || sprites.Length == 0)
 		{
 			return null;
 		}
-		if (index > array.Length - 1)
+		if (index > sprites.Length - 1)
 		{
 			Debug.LogWarning(string.Concat(new object[]
 			{
@@ -174,12 +174,12 @@ public class Assets
 				" index ",
 				index,
 				" out of bounds (n: ",
-				array.Length,
+				sprites.Length,
 				")"
 			}));
 			return null;
 		}
-		return array[index];
+		return sprites[index];
 	}
 
 	public static Sprite GetMenuSprite(string name)
@@ -213,8 +213,8 @@ public class Assets
 	/// </summary>
 	public static Texture2D GetGameSpriteTex(string name, Team teamColor, bool noWarning = false)
 	{
-		string name2 = name + Assets.GetTeamColorPostfix(teamColor);
-		return BundleHandler.LoadFromBundle<Texture2D>(BundleType.GAME, name2, noWarning);
+		string teamAssetName = name + Assets.GetTeamColorPostfix(teamColor);
+		return BundleHandler.LoadFromBundle<Texture2D>(BundleType.GAME, teamAssetName, noWarning);
 	}
 
 	/// <summary>
@@ -225,39 +225,39 @@ public class Assets
 	{
 		int width = texOrig.width;
 		int height = texOrig.height;
-		int num = Mathf.FloorToInt((float)width * scale);
-		int num2 = Mathf.FloorToInt((float)height * scale);
-		Texture2D texture2D = new Texture2D(num, num2, texOrig.format, false);
-		if (num == 0 || num2 == 0)
+		int newWidth = Mathf.FloorToInt((float)width * scale);
+		int newHeight = Mathf.FloorToInt((float)height * scale);
+		Texture2D scaledTexture = new Texture2D(newWidth, newHeight, texOrig.format, false);
+		if (newWidth == 0 || newHeight == 0)
 		{
-			return texture2D;
+			return scaledTexture;
 		}
 		Color32[] pixels = texOrig.GetPixels32();
-		Color32[] array = new Color32[num * num2];
+		Color32[] newPixels = new Color32[newWidth * newHeight];
 		// Source step per destination pixel, (width - 1) / newWidth, so sampling stays below the
 		// last column. For example, width 100 at scale 0.5 gives 99 / 50 = 1.98.
-		float num3 = 1f / ((float)num / (float)(width - 1));
-		float num4 = 1f / ((float)num2 / (float)(height - 1));
-		for (int i = 0; i < num2; i++)
+		float stepX = 1f / ((float)newWidth / (float)(width - 1));
+		float stepY = 1f / ((float)newHeight / (float)(height - 1));
+		for (int i = 0; i < newHeight; i++)
 		{
-			int num5 = Mathf.FloorToInt((float)i * num4);
-			int num6 = num5 * width;
-			// Index of the next source row; with the step above, num5 + 1 stays within the source
+			int srcY = Mathf.FloorToInt((float)i * stepY);
+			int rowStart = srcY * width;
+			// Index of the next source row; with the step above, srcY + 1 stays within the source
 			// height.
-			int num7 = (num5 + 1) * width;
-			for (int j = 0; j < num; j++)
+			int nextRowStart = (srcY + 1) * width;
+			for (int j = 0; j < newWidth; j++)
 			{
-				int num8 = Mathf.FloorToInt((float)j * num3);
-				float t = (float)j * num3 - (float)num8;
-				float t2 = (float)i * num4 - (float)num5;
+				int srcX = Mathf.FloorToInt((float)j * stepX);
+				float t = (float)j * stepX - (float)srcX;
+				float t2 = (float)i * stepY - (float)srcY;
 				// Blends the two horizontal neighbours on each of the two rows by t, then blends
 				// those results vertically by t2.
-				array[i * num + j] = Assets.Col32Lerp(Assets.Col32Lerp(pixels[num6 + num8], pixels[num6 + num8 + 1], t), Assets.Col32Lerp(pixels[num7 + num8], pixels[num7 + num8 + 1], t), t2);
+				newPixels[i * newWidth + j] = Assets.Col32Lerp(Assets.Col32Lerp(pixels[rowStart + srcX], pixels[rowStart + srcX + 1], t), Assets.Col32Lerp(pixels[nextRowStart + srcX], pixels[nextRowStart + srcX + 1], t), t2);
 			}
 		}
-		texture2D.SetPixels32(array);
-		texture2D.Apply();
-		return texture2D;
+		scaledTexture.SetPixels32(newPixels);
+		scaledTexture.Apply();
+		return scaledTexture;
 	}
 
 	private static Color32 Col32Lerp(Color32 c1, Color32 c2, float f)
@@ -499,48 +499,48 @@ public class Assets
 			list.Add(item);
 			if (item.variant == CharacterVariant.DEFAULT)
 			{
-				int num = 0;
+				int altIndex = 0;
 				for (CharacterVariant characterVariant = CharacterVariant.ALT0; characterVariant < CharacterVariant.STATIC_ALT; characterVariant++)
 				{
-					string[] array = new string[item.materials.Length];
-					for (int j = 0; j < array.Length; j++)
+					string[] altMaterials = new string[item.materials.Length];
+					for (int j = 0; j < altMaterials.Length; j++)
 					{
 						if (j == 0)
 						{
-							array[j] = item.materials[j] + "_Alt" + num.ToString("00");
+							altMaterials[j] = item.materials[j] + "_Alt" + altIndex.ToString("00");
 						}
 						else
 						{
-							array[j] = item.materials[j];
+							altMaterials[j] = item.materials[j];
 						}
 					}
-					Assets.VariantInfo item2 = new Assets.VariantInfo(item.character, characterVariant, item.model, array, item.instruction);
-					list.Add(item2);
-					num++;
+					Assets.VariantInfo altVariant = new Assets.VariantInfo(item.character, characterVariant, item.model, altMaterials, item.instruction);
+					list.Add(altVariant);
+					altIndex++;
 				}
 				// STATIC_ALT keeps the model but uses one overlay material and no instruction.
-				Assets.VariantInfo item3 = new Assets.VariantInfo(item.character, CharacterVariant.STATIC_ALT, item.model, "ScreenSpaceNoiseOverlayMat", string.Empty);
-                list.Add(item3);
-				string[] array2 = new string[item.materials.Length];
-				for (int k = 0; k < array2.Length; k++)
+				Assets.VariantInfo staticVariant = new Assets.VariantInfo(item.character, CharacterVariant.STATIC_ALT, item.model, "ScreenSpaceNoiseOverlayMat", string.Empty);
+                list.Add(staticVariant);
+				string[] corpseMaterials = new string[item.materials.Length];
+				for (int k = 0; k < corpseMaterials.Length; k++)
 				{
-					array2[k] = item.materials[k] + "_Corpse";
+					corpseMaterials[k] = item.materials[k] + "_Corpse";
 				}
-                Assets.VariantInfo item4 = new Assets.VariantInfo(item.character, CharacterVariant.CORPSE, item.model, array2, item.instruction);
-                list.Add(item4);
+                Assets.VariantInfo corpseVariant = new Assets.VariantInfo(item.character, CharacterVariant.CORPSE, item.model, corpseMaterials, item.instruction);
+                list.Add(corpseVariant);
 			}
             else if (item.variant == CharacterVariant.MODEL_ALT || item.variant == CharacterVariant.MODEL_ALT2)
             {
-                string[] array2 = new string[item.materials.Length];
-                for (int k = 0; k < array2.Length; k++)
+                string[] corpseMaterials = new string[item.materials.Length];
+                for (int k = 0; k < corpseMaterials.Length; k++)
                 {
-                    array2[k] = item.materials[k] + "_Corpse";
+                    corpseMaterials[k] = item.materials[k] + "_Corpse";
                 }
                 // MODEL_ALT and MODEL_ALT2 both produce MODEL_ALT_CORPSE for the same character,
                 // and the lookup takes the first match, which is the MODEL_ALT one when it is
                 // listed first.
-                Assets.VariantInfo item4 = new Assets.VariantInfo(item.character, CharacterVariant.MODEL_ALT_CORPSE, item.model, array2, item.instruction);
-                list.Add(item4);
+                Assets.VariantInfo corpseVariant = new Assets.VariantInfo(item.character, CharacterVariant.MODEL_ALT_CORPSE, item.model, corpseMaterials, item.instruction);
+                list.Add(corpseVariant);
             }
 		}
 		Assets.variantInfos = list.ToArray();

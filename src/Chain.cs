@@ -57,10 +57,10 @@ public class Chain : MonoBehaviour
 		}
 		// Drawn length grows with the arch so a sagging chain gets more links. Example: arch -6
 		// gives (6*0.15)^2*0.3 = 0.243, so 1.243 times the straight distance.
-		float num = Vector3.Distance(this.chainEnd.position, base.transform.position) * (1f + Mathf.Pow(Mathf.Abs(this._chainArch) * 0.15f, 2f) * 0.3f);
-		// Under half a link there is nothing to draw, and this also keeps the divide by num below
+		float drawnLength = Vector3.Distance(this.chainEnd.position, base.transform.position) * (1f + Mathf.Pow(Mathf.Abs(this._chainArch) * 0.15f, 2f) * 0.3f);
+		// Under half a link there is nothing to draw, and this also keeps the divide by drawnLength below
 		// away from zero.
-		if (num < this.chainLinkLength / 2.0f)
+		if (drawnLength < this.chainLinkLength / 2.0f)
 		{
 			return;
 		}
@@ -73,16 +73,16 @@ public class Chain : MonoBehaviour
 				this.links[i] = UnityEngine.Object.Instantiate<GameObject>(this.chainLink);
 				this.links[i].transform.SetParent(this.chainParentObject);
 			}
-			this.links[i].SetActive((float)i * this.chainLinkLength <= num);
+			this.links[i].SetActive((float)i * this.chainLinkLength <= drawnLength);
 			// Fraction along the chain from chainEnd (0) to this transform (1), measured at the
 			// link's centre.
-			float num2 = (this.chainLinkLength / 2f + ((float)i * this.chainLinkLength)) / num;
-			this.links[i].transform.position = Vector3.Lerp(this.chainEnd.position, base.transform.position, num2);
+			float fraction = (this.chainLinkLength / 2f + ((float)i * this.chainLinkLength)) / drawnLength;
+			this.links[i].transform.position = Vector3.Lerp(this.chainEnd.position, base.transform.position, fraction);
 			// Parabola that is zero at both ends and -0.25*arch at the middle. Arch is never above
-			// zero, so with arch -6 the middle drops by 1.5 * num/10.
-			float num3 = Mathf.Pow(num2 - 0.5f, 2f) * this._chainArch - 0.25f * this._chainArch;
-			num3 *= num / 10f;
-			this.links[i].transform.position -= new Vector3(0f, num3, 0f);
+			// zero, so with arch -6 the middle drops by 1.5 * drawnLength/10.
+			float sag = Mathf.Pow(fraction - 0.5f, 2f) * this._chainArch - 0.25f * this._chainArch;
+			sag *= drawnLength / 10f;
+			this.links[i].transform.position -= new Vector3(0f, sag, 0f);
 			// Keeps links above the floor at y 0.05 so they never sink through it.
 			if (this.links[i].transform.position.y < 0.05f)
 			{

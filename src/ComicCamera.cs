@@ -342,9 +342,9 @@ public class ComicCamera : KoroutineBehaviour
         {
             bg.enabled = false;
         }
-        foreach (RawImage obj in objectsRawImages)
+        foreach (RawImage objectImage in objectsRawImages)
         {
-            obj.enabled = false;
+            objectImage.enabled = false;
         }
     }
 

@@ -94,8 +94,8 @@ public class InputConfigElement
 		{
 		case InputConfigBarType.ACTION:
 		{
-			int num = inputAction;
-			SetText(InputHandler.GetControlName(inputConfigController, num, altInput));
+			int actionIndex = inputAction;
+			SetText(InputHandler.GetControlName(inputConfigController, actionIndex, altInput));
 			// Toggles only on a state change, and clears the hover so a freshly disabled button
 			// does not stay highlighted.
 			if (button.CanClick() != inputConfigController.isEditing)
@@ -163,24 +163,24 @@ public class InputConfigElement
 	{
 		// Counts visible characters, skipping text inside braces, so tags do not count toward
 		// length.
-		int num = 0;
-		bool flag = false;
+		int visibleCount = 0;
+		bool insideBraces = false;
 		foreach (char c in str)
 		{
 			if (c == '{')
 			{
-				flag = true;
+				insideBraces = true;
 			}
 			if (c == '}')
 			{
-				flag = false;
+				insideBraces = false;
 			}
-			if (!flag)
+			if (!insideBraces)
 			{
-				num++;
+				visibleCount++;
 			}
 		}
 		// Labels of up to 8 visible characters use size 18; longer ones use 14.
-		button.SetText(str, (num <= 8) ? 18 : 14);
+		button.SetText(str, (visibleCount <= 8) ? 18 : 14);
 	}
 }

@@ -93,16 +93,16 @@ public class OptionsBarInputConfig : OptionsBar
 
 	private void UpdateBar()
 	{
-		int num = 0;
+		int columnCount = 0;
 		for (int i = 0; i < inputElements.Count; i++)
 		{
 			// Width follows the highest controller index, not the button count, so gaps left by
 			// removed controllers keep their space.
-			num = Mathf.Max(num, inputElements[i].inputConfigController.index + 1);
+			columnCount = Mathf.Max(columnCount, inputElements[i].inputConfigController.index + 1);
 		}
-		// Example: with buttonOffset 110 and indexes up to 2, num is 3 and the bar is 180 + 330 =
+		// Example: with buttonOffset 110 and indexes up to 2, columnCount is 3 and the bar is 180 + 330 =
 		// 510 wide.
-		float length = 180f + (float)num * buttonOffset;
+		float length = 180f + (float)columnCount * buttonOffset;
 		imBar.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, length);
 		for (int j = 0; j < inputElements.Count; j++)
 		{
@@ -176,10 +176,10 @@ public class OptionsBarInputConfig : OptionsBar
 		string text = inputElements[elementIndex].button.GetText();
 		// When the label is a sprite tag, the sprite name is cut out of it: 14 skips the text
 		// <sprite name=" and the name ends at the next quote.
-		int num = text.IndexOf("<sprite name");
-		if (num >= 0)
+		int spriteTagIndex = text.IndexOf("<sprite name");
+		if (spriteTagIndex >= 0)
 		{
-			text = text.Substring(num + 14);
+			text = text.Substring(spriteTagIndex + 14);
 			text = text.Substring(0, text.IndexOf("\""));
 		}
 		return text;
