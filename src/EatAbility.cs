@@ -40,7 +40,7 @@ public class EatAbility : SpecialAbility
 	{
 		if (state == "CROC_BALL_EAT")
 		{
-			bool flag = false;
+			bool ballEaten = false;
 			// Only the first tracked ball is eaten. Its stun covers the carry, the wind-up and the
 			// spit, so it stays held until the spit releases it.
 			for (int i = 0; i < this.data.trackedHitEntityID.Count; i++)
@@ -59,7 +59,7 @@ public class EatAbility : SpecialAbility
 						ScreenGameHud.StartHitStun(ballEntity, false);
 						EffectHandler.instance.CreateBiteEffect(entity.GetPosition(), this.data.team);
 						this.entity.SpecialActivated(ballEntity, true, true, true);
-						flag = true;
+						ballEaten = true;
 						break;
 					}
 				}
@@ -80,7 +80,7 @@ public class EatAbility : SpecialAbility
 				}
 			}
 			// Energy is spent only when a ball was actually eaten.
-			if (flag)
+			if (ballEaten)
 			{
 				this.entity.ResetEnergy();
 			}
@@ -190,13 +190,13 @@ public class EatAbility : SpecialAbility
 						if (entity.IsBall())
 						{
 							BallEntity ballEntity = (BallEntity)entity;
-							Vector2f vector2f = this.ballSpitOffset;
+							Vector2f spitOffset = this.ballSpitOffset;
 							// The spit offset is mirrored when facing left.
 							if (this.data.heading == Side.LEFT)
 							{
-								vector2f.x = vector2f.x * -1;
+								spitOffset.x = spitOffset.x * -1;
 							}
-							ballEntity.SetPosition(this.entity.GetPosition() + vector2f);
+							ballEntity.SetPosition(this.entity.GetPosition() + spitOffset);
 							// prePosition is set to the player so the ball's movement starts from
 							// the mouth rather than its last position.
 							ballEntity.entityData.prePosition = this.entity.GetPosition();
@@ -258,12 +258,12 @@ public class EatAbility : SpecialAbility
 				if (hitableEntity.IsBall())
 				{
 					BallEntity ballEntity = (BallEntity)hitableEntity;
-					Vector2f vector2f = this.ballSpitOffset;
+					Vector2f spitOffset = this.ballSpitOffset;
 					if (this.data.heading == Side.LEFT)
 					{
-						vector2f.x = -vector2f.x;
+						spitOffset.x = -spitOffset.x;
 					}
-					ballEntity.SetPosition(this.entity.GetPosition() + vector2f);
+					ballEntity.SetPosition(this.entity.GetPosition() + spitOffset);
 					ballEntity.ClampWithinVolleyballSide(this.entity.GetTeam());
 				}
 				// Hit direction is refreshed every frame so turning while carrying changes where
@@ -295,8 +295,8 @@ public class EatAbility : SpecialAbility
 			{
 				if (this.data.team == Team.RED)
 				{
-					Vector2f vector2f = this.entity.GetPosition();
-					if (vector2f.x > World.instance.stageMax.x - 3.5f)
+					Vector2f carrierPos = this.entity.GetPosition();
+					if (carrierPos.x > World.instance.stageMax.x - 3.5f)
 					{
 						this.entity.SetAbilityState("CROC_BALL_SPIT");
 					}

@@ -436,8 +436,8 @@ public class GetHitPlayerEntity : HittingEntity
                 {
                     // Each hit slows the ball by 3 pixels per frame: a ball at 30 continues at 27.
                     // This applies only when no match powerup is active.
-                    floatf num2 = ball.GetPixelFlySpeed(false) - 3;
-                    ball.SetFlySpeed(num2 * World.FPIXEL60_SIZE, true);
+                    floatf slowedSpeed = ball.GetPixelFlySpeed(false) - 3;
+                    ball.SetFlySpeed(slowedSpeed * World.FPIXEL60_SIZE, true);
                 }
 
                 break;
@@ -509,10 +509,10 @@ public class GetHitPlayerEntity : HittingEntity
                             return;
                         }
 
-                        string num2 = CheckHitboxes(otherP.parryBox);
-                        if (num2 != PlayerBox.NONE && !hitboxes[num2].cantBeParried)
+                        string parryHitbox = CheckHitboxes(otherP.parryBox);
+                        if (parryHitbox != PlayerBox.NONE && !hitboxes[parryHitbox].cantBeParried)
                         {
-                            DoParrySuccess(otherP, ball, isServingParry, num2);
+                            DoParrySuccess(otherP, ball, isServingParry, parryHitbox);
                         }
                     }
 
@@ -742,21 +742,21 @@ public class GetHitPlayerEntity : HittingEntity
     private floatf CalcExtraPosDelay(Vector2f gotParriedPos, PlayerEntity succesFulPlayer)
     {
         floatf outTime = 0;
-        floatf num = gotParriedPos.x - GetPosition().x;
+        floatf distance = gotParriedPos.x - GetPosition().x;
         if (succesFulPlayer.abilityData.heading == Side.RIGHT)
         {
-            num += 90 * World.FPIXEL_SIZE;
-            if (num > 0)
+            distance += 90 * World.FPIXEL_SIZE;
+            if (distance > 0)
             {
-                outTime = World.FDELTA_TIME * (floatf.Abs(num) / (parryKnockbackSpeed / 60));
+                outTime = World.FDELTA_TIME * (floatf.Abs(distance) / (parryKnockbackSpeed / 60));
             }
         }
         else
         {
-            num -= 90 * World.FPIXEL_SIZE;
-            if (num < 0)
+            distance -= 90 * World.FPIXEL_SIZE;
+            if (distance < 0)
             {
-                outTime = World.FDELTA_TIME * (floatf.Abs(num) / (parryKnockbackSpeed / 60));
+                outTime = World.FDELTA_TIME * (floatf.Abs(distance) / (parryKnockbackSpeed / 60));
             }
         }
 
@@ -778,10 +778,10 @@ public class GetHitPlayerEntity : HittingEntity
         StartHitstun(duration, parryType);
         attackingData.gravityOff = false;
         PlaySfx(Sfx.PARRY);
-        floatf num = parryKnockbackSpeed;
+        floatf knockbackSpeed = parryKnockbackSpeed;
         if (parryType == HitstunState.DEFLECT_CLASH)
         {
-            num = parryKnockbackSpeed * 0.45m;
+            knockbackSpeed = parryKnockbackSpeed * 0.45m;
         }
 
         if (fromPos.x > GetPosition().x)
@@ -798,11 +798,11 @@ public class GetHitPlayerEntity : HittingEntity
         // old one.
         if (heading == Side.LEFT)
         {
-            attackingData.preHitstunVelocity = new Vector2f(-num, 0);
+            attackingData.preHitstunVelocity = new Vector2f(-knockbackSpeed, 0);
         }
         else
         {
-            attackingData.preHitstunVelocity = new Vector2f(num, 0);
+            attackingData.preHitstunVelocity = new Vector2f(knockbackSpeed, 0);
         }
     }
 

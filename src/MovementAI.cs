@@ -247,14 +247,14 @@ public class MovementAI : AI
 	public void TurnToBall()
 	{
 		// When the ball is not in play, the stage centre x = 0 is used for the facing check.
-		floatf num = ball.GetPosition().x;
+		floatf targetX = ball.GetPosition().x;
 		if (!ball.IsActivelyInMatch())
 		{
-			num = (floatf)0;
+			targetX = (floatf)0;
 		}
 		// Inside 0.0075 the body counts as already facing, so it does not flip back and forth when
 		// standing under the ball.
-		if (!(floatf.Abs(num - body.GetPosition().x) < (floatf)0.0075m))
+		if (!(floatf.Abs(targetX - body.GetPosition().x) < (floatf)0.0075m))
 		{
 			if (ball.GetPosition().x > body.GetPosition().x)
 			{
@@ -272,16 +272,16 @@ public class MovementAI : AI
 
 	public bool IsTurnedToBall()
 	{
-		floatf num = ball.GetPosition().x;
+		floatf targetX = ball.GetPosition().x;
 		if (!ball.IsActivelyInMatch())
 		{
-			num = (floatf)0;
+			targetX = (floatf)0;
 		}
-		if (floatf.Abs(num - body.GetPosition().x) < (floatf)0.0075m)
+		if (floatf.Abs(targetX - body.GetPosition().x) < (floatf)0.0075m)
 		{
 			return true;
 		}
-		if (num > body.GetPosition().x)
+		if (targetX > body.GetPosition().x)
 		{
 			return body.playerData.heading == Side.RIGHT;
 		}

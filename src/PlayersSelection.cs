@@ -228,28 +228,28 @@ public class PlayersSelection : MonoBehaviour
 	{
 		obPing.SetActive(value: true);
 		// Ping comes in seconds and is shown in whole milliseconds, e.g. 0.0734 becomes 73.
-		int num = Mathf.FloorToInt(ping * 1000f);
-		lbPing.text = num.ToString();
-		int num2;
+		int pingMs = Mathf.FloorToInt(ping * 1000f);
+		lbPing.text = pingMs.ToString();
+		int pingBars;
 		// Bars: under 51 ms gives 4, under 101 gives 3, under 201 gives 2, anything higher gives
 		// 1.
-		if (num < 51)
+		if (pingMs < 51)
 		{
-			num2 = 4;
+			pingBars = 4;
 		}
-		else if (num < 101)
+		else if (pingMs < 101)
 		{
-			num2 = 3;
+			pingBars = 3;
 		}
-		else if (num < 201)
+		else if (pingMs < 201)
 		{
-			num2 = 2;
+			pingBars = 2;
 		}
 		else
 		{
-			num2 = 1;
+			pingBars = 1;
 		}
-		imPingBar.sprite = Assets.GetMenuSprite("_spritePingBar" + num2);
+		imPingBar.sprite = Assets.GetMenuSprite("_spritePingBar" + pingBars);
 	}
 
 	public void SetState(PlayerSelectionState _state)
