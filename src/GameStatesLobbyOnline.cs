@@ -577,7 +577,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
             case Msg.SEL_SKIN:
             case Msg.SEL_TEAM:
             {
-                if (selector != index)
+                if (selector != index && selector != index - 100)
                 {
                     break;
                 }
@@ -722,7 +722,7 @@ public class GameStatesLobbyOnline : GameStatesLobby
                             {
                                 break;
                             }
-                            if (playerNr != -1 && playerNr != 0 && (P2P.localPeer != null || playerNr != P2P.localPeer.playerNr))
+                            if (playerNr != -1 && playerNr != 0 && (P2P.localPeer != null && playerNr != P2P.localPeer.playerNr))
                             {
                                 PlayerLeft(playerNr);
                                 break;
@@ -1143,12 +1143,12 @@ public class GameStatesLobbyOnline : GameStatesLobby
             p.JoinMatch(p.character != Character.NONE, "decisions");
             p.team = (Team)decisions[pos++];
         });
-        int[] array = new int[GameStatesLobby.curGameSettings.GetNSettings()];
-        for (int i = 0; i < array.Length; i++)
+        int[] settings = new int[GameStatesLobby.curGameSettings.GetNSettings()];
+        for (int i = 0; i < settings.Length; i++)
         {
-            array[i] = decisions[pos++];
+            settings[i] = decisions[pos++];
         }
-        GameStatesLobby.curGameSettings.SetSettings(array);
+        GameStatesLobby.curGameSettings.SetSettings(settings);
         GameStatesLobby.curGameSettings.Set(GameSetting.HEAD_SIZE, 0);
         if (decisions.Length - pos >= 4)
         {
