@@ -22,22 +22,17 @@ public class RulesStrikers : RulesTeam
 
 	protected override void _BallHitGoal(Team goalByTeam, PlayerEntity p)
 	{
-		bool scorerInTeam = false;
-		int goalTeamPoints = 0;
-
-		Player.ForAllInTeam(goalByTeam, (PlayerEntity teamMember) => {
-			teamMember.playerData.teamPoints++;
-			goalTeamPoints = teamMember.playerData.teamPoints;
-			if (teamMember == p)
-			{
-				scorerInTeam = true;
-			}
-		});
-
-		if (scorerInTeam)
+		// The scorer gets a personal point only when the scorer is on the scoring team.
+		if (p.GetTeam() == goalByTeam)
 		{
 			p.playerData.points++;
 		}
+
+		int goalTeamPoints = 0;
+		Player.ForAllInTeam(goalByTeam, (PlayerEntity teamMember) => {
+			teamMember.playerData.teamPoints++;
+			goalTeamPoints = teamMember.playerData.teamPoints;
+		});
 
 		World.instance.goalAnim[(int)goalByTeam].PlayCustom("hitGoal", WrapMode.Once);
 
