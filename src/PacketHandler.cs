@@ -383,28 +383,22 @@ public class PacketHandler
 
         Queue<int> acks = null;
         acksToInject.TryGetValue(receiver, out acks);
+        int acksToWriteLength = 0;
         if (acks != null)
         {
             // Set
-            int acksToWriteLength = Mathf.Min(acks.Count, MAX_ACKS_INJECT);
+            acksToWriteLength = Mathf.Min(acks.Count, MAX_ACKS_INJECT);
             int i;
             for (i = 0; i < acksToWriteLength; i++)
             {
                 data[d++] = acks.Dequeue();
             }
-
-            // Clear
-            for (int j = 0; j < MAX_ACKS_INJECT - acksToWriteLength; j++)
-            {
-                data[d++] = -1;
-            }
         }
-        else
+
+        // Clear
+        for (int j = 0; j < MAX_ACKS_INJECT - acksToWriteLength; j++)
         {
-            for (int j = 0; j < MAX_ACKS_INJECT; j++)
-            {
-                data[d++] = -1;
-            }
+            data[d++] = -1;
         }
     }
     /// <summary>
