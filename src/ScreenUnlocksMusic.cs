@@ -117,11 +117,11 @@ public class ScreenUnlocksMusic : ScreenBase
 				// unlocked, and nothing when unavailable.
 				if(Progress.IsAvaliableForUnlocking(track) && !Progress.IsUnlocked(track))
 				{
-					this.btBuyButton.GetComponentInChildren<LLButton>(true).onClick(playerNr);
+					btBuyButton.onClick(playerNr);
 				}
 				else if(Progress.IsUnlocked(track))
 				{
-					this.btPlayButton.GetComponentInChildren<LLButton>(true).onClick(playerNr);
+					btPlayButton.onClick(playerNr);
 				}
 			};
 			
