@@ -237,13 +237,6 @@ public class CharacterModel : KoroutineBehaviour
 
             if(purpose == CharacterModelPurpose.COMIC) {
                 _curModel.SetActive(true);
-                // Scans again after SetActive(true); both passes add the team outlines, so
-                // entries can repeat.
-                ForAllRenderers(_curModel, delegate(Renderer r, bool skip) {
-                    if(r.name.Contains("teamOutline")) {
-                        teamOutlines.Add(r);
-                    }
-                }, false);
                 SetTeamOutlineActive(false);
                 // COMIC ends here: no animation, pose camera or team colour, and the callback is
                 // not invoked; the finally block still runs.
