@@ -317,12 +317,11 @@ public class GameStatesOptions : GameStatesBase
 		optionsBar = screenOptions.AddBar(OptionsBarType.ENUM, "MSAA", ConfigVar.MSAA, new List<string> { "Off", "x2", "x4", "x8" });
 		optionsBar.onChange = OnVideoSettingChange;
 		optionsBar.enumSize = 4;
-		List<string> shadowResNames = new List<string>();
-		shadowResNames.Add(TextHandler.Get("OPTIONS_LOW"));
-		shadowResNames.Add(TextHandler.Get("OPTIONS_MEDIUM"));
-		shadowResNames.Add(TextHandler.Get("OPTIONS_HIGH"));
-		shadowResNames.Add(TextHandler.Get("OPTIONS_VERY_HIGH"));
-		List<string> enumValues = shadowResNames;
+		List<string> enumValues = new List<string>();
+		enumValues.Add(TextHandler.Get("OPTIONS_LOW"));
+		enumValues.Add(TextHandler.Get("OPTIONS_MEDIUM"));
+		enumValues.Add(TextHandler.Get("OPTIONS_HIGH"));
+		enumValues.Add(TextHandler.Get("OPTIONS_VERY_HIGH"));
 		optionsBar = screenOptions.AddBar(OptionsBarType.ENUM, TextHandler.Get("OPTIONS_SHADOW_RESOLUTION"), ConfigVar.SHADOWRES, enumValues);
 		optionsBar.onChange = OnVideoSettingChange;
 		optionsBar.enumSize = 4;

@@ -94,8 +94,7 @@ public class InputConfigElement
 		{
 		case InputConfigBarType.ACTION:
 		{
-			int actionIndex = inputAction;
-			SetText(InputHandler.GetControlName(inputConfigController, actionIndex, altInput));
+			SetText(InputHandler.GetControlName(inputConfigController, inputAction, altInput));
 			// Toggles only on a state change, and clears the hover so a freshly disabled button
 			// does not stay highlighted.
 			if (button.CanClick() != inputConfigController.isEditing)
