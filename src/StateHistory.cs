@@ -65,6 +65,11 @@ public class StateHistory
 		}
 	}
 
+	public int GetFirstFrame()
+	{
+		return this.history.Count > 0 ? this.history[0].frame : -1;
+	}
+
 	public string GetHistoryString()
 	{
 		List<string> list = new List<string>(50);

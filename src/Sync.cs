@@ -927,11 +927,11 @@ public class Sync
 				{
 					int deleteTo = statusCrc.handledByAll;
 					// If crc confirmation lags more than AWAIT_WHEN_LATE+720 frames (840, 14s at
-					// 60fps), history is trimmed up to the current frame anyway, so memory stays
-					// bounded.
+					// 60fps), history is trimmed up to the frame whose input all have handled
+					// anyway, so memory stays bounded; the crcs of the dropped frames go unsent.
 					int across = AWAIT_WHEN_LATE + Mathf.CeilToInt(720f);
 					if (deleteTo<(curFrame-across))
-						deleteTo = curFrame;
+						deleteTo = statusInput.handledByAll;
 
 					DeleteFramesBefore(deleteTo);
 				}
@@ -1120,7 +1120,7 @@ public class Sync
 		if (nI<0)
 			Debug.LogError("SendSync: input frames negative; otherConfirmed = "+statusInput.otherConfirmed[sendToPlayerNr]+"  curframe = "+curFrame+"  inputdelay = "+inputDelay);
 
-		int cFrom = statusCrc.otherConfirmed[sendToPlayerNr]+1;
+		int cFrom = Mathf.Max(statusCrc.otherConfirmed[sendToPlayerNr]+1, stateHistory.GetFirstFrame());
 		// A crc is sent only for frames every player has handled input for, so both sides compare
 		// states built from the same confirmed inputs.
 		int cTo = statusInput.handledByAll; // don't send crcs to people that haven't confirmed all inputs
@@ -1176,8 +1176,8 @@ public class Sync
 							positions += "P"+pe.player.nr+": "+pe.GetPosition().ToString("0.0")+"; ";
 						});
 					}
-					// GetFrameState is assumed to return a state here, since history is only
-					// trimmed below statusCrc.handledByAll minus 10.
+					// GetFrameState returns a state here, since cFrom is not below the oldest
+					// frame the history keeps.
 					sendData[d++] = stateHistory.GetFrameState(f).GetCrc();
 				}
 			}

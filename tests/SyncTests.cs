@@ -57,13 +57,14 @@ public class SyncTests : IDisposable
 	}
 
 	/// <summary>
-	/// Runs the match to the frame, handing the sync the other's inputs up to the frame to come,
-	/// or, when late, only up to the last tenth frame, and the crcs it has for frames whose inputs
-	/// it has sent.
+	/// Runs the match to the frame (in at most that many frames played), handing the sync the
+	/// other's inputs up to the frame to come, or, when late, only up to the last tenth frame, and
+	/// the crcs it has for frames whose inputs it has sent; with crcsStuck, the other confirms no
+	/// more of this side's crcs.
 	/// </summary>
-	private void Play(int until, bool late, Func<int, int> crcOf)
+	private void Play(int until, bool late, Func<int, int> crcOf, bool crcsStuck = false)
 	{
-		while (GameStatesGame.curFrame < until && GameStates.GetCurrent() == GameState.GAME) {
+		for (int n = 0; n < until && GameStatesGame.curFrame < until && GameStates.GetCurrent() == GameState.GAME; n++) {
 			int frame = GameStatesGame.curFrame, upTo = late ? frame - frame % 10 - 1 : frame;
 			List<int> data = new List<int> { System.Math.Max(0, upTo - sentInput) };
 			if (upTo > sentInput) data.Add(sentInput + 1);
@@ -72,7 +73,7 @@ public class SyncTests : IDisposable
 			data.Add(System.Math.Max(0, crcTo - sentCrc));
 			if (crcTo > sentCrc) data.Add(sentCrc + 1);
 			for (int f = sentCrc + 1; f <= crcTo; f++) data.Add(crcOf(f));
-			data.AddRange(new[] { frame - 1, upTo, frame - 1, crcTo });
+			data.AddRange(new[] { frame - 1, upTo, crcsStuck ? 0 : frame - 1, crcTo });
 			sentInput = System.Math.Max(sentInput, upTo);
 			sentCrc = System.Math.Max(sentCrc, crcTo);
 			Sync.ReceivedSync(new Message(Msg.P2P_SYNC, 1, -1, data.ToArray(), -1));
@@ -111,6 +112,18 @@ public class SyncTests : IDisposable
 		BootedGame.Frames(30);
 		Assert.Equal(GameState.GAME_RESULT, GameStates.GetCurrent());
 		Assert.Equal(TextHandler.Get("MSG_OOS"), GameStatesGameResult.errMessage);
+	}
+
+	[Fact]
+	public void AMatchGoesOnWhileTheOtherConfirmsNoCrcsForLongerThanTheHistoryKeepsThem()
+	{
+		// The other's crcs stop at frame 2; past 840 frames of lag the history is trimmed, and
+		// the late inputs are still rolled back.
+		StartMatch();
+		Play(4, false, f => crcs[f]);
+		Play(1000, true, null, true);
+		Assert.Equal(GameState.GAME, GameStates.GetCurrent());
+		Assert.Equal(1000, GameStatesGame.curFrame);
 	}
 
 	public void Dispose()
