@@ -54,9 +54,8 @@ public class LLCursor {
 	}
 
 	public void SetPos( Vector3 ui_pos, float dx, float dy) {
-		// Converts before the null check below, so this needs an active camera to be set.
-		position = (Vector2)UIScreen.activeCamera.WorldToScreenPoint(ui_pos) + new Vector2( dx, dy);
 		if( UIScreen.activeCamera != null) {
+			position = (Vector2)UIScreen.activeCamera.WorldToScreenPoint(ui_pos) + new Vector2( dx, dy);
 			UpdateImagePosition();
 		}
 	}
