@@ -117,8 +117,8 @@ public class SyncTests : IDisposable
 	[Fact]
 	public void AMatchGoesOnWhileTheOtherConfirmsNoCrcsForLongerThanTheHistoryKeepsThem()
 	{
-		// The other's crcs stop at frame 2; past 840 frames of lag the history is trimmed, and
-		// the late inputs are still rolled back.
+		// The other's crcs stop at frame 2; past 840 frames of lag the history is trimmed while
+		// its inputs still come up to ten frames late.
 		StartMatch();
 		Play(4, false, f => crcs[f]);
 		Play(1000, true, null, true);
